@@ -1,0 +1,23 @@
+using timeline;
+
+namespace DaldeZo.VelsaTec.MusicKit
+{
+    public class OnLongPressEvaluateBase
+    {
+        public PressTypeEnum GetPressType(HMOnEvaluationEvent data) => GetPressType(data.actionType);
+
+        public PressTypeEnum GetPressType(int actionType)
+        {
+            return (PressTypeEnum)actionType;
+        }
+
+
+        public bool IsNeedLongPress(HMOnEvaluationEvent data)
+        {
+            // Action type 2 is a long press; only EXCELLENT or GOOD results start a hold.
+            return
+                data.actionType == 2
+                && (data.Result == HMEvaluationResult.EXCELLENT || data.Result == HMEvaluationResult.GOOD);
+        }
+    }
+}

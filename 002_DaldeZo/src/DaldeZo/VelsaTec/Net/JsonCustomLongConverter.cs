@@ -1,0 +1,36 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+using UnityEngine;
+
+namespace DaldeZo.VelsaTec.Net
+{
+	/// <summary>
+	/// Writes every long as a JSON string, for example 2112261910111 becomes "2112261910111". This
+	/// keeps the full value for readers that parse numbers as doubles.
+	/// </summary>
+	public class JsonCustomLongConverter : CustomCreationConverter<long>
+	{
+		public override bool CanWrite => true;
+
+		/// <summary>
+		/// Create is only used for reading. Because it returns 0, incoming longs are deserialized
+		/// by the base converter.
+		/// </summary>
+		public override long Create(Type objectType)
+		{
+			return 0;
+		}
+
+		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+		{
+			if (value == null)
+			{
+				writer.WriteNull();
+				return;
+			}
+
+			writer.WriteValue(value.ToString());
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ThemeChange : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}
