@@ -2,16 +2,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
-using Core.VResource;
 using VEngine;
 using LightKit.UI;
-using DaldeZo.VelsaTec.Config;
 using DaldeZo.VelsaTec.UI;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Config.LitJson;
 using DaldeZo.VelsaTec.Util;
 using DaldeZo.VelsaTec.Net;
-using DaldeZo.VelsaTec.Des;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Model;
 

@@ -4,7 +4,6 @@ using LightKit;
 using System.Collections.Generic;
 using System.Linq;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Enums;
 using DaldeZo.VelsaTec.Logs;
 using Sirenix.OdinInspector;
 

@@ -4,7 +4,6 @@ using MEC;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
-using DaldeZo.VelsaTec.Common.Extension;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.UI;

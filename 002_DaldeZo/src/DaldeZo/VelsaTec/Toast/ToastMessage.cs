@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Common.Tool;
 using DaldeZo.VelsaTec.Logs;
 using TMPro;
 using UnityEngine;

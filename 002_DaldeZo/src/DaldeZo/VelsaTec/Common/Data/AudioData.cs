@@ -1,8 +1,6 @@
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.StartupInit;
 using UnityEngine;
-using DaldeZo.VelsaTec.Runtime;
 using DG.Tweening;
 
 namespace DaldeZo.VelsaTec.Common.Data

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using DaldeZo.VelsaTec.Model;
-using DaldeZo.VelsaTec.StartupInit;
 using DaldeZo.VelsaTec.UI;
 using Spine.Unity;
 using UnityEngine;

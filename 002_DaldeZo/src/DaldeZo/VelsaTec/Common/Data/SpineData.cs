@@ -1,8 +1,6 @@
-using DaldeZo.VelsaTec.Common.Controller;
 using DaldeZo.VelsaTec.Common.Manager;
 using UnityEngine;
 using DaldeZo.VelsaTec.MusicKit;
-using DaldeZo.VelsaTec.StartupInit;
 using DaldeZo.VelsaTec.UI;
 using Spine;
 using Spine.Unity;

@@ -5,7 +5,6 @@ using DaldeZo.VelsaTec.MusicKit;
 using UnityEngine;
 using Newtonsoft.Json;
 using UnityEngine.Networking;
-using DaldeZo.VelsaTec.StartupInit;
 using Color = UnityEngine.Color;
 using ES3Internal;
 using System.IO;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DaldeZo.VelsaTec.respb;
 using System;
 using System.Threading.Tasks;
 
