@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using DaldeZo.VelsaTec.Util;
+using Stubs.Backend;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Video;
+
+namespace DaldeZo.Start
+{
+    /// <summary>
+    /// What Unity and the start scene provide: the backend stand-in mapped in for the app's server address, and
+    /// the scene's objects (the splash with its renderer and video, and the NativeProxy the Java side calls).
+    /// </summary>
+    public static class Host
+    {
+        public const string AppServer = "https://prod-api.example/";
+        public const string SplashClip = "Assets/Resource/Video/Splash.mp4";
+
+        public static BackendServer StartBackend()
+        {
+            int.TryParse(Environment.GetEnvironmentVariable("DALDEZO_BACKEND_PORT"), out var port);
+            var backend = BackendServer.Start(port);
+            AddressMap.Map(AppServer, backend.BaseUrl);
+            return backend;
+        }
+
+        public static void LoadStartScene()
+        {
+            PlayerLoop.Init();
+            var splash = new GameObject("Splash");
+            splash.SetActive(false);
+            var controller = splash.AddComponent<SplashVideoController>();
+            controller.render = splash.AddComponent<SpriteRenderer>();
+            controller.player = splash.AddComponent<VideoPlayer>();
+            controller.player.clip = AssetLoader.Load<VideoClip>(SplashClip);
+            splash.SetActive(true);
+            new GameObject("NativeProxy").AddComponent<NativeProxy>();
+        }
+
+        /// <summary>A node by hierarchy path, else the one active node of that name.</summary>
+        public static GameObject FindNode(string path)
+        {
+            var go = GameObject.Find(path);
+            if (go != null) return go;
+            var matches = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == path || Path(t).EndsWith("/" + path)).ToArray();
+            return matches.Length == 1 ? matches[0].gameObject : null;
+        }
+
+        public static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    }
+}
