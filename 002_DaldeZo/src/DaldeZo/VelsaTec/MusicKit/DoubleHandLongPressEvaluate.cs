@@ -1,5 +1,4 @@
 using DaldeZo.VelsaTec.UI;
-using timeline;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using DG.Tweening;
 using EPOOutline;
-using DaldeZo.VelsaTec.Common.Event;
 using DaldeZo.VelsaTec.Common.Manager;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Logs;
-using DaldeZo.VelsaTec.Utility;
 using UnityEngine;
 using MoreMountains.InfiniteRunnerEngine;
 

@@ -5,7 +5,6 @@ using DaldeZo.VelsaTec.Model;
 using UnityEngine;
 using VEngine;
 using Asset = VEngine.Asset;
-using DaldeZo.VelsaTec.Common.Utils;
 using Newtonsoft.Json;
 
 namespace DaldeZo.VelsaTec.MusicKit

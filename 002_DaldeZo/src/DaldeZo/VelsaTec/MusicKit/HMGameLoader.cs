@@ -5,7 +5,6 @@ using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Model;
-using DaldeZo.VelsaTec.Utility;
 using UnityEngine;
 using Newtonsoft.Json;
 using Object = UnityEngine.Object;

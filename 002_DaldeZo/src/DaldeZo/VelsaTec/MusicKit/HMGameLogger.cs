@@ -1,6 +1,5 @@
 using DaldeZo.VelsaTec.Common;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Common.Service;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Common.Utils;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.UI;

@@ -1,4 +1,3 @@
-using timeline;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {

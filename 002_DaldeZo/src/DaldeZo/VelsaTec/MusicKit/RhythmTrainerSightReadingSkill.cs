@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Logs;
-using DaldeZo.VelsaTec.ScoreWheel;
 using System.Diagnostics;
 using DaldeZo.VelsaTec.Common;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Evaluate;
 using UnityEngine;
 
 namespace DaldeZo.VelsaTec.MusicKit

@@ -1,4 +1,3 @@
-using DaldeZo.VelsaTec.Evaluate;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {

@@ -1,5 +1,4 @@
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Common.Tool;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
@@ -7,7 +6,6 @@ using DaldeZo.VelsaTec.UI;
 using LightKit.UI;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DaldeZo.VelsaTec.GameData;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;

@@ -1,13 +1,9 @@
 using DG.Tweening;
-using Belneno.Libs;
 using DaldeZo.VelsaTec;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.Model;
-using LightKit.Config;
-using LightKit.Core;
-using LightKit.Event;
 using LightKit.UI;
 using TMPro;
 using UnityEngine;

@@ -1,17 +1,12 @@
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using Belneno.Libs;
-using DaldeZo.VelsaTec.Common.Config.CacheData;
-using LightKit.Config;
-using LightKit.Event;
 using DaldeZo.VelsaTec.Common.Manager;
 using UnityEngine.UI;
 using TMPro;
 using DaldeZo.VelsaTec;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Model;
-using LightKit.Core;
 using LightKit.UI;
 using UnityEngine;
 

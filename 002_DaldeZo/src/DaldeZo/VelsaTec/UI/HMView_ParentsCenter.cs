@@ -3,13 +3,9 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Common.MMFramework;
 using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;
-using DaldeZo.VelsaTec.Common.BundleManager.Asset;
-using DaldeZo.VelsaTec.Midi.Game;
-using DaldeZo.VelsaTec.Midi.Note;
 using DaldeZo.VelsaTec.Toast;
 
 namespace DaldeZo.VelsaTec.UI

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Common.Manager;
-using OmiyaGames.Vectors;
 using DG.Tweening;
 
 namespace DaldeZo.VelsaTec.UI

@@ -1,5 +1,4 @@
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Common.MMFramework;
 using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DaldeZo.VelsaTec.Common.Manager;
-using OmiyaGames.Vectors;
 using TMPro;
 
 namespace DaldeZo.VelsaTec.UI{

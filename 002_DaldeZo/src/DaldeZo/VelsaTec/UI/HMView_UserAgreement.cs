@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Plugins;
-using OmiyaGames.Vectors;
 
 namespace DaldeZo.VelsaTec.UI{
     [ViewPath("Assets/Resource/RuntimeRes/Preload/Prefabs/HMView/UserAgreementView/HMView_UserAgreement_NewUI.prefab")]
