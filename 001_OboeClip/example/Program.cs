@@ -53,7 +53,7 @@ static class Program
         Show("seek to 0.15 s before the end", player);
         player.Play();
         Wait(0.3);
-        Show("play on, 0.3 s later (ended: stopped and rewound)", player);
+        Show("play on, 0.3 s later (past the end)", player);
         player.Looping = true;
         player.Time = Math.Max(0f, length - 0.1f);
         player.Play();
@@ -103,7 +103,7 @@ static class Program
         }
         Console.WriteLine($"  read {total} samples in {clock.Elapsed.TotalMilliseconds:0} ms: peak {peak:0.000}, rms {(total > 0 ? Math.Sqrt(sum / total) : 0):0.000}");
         recorder.Dispose();
-        Console.WriteLine($"OboeAudioRecorder disposed: {recorder.MalfunctionCode}, ChannelCount={recorder.ChannelCount}");
+        Console.WriteLine($"OboeAudioRecorder disposed: {recorder.MalfunctionCode}");
         return 0;
     }
 

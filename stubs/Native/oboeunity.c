@@ -75,7 +75,8 @@ static void Unlink(Source *s, Renderer *r)
 }
 
 /* Mixes one period: out += clip * volume (mono to both channels); at the clip's end a renderer loops, or stops
- * and rewinds; a finished one-shot leaves the list. Renderers that are not rendering are not touched. */
+ * and rewinds; a one-shot that is not rendering leaves the list. The clip of a renderer that is not rendering
+ * is not touched. */
 static void Mix(Source *s)
 {
     int32_t n = s->bufferSize;
@@ -83,14 +84,13 @@ static void Mix(Source *s)
     for (int32_t i = 0; i < s->count; i++)
     {
         Renderer *r = s->list[i];
-        if (!r->rendering) continue;
         Clip *c = r->clip;
-        if (!c || !c->buffer || c->frames <= 0 || c->channels <= 0 || r->frame < 0 || (r->frame >= c->frames && !r->looping))
+        if (r->rendering && (!c || !c->buffer || c->frames <= 0 || c->channels <= 0 || r->frame < 0 || (r->frame >= c->frames && !r->looping)))
         {
             r->rendering = 0;
             r->frame = 0;
         }
-        else
+        else if (r->rendering)
         {
             if (r->frame >= c->frames) r->frame = 0;
             for (int32_t f = 0; f < n; f++)
