@@ -128,7 +128,7 @@ public static class Extension
         group.DOKill();
         group.interactable = false;
         group.blocksRaycasts = open;
-        group.DOFade(open ? 1 : 0, duration).SetUpdate(ignoreTimeScale).OnComplete(() =>
+        DOTween.To(() => group.alpha, alpha => group.alpha = alpha, open ? 1 : 0, duration).SetTarget(group).SetUpdate(ignoreTimeScale).OnComplete(() =>
         {
             group.SetStatus(open);
             done?.Invoke();
