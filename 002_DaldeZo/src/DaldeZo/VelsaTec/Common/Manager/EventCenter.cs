@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+
+namespace DaldeZo.VelsaTec.Common.Manager
+{
+    /// <summary>
+    /// The app's event bus. A listener is a plain Action or an Action of the event's argument type;
+    /// listeners may be added or removed while an event is being broadcast.
+    /// </summary>
+    public class EventCenter : Singleton<EventCenter>
+    {
+        public enum EventType
+        {
+            Exit,
+            Pause,
+            Resume,
+            ReStart,
+            PlayNextMode,
+            TimelinePause,
+            TimelineResume,
+            HideCoverView,
+            BroadMetronomeData,
+            MetronomeSetIsPuase,
+            MetronomeThemeIndexChange,
+            MetronomeLoginOut,
+            GetRecommendListByScene_APP_HOME_BUTTON,
+            OnLogReceive,
+            PERMISSION_GRANTED,
+            PERMISSION_DENIED,
+            OAID_SUCCESS,
+            OAID_FAILED,
+            SAVE_PHOTO_SUCCESS,
+            SAVE_PHOTO_FAILED,
+        }
+
+        private readonly Dictionary<EventType, Delegate> listeners = new Dictionary<EventType, Delegate>();
+
+        private void Add(EventType type, Delegate listener)
+        {
+            listeners.TryGetValue(type, out var current);
+            listeners[type] = Delegate.Combine(current, listener);
+        }
+
+        private void Remove(EventType type, Delegate listener)
+        {
+            if (listeners.TryGetValue(type, out var current))
+            {
+                listeners[type] = Delegate.Remove(current, listener);
+            }
+        }
+
+        public void AddListener(EventType type, Action listener) => Add(type, listener);
+        public void AddListener<T>(EventType type, Action<T> listener) => Add(type, listener);
+        public void RemoveListener(EventType type, Action listener) => Remove(type, listener);
+        public void RemoveListener<T>(EventType type, Action<T> listener) => Remove(type, listener);
+
+        public void Broadcast(EventType type)
+        {
+            if (listeners.TryGetValue(type, out var current))
+            {
+                foreach (var listener in current?.GetInvocationList() ?? Array.Empty<Delegate>())
+                {
+                    (listener as Action)?.Invoke();
+                }
+            }
+        }
+
+        public void Broadcast<T>(EventType type, T arg)
+        {
+            if (listeners.TryGetValue(type, out var current))
+            {
+                foreach (var listener in current?.GetInvocationList() ?? Array.Empty<Delegate>())
+                {
+                    (listener as Action<T>)?.Invoke(arg);
+                }
+            }
+        }
+    }
+}
