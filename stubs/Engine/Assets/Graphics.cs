@@ -121,7 +121,12 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
+        public SpriteDrawMode drawMode { get; set; } = SpriteDrawMode.Simple;
+        public SpriteMaskInteraction maskInteraction { get; set; } = SpriteMaskInteraction.None;
     }
+
+    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
 
     public class MeshRenderer : Renderer { }
 

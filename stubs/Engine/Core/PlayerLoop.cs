@@ -67,7 +67,7 @@ namespace UnityEngine
                 }
                 if (mb.enabledValue && !mb.destroyed && mb.gameObject.activeInHierarchy) Messages.Call(mb, "OnEnable", null);
             }
-            else if (c is Behaviour b && b.enabledValue && c is IEnableHandler h) h.OnEnabledChanged(true);
+            else if (c is IEnableHandler h && (!(c is Behaviour b) || b.enabledValue)) h.OnEnabledChanged(true);
         }
 
         public static void ActiveChanged(GameObject go, bool active)
@@ -91,7 +91,7 @@ namespace UnityEngine
                 foreach (var co in mb.coroutines.ToArray()) co.Stop();
                 if (mb.awoken && mb.enabledValue) Messages.Call(mb, "OnDisable", null);
             }
-            else if (c is Behaviour b && b.enabledValue && c is IEnableHandler h) h.OnEnabledChanged(false);
+            else if (c is IEnableHandler h && (!(c is Behaviour b) || b.enabledValue)) h.OnEnabledChanged(false);
         }
 
         public static void EnabledChanged(Behaviour b)
@@ -150,7 +150,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Engine components (not MonoBehaviours) that react to being enabled, such as AudioSource.</summary>
+    /// <summary>Engine components (not MonoBehaviours) that react to being enabled or to their GameObject being switched on or off, such as AudioSource.</summary>
     internal interface IEnableHandler { void OnEnabledChanged(bool enabled); }
     internal interface IDestroyHandler { void OnDestroyed(); }
 

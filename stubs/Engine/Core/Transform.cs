@@ -113,6 +113,25 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
+        // The searches Component and GameObject forward to: this object first, then down (or up) the hierarchy;
+        // without includeInactive only active GameObjects are searched (in a prefab asset: active self and parents).
+        static bool Searchable(Transform t) =>
+            t.gameObject.isAsset ? t.gameObject.activeSelf && (t.parentValue == null || Searchable(t.parentValue)) : t.gameObject.activeInHierarchy;
+        IEnumerable<Component> Below(Type type, bool includeInactive) =>
+            DepthFirst().Where(t => includeInactive || Searchable(t)).SelectMany(t => t.gameObject.GetComponents(type));
+        IEnumerable<Component> Above(Type type, bool includeInactive)
+        {
+            for (var t = this; t != null; t = t.parentValue)
+                if (includeInactive || Searchable(t))
+                    foreach (var c in t.gameObject.GetComponents(type)) yield return c;
+        }
+        public new T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        public new Component GetComponentInChildren(Type type, bool includeInactive = false) => Below(type, includeInactive).FirstOrDefault();
+        public new T[] GetComponentsInChildren<T>(bool includeInactive = false) => Below(typeof(T), includeInactive).Cast<T>().ToArray();
+        public new Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Below(type, includeInactive).ToArray();
+        public new T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)Above(typeof(T), includeInactive).FirstOrDefault();
+        public new T[] GetComponentsInParent<T>(bool includeInactive = false) => Above(typeof(T), includeInactive).Cast<T>().ToArray();
+
         public Vector3 localPosition { get => localPos; set => localPos = value; }
         public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }

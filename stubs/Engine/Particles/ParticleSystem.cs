@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
-    public sealed class ParticleSystem : Component, IDestroyHandler
+    public sealed class ParticleSystem : Component, IEnableHandler, IDestroyHandler
     {
         public struct MinMaxCurve
         {
@@ -109,7 +109,6 @@ namespace UnityEngine
         [NonSerialized] float cycleTime;
         [NonSerialized] float emitDebt;
         [NonSerialized] bool emitting;
-        [NonSerialized] bool wasActive;
         [NonSerialized] int burstIndex;
 
         static readonly List<ParticleSystem> all = new List<ParticleSystem>();
@@ -132,11 +131,11 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
-        public bool isPlaying { get { SyncActive(); return state == State.Playing; } }
-        public bool isPaused { get { SyncActive(); return state == State.Paused; } }
-        public bool isStopped { get { SyncActive(); return state == State.Stopped; } }
-        public bool isEmitting { get { SyncActive(); return state == State.Playing && emitting; } }
-        public int particleCount { get { SyncActive(); return ages.Count; } }
+        public bool isPlaying => state == State.Playing;
+        public bool isPaused => state == State.Paused;
+        public bool isStopped => state == State.Stopped;
+        public bool isEmitting => state == State.Playing && emitting;
+        public int particleCount => ages.Count;
         public float time { get => cycleTime; set => cycleTime = Mathf.Max(0f, value); }
 
         public void Play() => Play(true);
@@ -161,7 +160,6 @@ namespace UnityEngine
         /// <summary>Emits particles at once, even while stopped (up to maxParticles).</summary>
         public void Emit(int count)
         {
-            SyncActive();
             for (int i = 0; i < count && ages.Count < maxParticles; i++)
             {
                 ages.Add(0f);
@@ -172,13 +170,11 @@ namespace UnityEngine
         {
             if (!withChildren || gameObject == null)
             {
-                SyncActive();
                 action(this);
                 return;
             }
             foreach (var ps in GetComponentsInChildren<ParticleSystem>(true))
             {
-                ps.SyncActive();
                 action(ps);
             }
         }
@@ -222,23 +218,10 @@ namespace UnityEngine
             state = State.Stopped;
         }
 
-        /// <summary>
-        /// Catches up with the GameObject being switched on or off since the last look (the system is no Behaviour, so
-        /// it is told nothing): off removes the particles, on starts a playOnAwake system. Every member calls it first.
-        /// </summary>
-        void SyncActive()
+        /// <summary>Switching the GameObject off removes the particles; switching it on starts a playOnAwake system.</summary>
+        void IEnableHandler.OnEnabledChanged(bool enabled)
         {
-            if (gameObject == null || destroyed)
-            {
-                return;
-            }
-            bool active = gameObject.activeInHierarchy;
-            if (active == wasActive)
-            {
-                return;
-            }
-            wasActive = active;
-            if (!active)
+            if (!enabled)
             {
                 ages.Clear();
                 emitting = false;
@@ -265,7 +248,6 @@ namespace UnityEngine
                 all.Remove(this);
                 return;
             }
-            SyncActive();
             if (!gameObject.activeInHierarchy || state == State.Paused)
             {
                 return;
