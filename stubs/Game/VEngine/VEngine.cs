@@ -133,14 +133,14 @@ namespace VEngine
         public static DownloadVersions DownloadAsync(DownloadInfo[] items) => new DownloadVersions(items);
 
         /// <summary>The asset at path, or null when the project has no such file.</summary>
-        public static Object GetAsset(ref string path) => AssetLoader.Load(path, typeof(Object));
+        public static UnityEngine.Object GetAsset(ref string path) => AssetLoader.Load(path, typeof(UnityEngine.Object));
     }
 
     public class Asset
     {
         public string pathOrURL { get; private set; }
         public Type type { get; private set; }
-        public Object asset { get; private set; }
+        public UnityEngine.Object asset { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
         public LoadableStatus status { get; private set; } = LoadableStatus.Wait;
@@ -159,7 +159,7 @@ namespace VEngine
             c?.Invoke(this);
         }
 
-        public T Get<T>() where T : Object => asset as T;
+        public T Get<T>() where T : UnityEngine.Object => asset as T;
 
         public void Release()
         {

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using DG.Tweening;
-using EPOOutline;
 using DaldeZo.VelsaTec.Common.Manager;
 
 
