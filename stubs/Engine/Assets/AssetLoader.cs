@@ -77,7 +77,8 @@ namespace UnityEngine
                     asset = Video.VideoClip.FromFile(full);
                     break;
                 default:
-                    if (typeof(ScriptableObject).IsAssignableFrom(type) && ext == ".asset") asset = Prefab.LoadScriptable(full, path, type);
+                    if (ext == ".asset" && typeof(Spine.Unity.SkeletonDataAsset).IsAssignableFrom(type)) asset = Spine.Unity.SkeletonDataAsset.Load(full, path);
+                    else if (typeof(ScriptableObject).IsAssignableFrom(type) && ext == ".asset") asset = Prefab.LoadScriptable(full, path, type);
                     else asset = new TextAsset(File.ReadAllBytes(full));
                     break;
             }
