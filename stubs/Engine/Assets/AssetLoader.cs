@@ -1,5 +1,6 @@
 // Stand-in of Unity's asset database: a path the code loads resolves under 002_DaldeZo/ (DALDEZO_ROOT overrides
-// where that folder is). Prefabs are read from the plain-text format of Prefab.cs; media are placeholders.
+// where that folder is). Prefabs are read from the plain-text format of Prefab.cs, timelines (.playable) from that of
+// Timeline/TimelineFile.cs; media are placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +71,12 @@ namespace UnityEngine
                 case ".ogg":
                 case ".mp3":
                     asset = AudioClip.FromFile(full);
+                    break;
+                case ".playable":
+                    asset = Timeline.TimelineFile.Load(full, path);
+                    break;
+                case ".signal":
+                    asset = ScriptableObject.CreateInstance<Timeline.SignalAsset>();
                     break;
                 case ".mp4":
                 case ".mov":
