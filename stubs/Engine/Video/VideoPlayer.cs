@@ -40,6 +40,7 @@ namespace UnityEngine.Video
         public event EventHandler seekCompleted;
         public event ErrorEventHandler errorReceived;
         public event FrameReadyEventHandler frameReady;
+        public event EventHandler frameDropped;
 
         public VideoClip clip;
         public string url { get; set; }
@@ -51,6 +52,7 @@ namespace UnityEngine.Video
         public float playbackSpeed { get; set; } = 1f;
         public RenderTexture targetTexture { get; set; }
         public Camera targetCamera { get; set; }
+        public Renderer targetMaterialRenderer;
         public VideoRenderMode renderMode { get; set; }
         public VideoAudioOutputMode audioOutputMode { get; set; }
         public VideoAspectRatio aspectRatio { get; set; }
