@@ -19,6 +19,8 @@ public class SplashController {
 	UserInfo userInfo;
 	public SplashController() {
 		userInfo = DataManager.Instance.UserInfo;
+		DataManager.Instance.DownloadInfo.SetOperation(Versions.InitializeAsync());
+		CheckLocalUserInfo();
 	}
 
 	void GetBundleConfig(NetRet<BundleConfigInfo> info) {
