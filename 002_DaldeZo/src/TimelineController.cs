@@ -379,7 +379,7 @@ public class TimelineController : MonoBehaviour, HMEventListener<HMGameEndEvent>
 		}
 		if (activityInfoDic != null && activityInfoDic.TryGetValue(hmaName, out var value))
 		{
-			Singleton<HMGameManager>.Instance.Start(value, delayTime, setCurScore: true);
+			Singleton<HMGameManager>.Instance.Start(value, delayTime, fromTimeline: true);
 			isGameInProgress = true;
 		}
 	}

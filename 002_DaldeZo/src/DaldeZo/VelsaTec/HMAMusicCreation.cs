@@ -81,7 +81,7 @@ namespace DaldeZo.VelsaTec
                 var strs = eventType.EventName.Split('_');
                 var key = int.Parse(strs[1]);
                 var value = int.Parse(strs[2]);
-                cells[key] = value == 1 ? HMScoreCreator.CellType.Creation : HMScoreCreator.CellType.Rest;
+                cells[key] = value == 1 ? HMScoreCreator.CellType.Ta : HMScoreCreator.CellType.QuarterRest;
                 if (isAllCellReady())
                 {
                     creationScore = scoreCreator.Create(noteList, cells);

@@ -6,7 +6,7 @@ using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Logs;
-using MusicXml.Domain.Note;
+using static MusicXml.Domain.Note;
 using Spine.Unity;
 using UnityEngine;
 

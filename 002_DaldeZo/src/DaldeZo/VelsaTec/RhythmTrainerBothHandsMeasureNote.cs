@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Common;
+using Manager = DaldeZo.VelsaTec.Common.Manager;
 using UnityEngine;
 using UnityEngine.Rendering;
 using DaldeZo.VelsaTec.MusicKit;

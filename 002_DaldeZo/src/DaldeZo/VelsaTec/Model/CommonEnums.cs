@@ -183,6 +183,28 @@ namespace DaldeZo.VelsaTec.Model
     }
 
     /// <summary>
+    /// Spoken count of a rhythm tick: the beat number on a beat, then "and" for halves,
+    /// "trip-let" for triplets and "e-an-d" for sixteenths. The lower-cased name is the Meter clip's
+    /// name.
+    /// </summary>
+    public enum RhythmVoiceTypeEnum
+    {
+        None,
+        One,
+        Two,
+        Three,
+        Four,
+        Five,
+        Six,
+        And,
+        Trip,
+        let,
+        e,
+        an,
+        d
+    }
+
+    /// <summary>
     /// Values follow declaration order, from show at 0 to scroll at 3.
     /// </summary>
     public enum TrackEventActionTypeEnum

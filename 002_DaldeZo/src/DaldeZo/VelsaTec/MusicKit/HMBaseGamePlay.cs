@@ -253,7 +253,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             OnSettlement(noteInfo);
             // Server settlement is requested only in Formal mode; its result is sent through
             // TriggerSettlement on success.
-            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Formal)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Normal)
             {
                 Singleton<HMGameLogger>.Instance.DoSettlement(OnSaveActivityLog);
             }
@@ -293,7 +293,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         protected virtual void OnGameEnd()
         {
-            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Formal)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Normal)
             {
                 StartCoroutine(TriggerGameEnd());
             }

@@ -50,7 +50,7 @@ namespace DaldeZo.VelsaTec.MusicKit {
             // enabled for 0.05s to detect hits.
             if (UseTimeBasedEvaluator)
             {
-                DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Evaluate.HMEvaluator>.Instance.Evaluate(false);
+                DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.MusicKit.HMEvaluator>.Instance.Evaluate(false);
             }
             else if (boxCollider2D != null)
             {

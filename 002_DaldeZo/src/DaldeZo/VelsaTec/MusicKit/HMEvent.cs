@@ -83,6 +83,20 @@ namespace DaldeZo.VelsaTec.MusicKit
         public ActivitySettlementInfo SettlementInfo;
     }
 
+    /// <summary>
+    /// Sent by HMGameManager.Pause when a game in progress is paused.
+    /// </summary>
+    public struct HMGamePauseEvent
+    {
+    }
+
+    /// <summary>
+    /// Sent by HMGameManager.UnPause when a paused game goes on.
+    /// </summary>
+    public struct HMGameResumeEvent
+    {
+    }
+
     public struct HMGameEndEvent
     {
         public ActivityInfo ActivityInfo;

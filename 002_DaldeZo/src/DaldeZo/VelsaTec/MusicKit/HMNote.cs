@@ -109,7 +109,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
             // The countdown stops once the note has been judged, so remainReachTime freezes at the
             // moment of the hit or miss.
-            if (noteInfo.Result == HMEvaluationResult.None)
+            if (noteInfo.Result == HMEvaluationResult.NONE)
             {
                 noteInfo.ReachTime -= HMTimer.Instance.DeltaTime(this);
                 remainReachTime = noteInfo.ReachTime;

@@ -288,7 +288,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             {
                 //TempoValue(bpm/min)
                 string path = Singleton<DataManager>.Instance.Path.GetMetronomeRhythmTypeXMLPath(tempo);
-                Asset asset = Singleton<ResManager>.Instance.LoadMusicXml(path);
+                TextAsset asset = Singleton<ResManager>.Instance.LoadMusicXml(path);
                 HMScore hmScore = await HMScore.Read(asset.text);
                 rhythmTypeData.Add(tempo, await GetRhythmTypeDataList(hmScore.NoteList));
             }

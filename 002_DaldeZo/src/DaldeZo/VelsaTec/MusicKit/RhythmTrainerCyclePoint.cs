@@ -29,8 +29,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 case HMEvaluationResult.NONE:
                     index = 2;
                     break;
-                case HMEvaluationResult.EARLY_EXACT:
-                case HMEvaluationResult.LATE_EXACT:
+                case HMEvaluationResult.EXCELLENT:
                     index = 1;
                     break;
                 default:

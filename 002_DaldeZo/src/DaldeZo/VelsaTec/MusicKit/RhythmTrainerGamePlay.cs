@@ -362,7 +362,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                         HMEventManager.TriggerEvent(gameEndEvent);
                         Debug.Log("GameEnd");
                     }));
-                    rhythmTrainerBothHands.PlayCompleteAnim();
+                    rhythmTrainerBothHands.PlayCompleteAnim(null);
                 }
                 else
                 {
@@ -389,7 +389,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                         HMEventManager.TriggerEvent(gameEndEvent);
                         Debug.Log("GameEnd");
                     }));
-                    uiNoteCtrl.PlayCompleteAnim();
+                    uiNoteCtrl.PlayCompleteAnim(null);
                 }
                 else
                 {

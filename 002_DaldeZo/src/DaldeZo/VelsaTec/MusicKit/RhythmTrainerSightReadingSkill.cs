@@ -92,7 +92,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 // Moves the track to the end of the count-in, so the music and the first spawned
                 // notes line up.
                 SetTime(countDownTime);
-                spawner.StartSpawn(curMeasureNotes);
+                spawner.StartSpawn(curMeasureNotes, null);
                 SetTouchStatus(true);
                 OpenMetronome(noteInfo);
             }
@@ -102,7 +102,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 // Later measures seek the track to the first note of the measure, offset by the
                 // count-in length.
                 SetTime(countDownTime+noteInfo.NotePosition);
-                spawner.StartSpawn(curMeasureNotes);
+                spawner.StartSpawn(curMeasureNotes, null);
                 SetTouchStatus(true);
                 OpenMetronome(noteInfo);
 

@@ -902,7 +902,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             if (doublehandNoteCtrl == null)
                 return;
-            doublehandNoteCtrl.PlayResultSpine(part == 1 ? RhythmTrainerBothHandsUINoteCtrl.Hand.RIGHT : RhythmTrainerBothHandsUINoteCtrl.Hand.LEFT, result);
+            doublehandNoteCtrl.PlayResultSpine(part == 1 ? RhythmTrainerBothHandsUINoteCtrl.Hand.Right : RhythmTrainerBothHandsUINoteCtrl.Hand.Left, result);
         }
 
         protected void SetTitle()
@@ -1050,7 +1050,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 // Part 0 is the left hand and any other part is the right. ShowUIResult maps part
                 // 1 to right and any other part to left, so the two differ for parts other than 0
                 // and 1.
-                var hand = data.Part == 0 ? RhythmTrainerBothHandsUINoteCtrl.Hand.LEFT: RhythmTrainerBothHandsUINoteCtrl.Hand.RIGHT;
+                var hand = data.Part == 0 ? RhythmTrainerBothHandsUINoteCtrl.Hand.Left: RhythmTrainerBothHandsUINoteCtrl.Hand.Right;
                 doubleHandLongPressEvaluate.OnLongPressDown(data, hand, curMeasureTime, curIndex);
             }
         }
@@ -1059,7 +1059,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             if( doubleHandLongPressEvaluate != null)
             {
-                var hand = data.Part == 0 ? RhythmTrainerBothHandsUINoteCtrl.Hand.LEFT: RhythmTrainerBothHandsUINoteCtrl.Hand.RIGHT;
+                var hand = data.Part == 0 ? RhythmTrainerBothHandsUINoteCtrl.Hand.Left: RhythmTrainerBothHandsUINoteCtrl.Hand.Right;
                 doubleHandLongPressEvaluate.EndLongPress(hand);
             }
         }
