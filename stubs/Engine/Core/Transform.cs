@@ -114,11 +114,19 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         // The searches Component and GameObject forward to: this object first, then down (or up) the hierarchy;
-        // without includeInactive only active GameObjects are searched (in a prefab asset: active self and parents).
+        // up the hierarchy, without includeInactive only active GameObjects are searched (in a prefab asset: active self and parents).
         static bool Searchable(Transform t) =>
             t.gameObject.isAsset ? t.gameObject.activeSelf && (t.parentValue == null || Searchable(t.parentValue)) : t.gameObject.activeInHierarchy;
-        IEnumerable<Component> Below(Type type, bool includeInactive) =>
-            DepthFirst().Where(t => includeInactive || Searchable(t)).SelectMany(t => t.gameObject.GetComponents(type));
+        // Down the hierarchy, without includeInactive a GameObject is searched when it and every GameObject between it and
+        // the one searched from are active themselves: the searched object's own state and its parents' do not count.
+        // The game relies on this rule (HMGameLoader searches the game it has just put under an inactive root).
+        IEnumerable<Component> Below(Type type, bool includeInactive)
+        {
+            foreach (var c in gameObject.GetComponents(type)) yield return c;
+            foreach (var child in children.ToArray())
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var c in child.Below(type, includeInactive)) yield return c;
+        }
         IEnumerable<Component> Above(Type type, bool includeInactive)
         {
             for (var t = this; t != null; t = t.parentValue)
