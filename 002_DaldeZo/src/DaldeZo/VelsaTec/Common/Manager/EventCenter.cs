@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace DaldeZo.VelsaTec.Common.Manager
 {
     /// <summary>
-    /// The app's event bus. A listener is a plain Action or an Action of the event's argument type;
+    /// The app's event bus. A listener is a CallBack, or a CallBack of the event's argument type;
     /// listeners may be added or removed while an event is being broadcast.
     /// </summary>
     public class EventCenter : Singleton<EventCenter>
@@ -33,6 +33,9 @@ namespace DaldeZo.VelsaTec.Common.Manager
             SAVE_PHOTO_FAILED,
         }
 
+        public delegate void CallBack();
+        public delegate void CallBack<T>(T arg);
+
         private readonly Dictionary<EventType, Delegate> listeners = new Dictionary<EventType, Delegate>();
 
         private void Add(EventType type, Delegate listener)
@@ -49,10 +52,12 @@ namespace DaldeZo.VelsaTec.Common.Manager
             }
         }
 
-        public void AddListener(EventType type, Action listener) => Add(type, listener);
-        public void AddListener<T>(EventType type, Action<T> listener) => Add(type, listener);
-        public void RemoveListener(EventType type, Action listener) => Remove(type, listener);
-        public void RemoveListener<T>(EventType type, Action<T> listener) => Remove(type, listener);
+        public void AddListener(EventType type, CallBack listener) => Add(type, listener);
+        public void AddListener(EventType type, CallBack<string> listener) => Add(type, listener);
+        public void AddListener<T>(EventType type, CallBack<T> listener) => Add(type, listener);
+        public void RemoveListener(EventType type, CallBack listener) => Remove(type, listener);
+        public void RemoveListener(EventType type, CallBack<string> listener) => Remove(type, listener);
+        public void RemoveListener<T>(EventType type, CallBack<T> listener) => Remove(type, listener);
 
         public void Broadcast(EventType type)
         {
@@ -60,7 +65,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             {
                 foreach (var listener in current?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
-                    (listener as Action)?.Invoke();
+                    (listener as CallBack)?.Invoke();
                 }
             }
         }
@@ -71,7 +76,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             {
                 foreach (var listener in current?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
-                    (listener as Action<T>)?.Invoke(arg);
+                    (listener as CallBack<T>)?.Invoke(arg);
                 }
             }
         }
