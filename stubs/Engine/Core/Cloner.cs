@@ -145,7 +145,7 @@ namespace UnityEngine
                 for (int i = 0; i < arr.Length; i++) na.SetValue(Keep(CopyValue(arr.GetValue(i), t.GetElementType(), map)), i);
                 return na;
             }
-            if (v is IDictionary dict && t.IsGenericType)
+            if (v is IDictionary dict)
             {
                 var nd = (IDictionary)Activator.CreateInstance(t);
                 map[v] = nd;
