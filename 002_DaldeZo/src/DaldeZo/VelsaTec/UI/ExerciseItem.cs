@@ -83,7 +83,7 @@ namespace DaldeZo.VelsaTec.UI
                     print($"发现内容更新，总计需要下载 {totalSize.FormatBytes()} 内容");
                     // The callback given to the download view is called once the download
                     // finishes, which opens the select view.
-                    HMView_Download.Show<HMView_Download>(
+                    UIManager.Show<HMView_Download>(
                         new DownloadViewInfo(notDownloadAct, groupName));
                 }
                 else
@@ -100,7 +100,7 @@ namespace DaldeZo.VelsaTec.UI
             DataManager.Instance.FreeModeData.SetMode(ActivityInfo.ActivityModeEnum.None);
             freeModeActivitySelectViewDomain.lessonInfo = info;
             freeModeActivitySelectViewDomain.lessonIcon = iconAR?.asset as Sprite;
-            HMView_FreeModeActivitySelectView.Show<HMView_FreeModeActivitySelectView>(
+            UIManager.Show<HMView_FreeModeActivitySelectView>(
                 freeModeActivitySelectViewDomain);
         }
 

@@ -130,7 +130,7 @@ namespace DaldeZo.VelsaTec.UI
 
         private void OnClickCancel()
         {
-            HMView_Download.Hide<HMView_Download>();
+            UIManager.Hide<HMView_Download>();
         }
 
         private void OnDisable()

@@ -93,7 +93,7 @@ namespace DaldeZo.VelsaTec.UI
                 FreedomStatusHandler(GetFirstTimeStatus());
                 TimelineManager.Instance.ShowTimeline(domain.info);
             };
-            HMView_HakLoading.Show<HMView_HakLoading, LoadingLayer>(loadingDomain);
+            UIManager.Show<HMView_HakLoading, LoadingLayer>(loadingDomain);
         }
 
         private ActivityInfo.ActivityModeEnum GetFirstTimeStatus()

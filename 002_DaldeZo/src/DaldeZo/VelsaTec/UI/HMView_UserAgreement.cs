@@ -37,7 +37,7 @@ namespace DaldeZo.VelsaTec.UI{
 
         protected override void OnShow(object data){
             // The agreement screen is laid out for portrait.
-            UIManager.ChangeOrientation(isLandscape: false, null);
+            UIManager.ChangeOrientation(isLandScape: false, null);
             // Each show starts from the agreement panel, with the refusal hint closed.
             hintPanel.gameObject.SetActive(false);
             agreementPanel.gameObject.SetActive(true);
