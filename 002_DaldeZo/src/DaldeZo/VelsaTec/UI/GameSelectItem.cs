@@ -52,7 +52,7 @@ namespace DaldeZo.VelsaTec.UI
 
             // Only the name text matching the border colour is filled; the other is cleared
             // because the item is pooled.
-            if (itemType == GameSelectItemTypeEnum.LEFT)
+            if (itemType == GameSelectItemTypeEnum.Red)
             {
 
                 blueGameName.text = "";

@@ -90,10 +90,10 @@ namespace DaldeZo.VelsaTec.UI
                 item.transform.localScale = Vector3.one;
                 item.transform.localPosition = Vector3.zero;
                 item.GetComponent<ActivityLevelItem>().Init(section, i, OnClickActivity);
-                // Takes the first section whose status is below Finish and keeps the index of the
+                // Takes the first section whose status is below COMPLETED and keeps the index of the
                 // section before it; e.g. sections 0 and 1 finished, 2 not, gives 1.
                 if (unFinishedIndex < 0 && dataManager.GetSectionStatus(section.sectionId) <
-                    LevelStatusEnum.Finish)
+                    LevelStatusEnum.COMPLETED)
                 {
                     unFinishedIndex = i - 1;
                 }
@@ -278,8 +278,8 @@ namespace DaldeZo.VelsaTec.UI
             string courseId = $"CourseId={freeModeActivitySelectViewDomain.lessonInfo.courseId}";
             string unitId = $"UnitId={freeModeActivitySelectViewDomain.lessonInfo.unit.unitId}";
             string lessonId = $"LessonId={freeModeActivitySelectViewDomain.lessonInfo.lessonId}";
-            // The Open event gets no leading separator; other events get '&' before the ids.
-            if (typeEnum == TrackEventActionTypeEnum.Open)
+            // The show event gets no leading separator; other events get '&' before the ids.
+            if (typeEnum == TrackEventActionTypeEnum.show)
             {
                 info.detail += courseId + "&" + unitId + "&" + lessonId;
             }

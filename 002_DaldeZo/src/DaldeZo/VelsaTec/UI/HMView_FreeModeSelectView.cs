@@ -140,8 +140,8 @@ namespace DaldeZo.VelsaTec.UI
             base.GetTrackInfo(typeEnum, ref info, lastTime);
             string courseId = $"CourseId={Singleton<DataManager>.Instance.CourseInfo.courseId}";
 
-            // The Open event gets no leading separator; other events get '&' first.
-            if (typeEnum == TrackEventActionTypeEnum.Open)
+            // The show event gets no leading separator; other events get '&' first.
+            if (typeEnum == TrackEventActionTypeEnum.show)
             {
                 info.detail += courseId;
             }

@@ -86,9 +86,9 @@ namespace DaldeZo.VelsaTec.UI
                 // Each lesson opens only its first section.
                 SectionInfo sectionInfo = info[i].sections[0];
                 var item = gameItemPool.GetObject().GetComponent<GameSelectItem>();
-                // Even rows use LEFT and odd use RIGHT, for example rows 0, 1, 2 give LEFT, RIGHT,
-                // LEFT.
-                GameSelectItemTypeEnum itemType = i % 2 == 0 ? GameSelectItemTypeEnum.LEFT : GameSelectItemTypeEnum.RIGHT;
+                // Even rows use Red and odd use Blue, for example rows 0, 1, 2 give Red, Blue,
+                // Red.
+                GameSelectItemTypeEnum itemType = i % 2 == 0 ? GameSelectItemTypeEnum.Red : GameSelectItemTypeEnum.Blue;
                 item.Init(sectionInfo, itemType);
                 var tr = item.transform;
                 tr.SetParent(content, false);

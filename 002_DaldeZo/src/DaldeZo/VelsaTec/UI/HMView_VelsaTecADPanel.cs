@@ -166,8 +166,8 @@ namespace DaldeZo.VelsaTec.UI
         protected override void GetTrackInfo(TrackEventActionTypeEnum typeEnum, ref TrackEventInfo info, long lastTime)
         {
             base.GetTrackInfo(typeEnum, ref info, lastTime);
-            // Only ReportEvent gets the extra fields; other event types keep the base detail.
-            if (TrackEventActionTypeEnum.ReportEvent != typeEnum)
+            // Only the show event gets the extra fields; other event types keep the base detail.
+            if (TrackEventActionTypeEnum.show != typeEnum)
                 return;
 
             if (domain != null)

@@ -178,9 +178,9 @@ namespace DaldeZo.VelsaTec.UI
 				var unitId = string.Format("UnitId={0}", domain.info.section.lesson.unit.unitId);
 				var lessionId = string.Format("LessonId={0}", domain.info.section.lesson.lessonId);
 
-				if (typeEnum == TrackEventActionTypeEnum.start)
+				if (typeEnum == TrackEventActionTypeEnum.show)
 				{
-					// The start event begins the detail text with these ids; other events append
+					// The show event begins the detail text with these ids; other events append
 					// them after an ampersand.
 					info.detail += courseId + "&" + unitId + "&" + lessionId;
 				}
