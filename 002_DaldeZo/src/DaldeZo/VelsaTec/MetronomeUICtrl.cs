@@ -32,7 +32,7 @@ namespace DaldeZo.VelsaTec
                 if (isPause)
                 {
                     (PauseBtn.targetGraphic as Image).sprite = PauseSprites[0];
-                    Singleton<HMGameLogger>.Instance.SetComplete();
+                    Singleton<HMGameLogger>.Instance.SetComplete(true);
                     Singleton<HMGameLogger>.Instance.Save();
                 }
                 else
@@ -67,7 +67,7 @@ namespace DaldeZo.VelsaTec
         {
             if (pause)
             {
-                Singleton<HMGameLogger>.Instance.SetComplete();
+                Singleton<HMGameLogger>.Instance.SetComplete(true);
                 Singleton<HMGameLogger>.Instance.Save();
                 // Closes the current page's timing when the app goes to background. openTime is
                 // reset on both pause and resume, so time in background is not counted toward any

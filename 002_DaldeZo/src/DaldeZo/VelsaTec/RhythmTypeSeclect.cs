@@ -1,6 +1,6 @@
 using DG.Tweening;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.MusicKit.MetronomeGamePlay;
+using static DaldeZo.VelsaTec.MusicKit.MetronomeGamePlay;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using DaldeZo.VelsaTec.Common.Manager;
 using Oboe.Clip;
 using UnityEngine;
-using Oboe.Stream;
 using Random = UnityEngine.Random;
 
 namespace DaldeZo.VelsaTec.Audio
