@@ -145,6 +145,7 @@ namespace VEngine
         public bool isDone { get; private set; }
         public LoadableStatus status { get; private set; } = LoadableStatus.Wait;
         public float progress => isDone ? 1f : 0f;
+        public int referenceCount { get; private set; } = 1;
         public event Action<Asset> completed;
 
         void Load()
@@ -163,7 +164,8 @@ namespace VEngine
 
         public void Release()
         {
-            status = LoadableStatus.Unloaded;
+            if (referenceCount > 0) referenceCount--;
+            if (referenceCount == 0) status = LoadableStatus.Unloaded;
         }
 
         public static Asset Load(string path, Type type)
