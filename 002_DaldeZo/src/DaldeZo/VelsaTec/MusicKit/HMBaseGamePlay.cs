@@ -3,10 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
-using DaldeZo.VelsaTec.Evaluate;
 using DaldeZo.VelsaTec.Net;
-using DaldeZo.VelsaTec.Res;
-using DaldeZo.VelsaTec.Ui;
 using UnityEngine;
 using UnityEngine.Video;
 using DG.Tweening;
@@ -256,7 +253,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             OnSettlement(noteInfo);
             // Server settlement is requested only in Formal mode; its result is sent through
             // TriggerSettlement on success.
-            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Formal)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Normal)
             {
                 Singleton<HMGameLogger>.Instance.DoSettlement(OnSaveActivityLog);
             }
@@ -296,7 +293,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         protected virtual void OnGameEnd()
         {
-            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Formal)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Normal)
             {
                 StartCoroutine(TriggerGameEnd());
             }

@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Plugins;
-using OmiyaGames.Vectors;
 
 namespace DaldeZo.VelsaTec.UI{
     [ViewPath("Assets/Resource/RuntimeRes/Preload/Prefabs/HMView/UserAgreementView/HMView_UserAgreement_NewUI.prefab")]
@@ -38,7 +37,7 @@ namespace DaldeZo.VelsaTec.UI{
 
         protected override void OnShow(object data){
             // The agreement screen is laid out for portrait.
-            UIManager.ChangeOrientation(isLandscape: false, null);
+            UIManager.ChangeOrientation(isLandScape: false, null);
             // Each show starts from the agreement panel, with the refusal hint closed.
             hintPanel.gameObject.SetActive(false);
             agreementPanel.gameObject.SetActive(true);
