@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using TMPro;
 using UnityEngine.UI;
 
@@ -29,11 +28,20 @@ namespace UnityEngine.EventSystems
 
         static TouchInput()
         {
-            PlayerLoop.ResetHandlers += () => { current = null; Position = Vector2.zero; lastClickNode = null; lastClickTime = -10f; };
+            PlayerLoop.ResetHandlers += () => { current = null; Position = Vector2.zero; lastClickNode = null; lastClickTime = -10f; lastClickCount = 0; };
         }
 
-        /// <summary>Where the pointer is, in screen pixels (for an Input stand-in's mousePosition / touches).</summary>
-        public static Vector2 Position { get; private set; }
+        /// <summary>Where the pointer is, in screen pixels; Input.mousePosition follows it.</summary>
+        public static Vector2 Position
+        {
+            get => position;
+            private set
+            {
+                position = value;
+                Input.mousePosition = new Vector3(value.x, value.y, 0f);
+            }
+        }
+        static Vector2 position;
         /// <summary>True while a touch is held (between Press and Release, and during a Drag).</summary>
         public static bool IsPressed => current != null;
         /// <summary>The node the held touch went down on.</summary>

@@ -91,7 +91,7 @@ namespace TMPro
             if (filtered == m_Text) { UpdateLabel(); return; }
             m_Text = filtered;
             UpdateLabel();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+            if (sendCallback && UIGeometry.InScene(this)) m_OnValueChanged.Invoke(m_Text);
         }
 
         string Filter(string value)

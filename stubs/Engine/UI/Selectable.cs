@@ -157,7 +157,7 @@ namespace UnityEngine.UI
                     if (refused) return;
                 }
             }
-            if (sendCallback) onValueChanged.Invoke(m_IsOn);
+            if (sendCallback && UIGeometry.InScene(this)) onValueChanged.Invoke(m_IsOn);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -296,7 +296,7 @@ namespace UnityEngine.UI
             if (m_Value == v) return;
             m_Value = v;
             UpdateVisuals();
-            if (sendCallback) m_OnValueChanged.Invoke(v);
+            if (sendCallback && UIGeometry.InScene(this)) m_OnValueChanged.Invoke(v);
         }
 
         int Axis => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1;

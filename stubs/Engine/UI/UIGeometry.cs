@@ -7,6 +7,9 @@ namespace UnityEngine.UI
 {
     internal static class UIGeometry
     {
+        /// <summary>False while a prefab asset is being read: its controls' setters then send no callbacks.</summary>
+        public static bool InScene(Component c) => c.gameObject != null && !c.gameObject.isAsset;
+
         public static Canvas RootCanvas(Transform t)
         {
             Canvas found = null;
