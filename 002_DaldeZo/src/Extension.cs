@@ -70,6 +70,27 @@ public static class Extension
         Application.OpenURL(string.IsNullOrEmpty(marketPackage) ? url : "market://details?id=" + marketPackage);
     }
 
+    /// <summary>
+    /// The text of the language table's entry, filled with the arguments.
+    /// </summary>
+    public static string GetLanguageById(this int id, params string[] args)
+    {
+        return Singleton<ConfigManager>.Instance.GetCurLan(id, args);
+    }
+
+    /// <summary>
+    /// The component's own text, followed by the extra text.
+    /// </summary>
+    public static string GetLanguage(this TextMesh text, string extra)
+    {
+        return text.text + extra;
+    }
+
+    public static string GetLanguage(this TMPro.TextMeshProUGUI text, string extra)
+    {
+        return text.text + extra;
+    }
+
     public static string FastEnumToString(this Enum value)
     {
         return Enum.GetName(value.GetType(), value) ?? value.ToString();

@@ -59,3 +59,8 @@ public class UniWebView : MonoBehaviour
         if (BackButtonEnabled && (OnShouldClose?.Invoke(this) ?? true)) Hide();
     }
 }
+
+public static class UniWebViewHelper
+{
+    public static string StreamingAssetURLForPath(string path) => "file://" + System.IO.Path.Combine(Application.streamingAssetsPath, path);
+}

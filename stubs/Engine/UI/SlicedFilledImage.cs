@@ -23,8 +23,6 @@ public class SlicedFilledImage : MaskableGraphic, ILayoutElement
     public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
     public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
 
-    /// <summary>HMView_Download calls bar.DOPause() without importing DG.Tweening: pauses this image's tweens.</summary>
-    public int DOPause() => DG.Tweening.DOTween.Pause(this);
 
     public override void SetNativeSize()
     {

@@ -1,3 +1,4 @@
+using DG.Tweening;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Model;
 using LightKit.UI;
