@@ -252,7 +252,11 @@ namespace UnityEngine
             Coroutine.Resume(Coroutine.Phase.Update);
             foreach (var mb in Live().ToArray())
                 if (mb.started && mb.isActiveAndEnabled && Messages.Has(mb, "LateUpdate")) Messages.Call(mb, "LateUpdate", null);
-            OnFrame?.Invoke();
+            foreach (var handler in OnFrame?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try { ((Action)handler)(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             Coroutine.Resume(Coroutine.Phase.EndOfFrame);
             RunQueue();
             foreach (var o in pendingDestroy.ToArray()) Lifecycle.Destroy(o);
