@@ -20,7 +20,8 @@ namespace DaldeZo.Start
         public static BackendServer StartBackend()
         {
             int.TryParse(Environment.GetEnvironmentVariable("DALDEZO_BACKEND_PORT"), out var port);
-            var backend = BackendServer.Start(port);
+            // The server's state lives beside the phone's data, so a later start finds the accounts it made.
+            var backend = BackendServer.Start(port, null, System.IO.Path.Combine(Application.persistentDataPath, "backend-state.json"));
             AddressMap.Map(AppServer, backend.BaseUrl);
             return backend;
         }

@@ -10,7 +10,7 @@ namespace DaldeZo.Start
 {
     /// <summary>
     /// Starts the backend stand-in and the game, runs the player loop in real time and reads touches from
-    /// standard input: tap/press/release PATH, drag PATH DX DY, type PATH TEXT, wait SECONDS, screen, pause,
+    /// standard input: tap/press/release PATH, link PATH LINKID, drag PATH DX DY, type PATH TEXT, wait SECONDS, screen, pause,
     /// resume, quit. At the end of the input the program quits.
     /// </summary>
     public static class Program
@@ -62,6 +62,9 @@ namespace DaldeZo.Start
                     break;
                 case "tap":
                     if (Node() is GameObject tapped) TouchInput.Tap(tapped);
+                    break;
+                case "link":
+                    if (Node() is GameObject text && !TouchInput.TapLink(text, words[2])) Console.WriteLine($"[host] {TouchInput.LastRefusal}");
                     break;
                 case "press":
                     if (Node() is GameObject pressed) TouchInput.Press(pressed);

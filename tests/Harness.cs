@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DaldeZo.Start;
 using Stubs.Backend;
 using UnityEngine;
@@ -22,10 +23,21 @@ namespace DaldeZo.Tests
         public Harness(string dataPath = null)
         {
             PlayerLoop.Reset();
+            ForgetSingletons();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "daldezo-test-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = DataPath;
             Backend = Host.StartBackend();
             Host.LoadStartScene();
+        }
+
+        /// <summary>A new run of the program starts without the game's singletons (static instance slots of its types).</summary>
+        static void ForgetSingletons()
+        {
+            foreach (var type in typeof(SplashController).Assembly.GetTypes())
+                for (var t = type; t != null && t.Assembly == type.Assembly && !t.ContainsGenericParameters; t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsInitOnly && !f.IsLiteral && (f.FieldType == t || t.IsGenericType && t.GetGenericArguments().Contains(f.FieldType)))
+                            f.SetValue(null, null);
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>

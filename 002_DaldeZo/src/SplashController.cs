@@ -95,9 +95,8 @@ public class SplashController {
 	void OnLogin(NetRet<UserInfo> ret) {
 		if (ret.Success() && ret.data != null) {
 			Log.Print("登录");
-			// Replaces the stored user, but the userInfo field still holds the instance captured
-			// in the constructor.
-			DataManager.Instance.UserInfo = ret.data;
+			// Replaces the stored user, and the userInfo field with it (it is null on the guest path).
+			DataManager.Instance.UserInfo = userInfo = ret.data;
 
 			// Only accounts with at least one student get the download check; others and failed
 			// logins go straight to the metronome.

@@ -213,7 +213,15 @@ namespace Stubs.Backend
                     }
                     return UserJson(user, token);
                 case 5:
-                    user = NewUser(Guest, null, r);
+                    long deviceId = Long(r.Header, "deviceId");
+                    if (deviceId == 0 || !guestOfDevice.TryGetValue(deviceId, out long guestId) || !users.TryGetValue(guestId, out user))
+                    {
+                        user = NewUser(Guest, null, r);
+                        if (deviceId != 0)
+                        {
+                            guestOfDevice[deviceId] = user.UserId;
+                        }
+                    }
                     return UserJson(user, NewToken(user));
                 default:
                     throw new Refusal(400, "不支持的登录方式");

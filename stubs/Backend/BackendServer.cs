@@ -67,14 +67,17 @@ namespace Stubs.Backend
 
         /// <summary>
         /// Starts listening on 127.0.0.1 (port 0 picks a free one). Data (courses.json, files/) is read from
-        /// dataDirectory, by default the folder of Backend.dll, where the build copies it.
+        /// dataDirectory, by default the folder of Backend.dll, where the build copies it. With a stateFile the
+        /// server's state is read from it at start and written to it after every command.
         /// </summary>
-        public static BackendServer Start(int port = 0, string dataDirectory = null)
+        public static BackendServer Start(int port = 0, string dataDirectory = null, string stateFile = null)
         {
             var server = new BackendServer();
             string assemblyDirectory = Path.GetDirectoryName(typeof(BackendServer).Assembly.Location);
             server.dataDirectory = dataDirectory ?? (string.IsNullOrEmpty(assemblyDirectory) ? AppContext.BaseDirectory : assemblyDirectory);
             server.LoadData(Path.Combine(server.dataDirectory, "courses.json"));
+            server.stateFile = stateFile;
+            server.LoadState();
             for (int attempt = 0; ; attempt++)
             {
                 int chosen = port != 0 ? port : FreePort();
@@ -227,6 +230,7 @@ namespace Stubs.Backend
                 lock (gate)
                 {
                     answer = Envelope(0, "", Dispatch(cmd, req));
+                    SaveState();
                 }
             }
             catch (Refusal refusal)
