@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using DaldeZo.VelsaTec.StartupInit;
 using DaldeZo.VelsaTec.Util;
 using Stubs.Backend;
 using UnityEngine;
@@ -10,7 +11,7 @@ namespace DaldeZo.Start
 {
     /// <summary>
     /// What Unity and the start scene provide: the backend stand-in mapped in for the app's server address, and
-    /// the scene's objects (the splash with its renderer and video, and the NativeProxy the Java side calls).
+    /// the scene's objects (the splash with its renderer and video, the NativeProxy the Java side calls, and the app's StartupInit).
     /// </summary>
     public static class Host
     {
@@ -37,6 +38,7 @@ namespace DaldeZo.Start
             controller.player.clip = AssetLoader.Load<VideoClip>(SplashClip);
             splash.SetActive(true);
             new GameObject("NativeProxy").AddComponent<NativeProxy>();
+            new GameObject("StartupInit").AddComponent<StartupInit>();
         }
 
         /// <summary>A node by hierarchy path, else the one active node of that name.</summary>

@@ -19,7 +19,6 @@ public class SplashController {
 	UserInfo userInfo;
 	public SplashController() {
 		userInfo = DataManager.Instance.UserInfo;
-		DataManager.Instance.DownloadInfo.SetOperation(Versions.InitializeAsync());
 		CheckLocalUserInfo();
 	}
 
