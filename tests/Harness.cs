@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.Start;
 using Stubs.Backend;
 using UnityEngine;
@@ -22,10 +25,31 @@ namespace DaldeZo.Tests
         public Harness(string dataPath = null)
         {
             PlayerLoop.Reset();
+            ForgetGameStatics();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "daldezo-test-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = DataPath;
             Backend = Host.StartBackend();
             Host.LoadStartScene();
+        }
+
+        /// <summary>
+        /// The game's static state as a new process has it: its Singleton&lt;T&gt; instances (they hold the user,
+        /// device, pools of destroyed objects), the model's DeviceInfo instance and the toast pool.
+        /// </summary>
+        static void ForgetGameStatics()
+        {
+            const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var type in typeof(DataManager).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+            {
+                for (var b = type.BaseType; b != null; b = b.BaseType)
+                {
+                    if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Singleton<>)) b.GetField("_instance", Static).SetValue(null, null);
+                }
+            }
+            typeof(DaldeZo.VelsaTec.Model.DeviceInfo).GetField("_inst", Static).SetValue(null, null);
+            var toast = typeof(DaldeZo.VelsaTec.Toast.Toast);
+            toast.GetField("toastPool", Static).SetValue(null, null);
+            ((IList)toast.GetField("toastList", Static).GetValue(null)).Clear();
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>

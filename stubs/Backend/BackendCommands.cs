@@ -1,6 +1,7 @@
 // Stand-in of the app's backend server: the commands the app posts and the in-memory state they keep.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -26,7 +27,6 @@ namespace Stubs.Backend
             public int TimbreId;
             public JsonObject Preference;
             public readonly List<JsonObject> Students = new List<JsonObject>();
-            public readonly List<JsonObject> Payments = new List<JsonObject>();
         }
 
         private sealed class Progress
@@ -47,6 +47,8 @@ namespace Stubs.Backend
         private readonly Random random = new Random();
         private JsonArray courses;
         private JsonArray recommends;
+        private JsonArray teachers;
+        private JsonArray payments;
         private long nextId = 10000;
 
         /// <summary>The SMS code issued for phone and not used yet, or null.</summary>
@@ -63,6 +65,8 @@ namespace Stubs.Backend
             JsonObject root = JsonNode.Parse(File.ReadAllText(path), null, ReadOptions).AsObject();
             courses = Children(root, "courses");
             recommends = Children(root, "recommends");
+            teachers = Children(root, "teachers");
+            payments = Children(root, "payments");
             foreach (JsonObject course in courses.Cast<JsonObject>())
             {
                 long courseId = Long(course, "courseId");
@@ -123,7 +127,7 @@ namespace Stubs.Backend
                 case "metronome/get_preference": return RequireUser(r).Preference?.DeepClone();
                 case "metronome/set_preference": RequireUser(r).Preference = r.Body.DeepClone().AsObject(); return new JsonObject();
                 case "recommend/gets_by_scene": return Recommend(Int(r.Body, "scene"));
-                case "payment/user/query": return new JsonArray(RequireUser(r).Payments.Select(p => p.DeepClone()).ToArray());
+                case "payment/user/query": return Payments(RequireUser(r));
                 default: throw new Refusal(404, "未知接口: " + cmd);
             }
         }
@@ -263,6 +267,9 @@ namespace Stubs.Backend
             long id = NextId();
             int birth = Int(r.Body, "birth");
             string teacherNo = Str(r.Body, "teacherNo");
+            // The child's teacher: the one the request names, else the one serving the user's channel.
+            JsonObject teacher = teachers.Cast<JsonObject>().FirstOrDefault(t =>
+                string.IsNullOrEmpty(teacherNo) ? Long(t, "channelId") == user.ChannelId : Str(t, "teacherNo") == teacherNo);
             var student = new JsonObject
             {
                 ["studentId"] = id,
@@ -271,10 +278,29 @@ namespace Stubs.Backend
                 ["age"] = birth > 190000 ? Math.Max(0, DateTime.Now.Year - birth / 100) : 0,
                 ["birth"] = birth,
                 ["gender"] = Int(r.Body, "gender"),
-                ["teacherNo"] = string.IsNullOrEmpty(teacherNo) ? null : teacherNo
+                ["teacherId"] = Long(teacher, "teacherId"),
+                ["teacherNo"] = Str(teacher, "teacherNo") ?? (string.IsNullOrEmpty(teacherNo) ? null : teacherNo),
+                ["teacherNickname"] = Str(teacher, "nickname"),
+                ["teacherPhone"] = Str(teacher, "phone")
             };
             user.Students.Add(student);
             return student.DeepClone();
+        }
+
+        /// <summary>The orders paid from the user's phone, each valid for its validDays from its paymentTime.</summary>
+        private JsonNode Payments(User user)
+        {
+            var answer = new JsonArray();
+            foreach (JsonObject payment in payments.Cast<JsonObject>().Where(p => user.Phone != null && Str(p, "phone") == user.Phone))
+            {
+                JsonObject copy = payment.DeepClone().AsObject();
+                copy.Remove("phone");
+                DateTime paid = DateTime.Parse(Str(payment, "paymentTime"), CultureInfo.InvariantCulture);
+                copy["validFrom"] = paid.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                copy["validTo"] = paid.AddDays(Int(payment, "validDays")).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                answer.Add(copy);
+            }
+            return answer;
         }
 
         private JsonObject FindCourse(long courseId)

@@ -357,6 +357,9 @@ namespace DaldeZo.VelsaTec.UI
             {
                 Log.Print("OnActivate: uid=" + ret.data.userId + " username=" + ret.data.userName);
                 Log.Print("登录");
+                // OnAddChild writes the new student into this UserInfo, and the requests below are
+                // sent as this user, so it must be assigned first.
+                DataManager.Instance.UserInfo = ret.data;
                 // User type 1 goes straight to the content check without any student step.
                 if (ret.data.userType == 1)
                 {
@@ -373,9 +376,6 @@ namespace DaldeZo.VelsaTec.UI
                     CheckDownloadSize(LoginSucces);
                 }
 
-                // OnAddChild writes the new student into this UserInfo, so it must be assigned
-                // before that reply is handled.
-                DataManager.Instance.UserInfo = ret.data;
                 if (lvd != null)
                 {
                     if (lvd.ViewTypeName == nameof(MetronomeUICtrl))

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using LightKit.UI;
 using UnityEngine;
 using TMPro;
@@ -27,6 +28,7 @@ namespace DaldeZo.VelsaTec.UI
         public Button BackBtn;
         public TextMeshProUGUI VersionNumber;
         public RectTransform SafeAreaRoot;
+        public Button PurchaseOrderBtn;
 
         /// <summary>
         /// Set in OnShow from userType; gates every button that needs an account.
@@ -49,6 +51,7 @@ namespace DaldeZo.VelsaTec.UI
             this.SystemSettingBtn.onClick.AddListener(this.SystemSettingClick);
             this.LoginBtn.onClick.AddListener(this.LoginBtnClick);
             this.UserPreferenceBtn.onClick.AddListener(this.UserPreferenceBtnClick);
+            this.PurchaseOrderBtn.onClick.AddListener(this.PurchaseOrderBtnClick);
         }
 
         protected override void OnShow(object data)
@@ -195,6 +198,24 @@ namespace DaldeZo.VelsaTec.UI
             {
                 HMview_MessageBoxPanel.ShowNoMessage("您还没有登录哟！");
             }
+        }
+
+        /// <summary>
+        /// 购买记录点击: the order list shows only the orders handed to it, so they are queried first.
+        /// </summary>
+        void PurchaseOrderBtnClick()
+        {
+            Singleton<NetManager>.Instance.Post<NetManager.EmptyBody, List<PaymentInfo>>(NetCommand.QueryPayments, new NetReq<NetManager.EmptyBody>(), result =>
+            {
+                if (result.Success())
+                {
+                    UIManager.Show<HMView_PurchaseOrderList>(new HMView_PurchaseOrderList.Domain { infos = result.data });
+                }
+                else
+                {
+                    Toast.Toast.Show(result.message);
+                }
+            });
         }
     }
 }

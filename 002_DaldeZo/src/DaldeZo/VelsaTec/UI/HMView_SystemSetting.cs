@@ -67,13 +67,13 @@ namespace DaldeZo.VelsaTec.UI
         }
 
         /// <summary>
-        /// Local data is cleared before the network logout, then the view closes and the metronome
-        /// is told about the logout.
+        /// The network logout goes out while the user's token is still there, then local data is
+        /// cleared, the view closes and the metronome is told about the logout.
         /// </summary>
         void LoginOut()
         {
-            Singleton<DataManager>.Instance.DeletLocaData();
             Singleton<NetManager>.Instance.Logout();
+            Singleton<DataManager>.Instance.DeletLocaData();
 
 
             UIManager.Hide<HMView_SystemSetting>();
