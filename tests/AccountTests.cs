@@ -126,6 +126,9 @@ namespace DaldeZo.Tests
         public void ParentsCentreKeepsAccountPagesFromGuests()
         {
             using var app = Guest();
+            var pauses = new System.Collections.Generic.List<bool>();
+            EventCenter.Instance.AddListener<bool>(EventCenter.EventType.MetronomeSetIsPuase, pauses.Add);
+            Data.MetronomeData.IsPause = false;
             app.Run(0.1f);
             Assert.Equal("登录", Text("PhoneNumberBtn/PhoneNumber"));
             Assert.Equal($"V {Application.version}.26", Text("SafeAreaRoot/VersionNumber"));
@@ -146,6 +149,7 @@ namespace DaldeZo.Tests
             app.Tap("OK/okButton");
             app.Tap("HMView_ParentsCenter(Clone)/SafeAreaRoot/BackBtn");
             app.RunUntil(() => !Shown<HMView_ParentsCenter>());
+            Assert.Equal(new[] { true, false }, pauses);
         }
 
         [Fact]
