@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -23,21 +24,28 @@ namespace DaldeZo.Tests
         public Harness(string dataPath = null)
         {
             PlayerLoop.Reset();
-            ForgetSingletons();
+            ForgetGameStatics();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "daldezo-test-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = DataPath;
             Backend = Host.StartBackend();
             Host.LoadStartScene();
         }
 
-        /// <summary>A new run of the program starts without the game's singletons (static instance slots of its types).</summary>
-        static void ForgetSingletons()
+        /// <summary>
+        /// The game's static state as a new process has it: the static instance slots of its types (Singleton&lt;T&gt;,
+        /// MonoSingleton&lt;T&gt;, DeviceInfo: they hold the user, device, pools of destroyed objects) and the toast pool.
+        /// </summary>
+        static void ForgetGameStatics()
         {
+            const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             foreach (var type in typeof(SplashController).Assembly.GetTypes())
                 for (var t = type; t != null && t.Assembly == type.Assembly && !t.ContainsGenericParameters; t = t.BaseType)
-                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (var f in t.GetFields(Static | BindingFlags.DeclaredOnly))
                         if (!f.IsInitOnly && !f.IsLiteral && (f.FieldType == t || t.IsGenericType && t.GetGenericArguments().Contains(f.FieldType)))
                             f.SetValue(null, null);
+            var toast = typeof(DaldeZo.VelsaTec.Toast.Toast);
+            toast.GetField("toastPool", Static).SetValue(null, null);
+            ((IList)toast.GetField("toastList", Static).GetValue(null)).Clear();
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>
