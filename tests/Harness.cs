@@ -22,10 +22,23 @@ namespace DaldeZo.Tests
         public Harness(string dataPath = null)
         {
             PlayerLoop.Reset();
+            ForgetGameSingletons();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "daldezo-test-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = DataPath;
             Backend = Host.StartBackend();
             Host.LoadStartScene();
+        }
+
+        /// <summary>
+        /// A new process starts without the game's singletons (Singleton, EZSingleton, LightKit's UIManager): their
+        /// instances are forgotten so the next use builds them again.
+        /// </summary>
+        static void ForgetGameSingletons()
+        {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            foreach (var t in typeof(SplashController).Assembly.GetTypes())
+                for (var type = t; type != null && !type.ContainsGenericParameters; type = type.BaseType)
+                    if (type.GetField("_instance", flags) is { IsInitOnly: false } field && !field.FieldType.IsValueType) field.SetValue(null, null);
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using DaldeZo.VelsaTec;
+using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Model;
+using DaldeZo.VelsaTec.MusicKit;
+using DaldeZo.VelsaTec.Net;
+using DaldeZo.VelsaTec.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+namespace DaldeZo.Tests
+{
+    public class RhythmTrainerTests
+    {
+        /// <summary>
+        /// The sight-reading activity of the games course, started as the section player's
+        /// FreeModeTimelineController.OpenHMA starts it (HMGameManager.Start with the course's ActivityInfo)
+        /// after the first-run sign-in. The kit's HMTimer follows the audio clock so frames can be stepped
+        /// without sleeping; only the count-in's real-time wait (Task.Delay) is let pass without game time.
+        /// </summary>
+        sealed class Trainer : IDisposable, HMEventListener<HMNoteReachEvent>, HMEventListener<HMOnEvaluationEvent>,
+            HMEventListener<HMGameEndEvent>
+        {
+            public readonly Harness App = new Harness();
+            public readonly List<(HMNoteInfo note, float time)> Reached = new List<(HMNoteInfo, float)>();
+            public readonly List<HMOnEvaluationEvent> Graded = new List<HMOnEvaluationEvent>();
+            public HMGameEndEvent? End;
+            public float CountInStart, CountInEnd;
+
+            public Trainer()
+            {
+                try
+                {
+                    App.RunUntil(() => Harness.View<HMView_UserAgreement>() != null);
+                    App.Tap("AgreeBtn");
+                    App.RunUntil(() => DataManager.Instance.UserInfo != null);
+                    CourseInfo course = null;
+                    NetManager.Instance.CourseGet.GetInfo(15, r => course = r.data, null);
+                    App.RunUntil(() => course != null);
+                    DataManager.Instance.CourseInfo = course;
+                    var section = course.units[0].lessons.Single(l => l.lessonTag == "HMA_RhythmTrainer").sections[0];
+                    var activity = section.activities.Single(a => a.activityMode == (int)ActivityInfo.ActivityModeEnum.Normal);
+                    HMTimer.USE_STOP_WATCH = false;
+                    HMEventManager.AddListener<HMNoteReachEvent>(this);
+                    HMEventManager.AddListener<HMOnEvaluationEvent>(this);
+                    HMEventManager.AddListener<HMGameEndEvent>(this);
+                    _ = HMGameManager.Instance.Start(activity, 0, true);
+                    App.RunUntil(() => DaldeZo.Start.Host.FindNode("CountDown") != null);
+                    var countDown = Harness.Node("CountDown").GetComponent<CanvasGroup>();
+                    App.RunUntil(() => countDown.alpha == 1f);
+                    CountInStart = Time.time;
+                    // The first measure waits out the rest of its count-in on a real-time clock (Task.Delay), so game
+                    // time keeps to real time until the first note.
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    while (Reached.Count == 0 && clock.Elapsed.TotalSeconds < 5)
+                    {
+                        if (Time.time - CountInStart < clock.Elapsed.TotalSeconds) PlayerLoop.Step(1f / 60f);
+                        else Thread.Sleep(1);
+                        if (countDown.alpha == 0f && CountInEnd == 0f) CountInEnd = Time.time;
+                    }
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            public void OnHMEvent(HMNoteReachEvent e) => Reached.Add((e.NoteInfo, Time.time));
+            public void OnHMEvent(HMOnEvaluationEvent e) => Graded.Add(e);
+            public void OnHMEvent(HMGameEndEvent e) => End = e;
+
+            static GameObject Drum => Harness.Node("DrumBtn");
+
+            /// <summary>Waits for note <paramref name="index"/> of the measure and presses the drum <paramref name="late"/> s after it.</summary>
+            public void Press(int measure, int index, float late = 0f)
+            {
+                App.RunUntil(() => Reached.Any(r => r.note.MeasureIndex == measure && r.note.NoteIndex == index));
+                float at = Reached.Last(r => r.note.MeasureIndex == measure && r.note.NoteIndex == index).time + late;
+                App.RunUntil(() => Time.time >= at - 0.001f);
+                TouchInput.Press(Drum);
+            }
+
+            public void Release(float after = 0f)
+            {
+                float at = Time.time + after;
+                App.RunUntil(() => Time.time >= at - 0.001f);
+                TouchInput.Release(Drum);
+            }
+
+            public void Tap(int measure, int index, float late = 0f)
+            {
+                Press(measure, index, late);
+                Release();
+            }
+
+            public HMOnEvaluationEvent GradeOf(int measure, int index, int actionType = 1) =>
+                Graded.Last(g => g.NoteInfo.MeasureIndex == measure && g.NoteInfo.NoteIndex == index && g.actionType == actionType);
+
+            public static RhythmTraineUINoteCrtl_Vertical Ui => Harness.View<RhythmTraineUINoteCrtl_Vertical>();
+
+            public static int NotesInRow(int row) =>
+                Harness.Node("Rows").GetComponent<RhythmTrainerVerticalMove>().GetItem(row).NoteParent.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+
+            /// <summary>The body of the settlement post; counts left at 0 are not sent.</summary>
+            public System.Text.Json.Nodes.JsonNode Settlement() =>
+                App.Backend.Calls.Last(c => c.Cmd == "activity_log/add" && Count(c.Request["body"], "settlement") == 1).Request["body"];
+
+            public static int Count(System.Text.Json.Nodes.JsonNode body, string key) => body[key] == null ? 0 : (int)body[key];
+
+            public void Dispose()
+            {
+                HMGameManager.Instance.Quit();
+                HMEventManager.RemoveListener<HMNoteReachEvent>(this);
+                HMEventManager.RemoveListener<HMOnEvaluationEvent>(this);
+                HMEventManager.RemoveListener<HMGameEndEvent>(this);
+                HMTimer.USE_STOP_WATCH = true;
+                App.Dispose();
+            }
+        }
+
+        [Fact]
+        public void SightReadingCountsInScrollsTheRowsGradesTheDrumAndSettles()
+        {
+            using var t = new Trainer();
+            // One count-in measure (2/4 at 120: two beats of 0.5 s), then the first note.
+            Assert.InRange(t.CountInEnd - t.CountInStart, 0.95f, 1.05f);
+            Assert.InRange(t.Reached[0].time - t.CountInStart, 0.95f, 1.05f);
+            Assert.Equal("120", Harness.Node("Bpm").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { 0, 1, 2 }.Select(Trainer.NotesInRow));
+            Assert.True(Harness.Node("Pop").activeSelf);
+
+            t.Tap(0, 0);
+            t.Tap(0, 1);
+            for (int i = 0; i < 3; i++) t.Tap(1, i);
+            t.Tap(2, 0);
+            // Two measures done: the rows moved up twice, the bottom one filled with measure 4.
+            Assert.Equal(new[] { 2, 1, 2 }, new[] { 0, 1, 2 }.Select(Trainer.NotesInRow));
+            t.Press(3, 0);
+            t.Release(0.75f);
+            for (int i = 0; i < 3; i++) t.Tap(4, i);
+            // The last note carries the end video: the full-screen player shows it.
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<VideoPlayer>(), v => v.isPlaying && v.name.StartsWith("FullScreenPlayer"));
+            t.App.RunUntil(() => t.End != null);
+
+            Assert.All(t.Graded, g => Assert.Equal(HMEvaluationResult.EXCELLENT, g.Result));
+            Assert.Equal(3, t.GradeOf(3, 0, 3).actionType);
+            Assert.Equal(1f, Trainer.Ui.ProgressSlider.value);
+            // Full marks: the progress bar gives way to the burst and fireworks.
+            Assert.False(Trainer.Ui.RhythmTrainerCompleteAnim.ProgressParent.activeSelf);
+            Assert.True(Trainer.Ui.RhythmTrainerCompleteAnim.BoomSpine.gameObject.activeSelf);
+            var log = t.Settlement();
+            Assert.Equal(11, Trainer.Count(log, "excellent"));
+            Assert.Equal(0, Trainer.Count(log, "miss"));
+            Assert.Equal(3f, t.End.Value.SettlementInfo.score);
+            Assert.Equal(1, t.End.Value.SettlementInfo.rank);
+            Assert.Equal("HMView_FinalSettlementView", t.End.Value.finalSettlementViewName);
+        }
+
+        [Fact]
+        public void TapsAreGradedByTimingRestsAndShortHoldsMissAndFourFailedMeasuresSwitchToPulsation()
+        {
+            using var t = new Trainer();
+            t.Tap(0, 0, 0.1f);
+            t.Tap(0, 1, 0.25f);
+            t.Tap(1, 0);
+            t.Tap(1, 2);
+            t.Tap(2, 0);
+            t.Tap(2, 1);
+            t.Press(3, 0);
+            t.Release(0.3f);
+            for (int i = 0; i < 3; i++) t.Tap(4, i);
+            t.App.RunUntil(() => t.End != null);
+
+            Assert.Equal(HMEvaluationResult.GOOD, t.GradeOf(0, 0).Result);
+            Assert.Equal(HMEvaluationResult.MISS, t.GradeOf(0, 1).Result);
+            Assert.DoesNotContain(t.Graded, g => g.NoteInfo.MeasureIndex == 1 && g.NoteInfo.NoteIndex == 1);
+            Assert.Equal(HMEvaluationResult.MISS, t.GradeOf(2, 1).Result);
+            Assert.Equal(HMEvaluationResult.EXCELLENT, t.GradeOf(3, 0, 2).Result);
+            Assert.Equal(HMEvaluationResult.MISS, t.GradeOf(3, 0, 3).Result);
+            // Only the last measure passed; the four failed ones before it put its evaluation in pulsation.
+            Assert.Equal(0.2f, Trainer.Ui.ProgressSlider.value, 3);
+            var log = t.Settlement();
+            var measures = log["data"].AsArray().Select(d => (string)d).Where(d => d.StartsWith("RT_")).ToList();
+            Assert.Equal(new[] { "RT_0_0_0_0_1_1_4", "RT_0_1_0_2_0_1_4", "RT_0_2_0_1_0_1_4", "RT_0_3_0_0_0_1_4", "RT_0_4_0_3_0_0_1" }, measures);
+            Assert.Equal(1, Trainer.Count(log, "good"));
+            Assert.Equal(3, Trainer.Count(log, "miss"));
+            Assert.True(t.End.Value.SettlementInfo.score < 3f);
+        }
+    }
+}
