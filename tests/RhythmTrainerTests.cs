@@ -34,7 +34,7 @@ namespace DaldeZo.Tests
             public HMGameEndEvent? End;
             public float CountInStart, CountInEnd;
 
-            public Trainer()
+            public Trainer(ActivityInfo.ActivityModeEnum mode = ActivityInfo.ActivityModeEnum.Normal)
             {
                 try
                 {
@@ -46,7 +46,7 @@ namespace DaldeZo.Tests
                     App.RunUntil(() => course != null);
                     DataManager.Instance.CourseInfo = course;
                     var section = course.units[0].lessons.Single(l => l.lessonTag == "HMA_RhythmTrainer").sections[0];
-                    var activity = section.activities.Single(a => a.activityMode == (int)ActivityInfo.ActivityModeEnum.Normal);
+                    var activity = section.activities.Single(a => a.activityMode == (int)mode);
                     HMTimer.USE_STOP_WATCH = false;
                     HMEventManager.AddListener<HMNoteReachEvent>(this);
                     HMEventManager.AddListener<HMOnEvaluationEvent>(this);
@@ -193,6 +193,22 @@ namespace DaldeZo.Tests
             Assert.Equal(1, Trainer.Count(log, "good"));
             Assert.Equal(3, Trainer.Count(log, "miss"));
             Assert.True(t.End.Value.SettlementInfo.score < 3f);
+        }
+
+        [Fact]
+        public void TheDemoTapsTheDrumItselfAndHandsOnToTheNextModeWithoutUploading()
+        {
+            using var t = new Trainer(ActivityInfo.ActivityModeEnum.Guide);
+            bool next = false;
+            void OnNext() => next = true;
+            EventCenter.Instance.AddListener(EventCenter.EventType.PlayNextMode, OnNext);
+            t.App.RunUntil(() => next);
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.PlayNextMode, OnNext);
+
+            Assert.Equal(10, t.Graded.Count(g => g.actionType != 3));
+            Assert.All(t.Graded, g => Assert.Equal(HMEvaluationResult.EXCELLENT, g.Result));
+            Assert.Null(t.End);
+            Assert.DoesNotContain(t.App.Backend.Calls, c => c.Cmd == "activity_log/add");
         }
     }
 }
