@@ -115,7 +115,11 @@ namespace DaldeZo.VelsaTec.MusicKit
             {
                 HMEvaluationResult result = GetEvaluationResult();
                 
-                OnEvaluationResult(result);
+                // NONE: a tap on a guide note (the demonstration's own press) is not judged.
+                if (result != HMEvaluationResult.NONE)
+                {
+                    OnEvaluationResult(result);
+                }
             }
         }
 
@@ -138,7 +142,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             // path.
             if (noteInfo.isGuide())
             {
-                return HMEvaluationResult.POOR;
+                return HMEvaluationResult.NONE;
             }
 
             // Bounds are exclusive: with defaults 0.15 and 0.3, a gap of 0.1 is EXCELLENT, 0.2 is
