@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DaldeZo.Start;
+using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.MusicKit;
 using Stubs.Backend;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,10 +26,21 @@ namespace DaldeZo.Tests
         public Harness(string dataPath = null)
         {
             PlayerLoop.Reset();
+            ResetGameStatics();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "daldezo-test-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = DataPath;
             Backend = Host.StartBackend();
             Host.LoadStartScene();
+        }
+
+        /// <summary>The game's plain singletons and its event bus are static: a fresh app starts them over.</summary>
+        static void ResetGameStatics()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+            foreach (var type in typeof(Singleton<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+                for (var b = type.BaseType; b != null; b = b.BaseType)
+                    if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Singleton<>)) b.GetField("_instance", statics).SetValue(null, null);
+            ((IDictionary)typeof(HMEventManager).GetField("_subscribersList", statics).GetValue(null)).Clear();
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>
