@@ -42,7 +42,7 @@ namespace DaldeZo.Tests
             app.Dispose();
         }
 
-        public void OnHMEvent(HMOnEvaluationEvent e) => judged.Add((e.NoteInfo.isGuide(), e.Result));
+        void HMEventListener<HMOnEvaluationEvent>.OnHMEvent(HMOnEvaluationEvent e) => judged.Add((e.NoteInfo.isGuide(), e.Result));
 
         static int Mode => HMGameLogger.Instance.GetActivityInfo()?.activityMode ?? -1;
         static bool Active(string path) => Harness.Node(path).activeInHierarchy;
