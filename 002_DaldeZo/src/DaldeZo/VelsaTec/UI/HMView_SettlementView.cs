@@ -61,14 +61,15 @@ namespace DaldeZo.VelsaTec.UI
         {
             float total = totalScore + newScore;
             
-            // The total is tweened over 1 second and each step refills the star under it (the one
-            // before it is topped up). Total 1.6 gives index 1 with fill 0.6. The index is clamped to the last image, so a total
+            // The total is tweened over 1 second and each step refills the star under it. Total
+            // 1.6 gives index 1 with fill 0.6. The index is clamped to the last image, so a total
             // of 3 with three images fills image 2 to 1.
             DOTween.To(() => totalScore, x => totalScore = x ,total,1)
                 .onUpdate = () =>
                 {
                     int index = (int)totalScore;
                     index = Mathf.Min(StarImags.Length - 1, index);
+                    // A crossed star is filled up, or it keeps the last partial fill it was given.
                     if (index > 0) StarImags[index - 1].fillAmount = 1;
                     StarImags[index].fillAmount = totalScore - index;
                     PlayFeedbacks(StarShakes[index]);
