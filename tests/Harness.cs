@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using DaldeZo.Start;
+using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.MusicKit;
 using Stubs.Backend;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -33,7 +35,8 @@ namespace DaldeZo.Tests
 
         /// <summary>
         /// The game's static state as a new process has it: the static instance slots of its types (Singleton&lt;T&gt;,
-        /// MonoSingleton&lt;T&gt;, DeviceInfo: they hold the user, device, pools of destroyed objects) and the toast pool.
+        /// MonoSingleton&lt;T&gt;, DeviceInfo: they hold the user, device, pools of destroyed objects), the toast pool and
+        /// the game framework's event bus.
         /// </summary>
         static void ForgetGameStatics()
         {
@@ -46,6 +49,7 @@ namespace DaldeZo.Tests
             var toast = typeof(DaldeZo.VelsaTec.Toast.Toast);
             toast.GetField("toastPool", Static).SetValue(null, null);
             ((IList)toast.GetField("toastList", Static).GetValue(null)).Clear();
+            ((IDictionary)typeof(HMEventManager).GetField("_subscribersList", Static).GetValue(null)).Clear();
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>

@@ -84,7 +84,9 @@ namespace Stubs.Backend
                 ["activityLogs"] = new JsonArray(activityLogs.Select(x => x.DeepClone()).ToArray()),
                 ["creations"] = new JsonArray(creations.Select(x => x.DeepClone()).ToArray())
             };
-            File.WriteAllText(stateFile, s.ToJsonString(WriteOptions));
+            // Written aside and moved in, so a server starting meanwhile never reads a half-written file.
+            File.WriteAllText(stateFile + ".tmp", s.ToJsonString(WriteOptions));
+            File.Move(stateFile + ".tmp", stateFile, true);
         }
     }
 }

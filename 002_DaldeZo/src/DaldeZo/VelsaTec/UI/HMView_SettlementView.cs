@@ -69,6 +69,8 @@ namespace DaldeZo.VelsaTec.UI
                 {
                     int index = (int)totalScore;
                     index = Mathf.Min(StarImags.Length - 1, index);
+                    // A crossed star is filled up, or it keeps the last partial fill it was given.
+                    if (index > 0) StarImags[index - 1].fillAmount = 1;
                     StarImags[index].fillAmount = totalScore - index;
                     PlayFeedbacks(StarShakes[index]);
                 };
