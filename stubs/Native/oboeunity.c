@@ -1,7 +1,8 @@
 /* Stand-in of the Android native library "oboeunity" (liboboeunity.so, an Oboe wrapper) with the exports that
  * 001_OboeClip/src/Wrapper.cs imports. No audio device: a source mixes its renderers in real time on its own
  * thread into a null sink; the recorder delivers the WAV named by OBOE_RECORD_WAV (else silence) paced in real
- * time. OBOE_UNAVAILABLE=1 makes every Create fail as a phone without an audio device would.
+ * time. OBOE_UNAVAILABLE=1 makes every Create fail as a phone without an audio device would. OBOE_TRACE=1 prints
+ * each sound as it starts playing out: "[oboe] t=SECONDS play FRAMES frames vol VOLUME" (t on the stream's clock).
  * Bools cross as 4-byte ints; one lock guards all state, so managed calls and the mixer never race. */
 #include <pthread.h>
 #include <stdint.h>
@@ -31,7 +32,8 @@ typedef struct Renderer
 
 typedef struct Source
 {
-    int32_t rate, perf, sharing, api, bufferSize, limit, count, capacity, tuner, running;
+    int32_t rate, perf, sharing, api, bufferSize, limit, count, capacity, tuner, running, trace;
+    int64_t played; /* frames mixed since the stream opened */
     Renderer **list;
     float *mix;
     pthread_t thread;
@@ -57,10 +59,15 @@ static double Now(void)
     return t.tv_sec + t.tv_nsec / 1e9;
 }
 
+static int Flag(const char *name)
+{
+    const char *v = getenv(name);
+    return v && *v && strcmp(v, "0") != 0;
+}
+
 static int Unavailable(void)
 {
-    const char *v = getenv("OBOE_UNAVAILABLE");
-    return v && *v && strcmp(v, "0") != 0;
+    return Flag("OBOE_UNAVAILABLE");
 }
 
 static void Unlink(Source *s, Renderer *r)
@@ -93,6 +100,11 @@ static void Mix(Source *s)
         else if (r->rendering)
         {
             if (r->frame >= c->frames) r->frame = 0;
+            if (s->trace && r->frame == 0)
+            {
+                printf("[oboe] t=%.3f play %d frames vol %.2f\n", (double)s->played / s->rate, c->frames, r->volume);
+                fflush(stdout);
+            }
             for (int32_t f = 0; f < n; f++)
             {
                 const float *p = c->buffer + (int64_t)r->frame * c->channels;
@@ -115,6 +127,7 @@ static void Mix(Source *s)
             i--;
         }
     }
+    s->played += n;
 }
 
 static void *Run(void *arg)
@@ -189,6 +202,8 @@ EXPORT int32_t OboeAudioSource_Create(Source *s, int32_t rate, int32_t perf, int
     s->limit = rendererLimit;
     free(s->mix);
     s->mix = calloc((size_t)bufferSize * 2, sizeof(float));
+    s->played = 0;
+    s->trace = Flag("OBOE_TRACE");
     s->running = 1;
     pthread_mutex_unlock(&lock);
     pthread_create(&s->thread, NULL, Run, s);
