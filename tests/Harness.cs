@@ -22,6 +22,7 @@ namespace DaldeZo.Tests
         public Harness(string dataPath = null)
         {
             PlayerLoop.Reset();
+            ForgetSingletons();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "daldezo-test-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = DataPath;
             Backend = Host.StartBackend();
@@ -47,6 +48,19 @@ namespace DaldeZo.Tests
         public void Tap(string path) => TouchInput.Tap(Node(path));
 
         public static T View<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault();
+
+        /// <summary>The game's Singleton/EZSingleton instances are dropped, as a new process would start without them.</summary>
+        static void ForgetSingletons()
+        {
+            foreach (var type in typeof(DaldeZo.VelsaTec.Common.Manager.EventCenter).Assembly.GetTypes())
+            {
+                for (var t = type.BaseType; t != null; t = t.BaseType)
+                {
+                    if (t.IsGenericType && t.GetGenericArguments()[0] == type && t.GetGenericTypeDefinition().Name.EndsWith("Singleton`1"))
+                        t.GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, null);
+                }
+            }
+        }
 
         public void Dispose()
         {
