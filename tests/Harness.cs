@@ -60,19 +60,6 @@ namespace DaldeZo.Tests
 
         public static T View<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault();
 
-        /// <summary>The game's Singleton/EZSingleton instances are dropped, as a new process would start without them.</summary>
-        static void ForgetSingletons()
-        {
-            foreach (var type in typeof(DaldeZo.VelsaTec.Common.Manager.EventCenter).Assembly.GetTypes())
-            {
-                for (var t = type.BaseType; t != null; t = t.BaseType)
-                {
-                    if (t.IsGenericType && t.GetGenericArguments()[0] == type && t.GetGenericTypeDefinition().Name.EndsWith("Singleton`1"))
-                        t.GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, null);
-                }
-            }
-        }
-
         public void Dispose()
         {
             PlayerLoop.Reset();
