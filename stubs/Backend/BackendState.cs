@@ -86,7 +86,10 @@ namespace Stubs.Backend
                 ["activityLogs"] = new JsonArray(activityLogs.Select(x => x.DeepClone()).ToArray()),
                 ["creations"] = new JsonArray(creations.Select(x => x.DeepClone()).ToArray())
             };
-            File.WriteAllText(stateFile, s.ToJsonString(WriteOptions));
+            // Written beside it and renamed over it, so a server starting meanwhile never reads a half-written file.
+            string written = stateFile + "." + System.Guid.NewGuid().ToString("N");
+            File.WriteAllText(written, s.ToJsonString(WriteOptions));
+            File.Move(written, stateFile, true);
         }
     }
 }
