@@ -30,7 +30,6 @@ namespace Stubs.Backend
                     ChannelId = Long(u, "channelId"), TimbreId = Int(u, "timbreId"), Preference = u["preference"]?.DeepClone().AsObject()
                 };
                 user.Students.AddRange(Children(u, "students").Select(x => x.DeepClone().AsObject()));
-                user.Payments.AddRange(Children(u, "payments").Select(x => x.DeepClone().AsObject()));
                 users[user.UserId] = user;
             }
             foreach (var t in s["tokens"].AsObject())
@@ -72,8 +71,7 @@ namespace Stubs.Backend
                 {
                     ["userId"] = u.UserId, ["userName"] = u.UserName, ["phone"] = u.Phone, ["userType"] = u.UserType,
                     ["channelId"] = u.ChannelId, ["timbreId"] = u.TimbreId, ["preference"] = u.Preference?.DeepClone(),
-                    ["students"] = new JsonArray(u.Students.Select(x => x.DeepClone()).ToArray()),
-                    ["payments"] = new JsonArray(u.Payments.Select(x => x.DeepClone()).ToArray())
+                    ["students"] = new JsonArray(u.Students.Select(x => x.DeepClone()).ToArray())
                 }).ToArray()),
                 ["tokens"] = new JsonObject(tokens.Where(t => users.ContainsKey(t.Value.UserId)).Select(t => KeyValuePair.Create(t.Key, (JsonNode)t.Value.UserId))),
                 ["devices"] = new JsonObject(devices.Select(d => KeyValuePair.Create(d.Key.ToString(), d.Value.DeepClone()))),
