@@ -79,11 +79,13 @@ namespace DaldeZo.Tests
             using var app = Guest();
             int changes = 0;
             EventCenter.Instance.AddListener(EventCenter.EventType.MetronomeThemeIndexChange, () => changes++);
+            // the home bar fetches the preference after its own sign-ins too
+            int fetched = Sent(app, "metronome/get_preference");
             UIManager.Show<HMView_Login>(new LoginViewData { ViewTypeName = nameof(MetronomeUICtrl) });
             Login(app, "13800005678");
             Assert.Equal(2, Data.MetronomeData.ThemeIndex);
             Assert.Equal(1, changes);
-            app.RunUntil(() => Sent(app, "metronome/get_preference") == 1);
+            app.RunUntil(() => Sent(app, "metronome/get_preference") > fetched);
 
             UIManager.Show<HMView_UserPreference>(new HMView_UserPreference.Domain { FormViewTypeName = nameof(MetronomeUICtrl) });
             app.Tap("Role/4");

@@ -10,6 +10,7 @@ using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.UI;
+using LightKit.UI;
 using Oboe.Clip;
 using Stubs.Backend;
 using TMPro;
@@ -42,7 +43,7 @@ namespace DaldeZo.Tests
         static Image Image(string path) => Harness.Node(path).GetComponent<Image>();
         static MetronomeData Settings => DataManager.Instance.MetronomeData;
         static bool Ticking => Harness.View<AudioFilterMetronome>().running;
-        static bool Shown<T>() where T : LightKit.UI.ViewBase => Harness.View<T>()?.IsVisible == true;
+        static bool Shown<T>() where T : ViewBase => Harness.View<T>()?.IsVisible == true;
 
         static List<(double time, bool strong, int index, bool first)> RecordTicks()
         {
@@ -118,7 +119,7 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
-        public void MemberWithPreferencesMovesOverTheFourThemePages()
+        public void MemberMovesOverTheFourThemePagesOncePreferencesAreSet()
         {
             using var app = Home();
             const string phone = "13800000006";
@@ -127,10 +128,6 @@ namespace DaldeZo.Tests
             NetManager.Instance.Post<LoginInfo, UserInfo>("user/login", new NetReq<LoginInfo>(new LoginInfo { loginType = 3, phone = phone, code = app.Backend.LastSmsCode(phone) }),
                 r => DataManager.Instance.UserInfo = r.data);
             app.RunUntil(() => DataManager.Instance.UserInfo?.userType > 1);
-            NetManager.Instance.Post<MetronomePreferenceInfo, NetManager.EmptyBody>("metronome/set_preference",
-                new NetReq<MetronomePreferenceInfo>(new MetronomePreferenceInfo { instruments = "1", learnStage = "1", role = "1" }),
-                r => EventCenter.Instance.Broadcast(EventCenter.EventType.GetRecommendListByScene_APP_HOME_BUTTON));
-            app.RunUntil(() => DataManager.Instance.MetronomePreferenceInfo != null);
             var content = (RectTransform)Harness.Node("Themes/Content").transform;
 
             app.Tap("RButton");
@@ -139,6 +136,17 @@ namespace DaldeZo.Tests
             Assert.Equal(2, Settings.ThemeIndex);
             Assert.Equal(-2160f, content.anchoredPosition.x, 0.5f);
             TouchInput.Drag(Harness.Node("Themes"), -600, 0);
+            app.Run(1f);
+            Assert.Equal(2, Settings.ThemeIndex);
+            Assert.Equal(-2160f, content.anchoredPosition.x, 0.5f);
+            Assert.True(Shown<HMView_UserPreference>());
+
+            UIManager.Hide<HMView_UserPreference>();
+            NetManager.Instance.Post<MetronomePreferenceInfo, NetManager.EmptyBody>("metronome/set_preference",
+                new NetReq<MetronomePreferenceInfo>(new MetronomePreferenceInfo { role = "音乐老师" }),
+                r => EventCenter.Instance.Broadcast(EventCenter.EventType.GetRecommendListByScene_APP_HOME_BUTTON));
+            app.RunUntil(() => DataManager.Instance.MetronomePreferenceInfo?.role != null);
+            app.Tap("RButton");
             app.Run(1f);
             Assert.Equal(3, Settings.ThemeIndex);
             Assert.Equal(-3240f, content.anchoredPosition.x, 0.5f);
@@ -295,19 +303,23 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
-        public void GuestIsHeldOnThemePageOne()
+        public void GuestIsHeldOnThemePageOneAndAskedToSignIn()
         {
             using var app = Home();
+            var content = (RectTransform)Harness.Node("Themes/Content").transform;
+            app.Tap("RButton");
             app.Tap("RButton");
             app.Run(1f);
             Assert.Equal(1, Settings.ThemeIndex);
-            app.Tap("RButton");
+            Assert.Equal(-1080f, content.anchoredPosition.x, 0.5f);
+            Assert.True(Shown<HMView_Login>());
+            UIManager.Hide<HMView_Login>();
+            app.Run(1f);
+            TouchInput.Drag(Harness.Node("Themes"), -600, 0);
             app.Run(1f);
             Assert.Equal(1, Settings.ThemeIndex);
-            Assert.Equal(-1080f, ((RectTransform)Harness.Node("Themes/Content").transform).anchoredPosition.x, 0.5f);
-            // the login screen is issue 7's prefab
-            if (AssetLoader.Exists("Assets/Resource/RuntimeRes/Preload/Prefabs/HMView/LoginView/HMView_Login_NewUI.prefab"))
-                Assert.True(Shown<HMView_Login>());
+            Assert.Equal(-1080f, content.anchoredPosition.x, 0.5f);
+            Assert.True(Shown<HMView_Login>());
         }
 
         [Fact]

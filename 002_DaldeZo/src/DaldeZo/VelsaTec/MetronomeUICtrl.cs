@@ -656,7 +656,7 @@ namespace DaldeZo.VelsaTec
             // set.
             if (dataManager.MetronomePreferenceInfo == null)
                 return false;
-            if (string.IsNullOrEmpty(dataManager.MetronomePreferenceInfo.instruments) && string.IsNullOrEmpty(dataManager.MetronomePreferenceInfo.learnStage) && string.IsNullOrEmpty(dataManager.MetronomePreferenceInfo.instruments))
+            if (string.IsNullOrEmpty(dataManager.MetronomePreferenceInfo.instruments) && string.IsNullOrEmpty(dataManager.MetronomePreferenceInfo.learnStage) && string.IsNullOrEmpty(dataManager.MetronomePreferenceInfo.role))
                 return false;
             return true;
         }
