@@ -84,9 +84,10 @@ namespace Stubs.Backend
                 ["activityLogs"] = new JsonArray(activityLogs.Select(x => x.DeepClone()).ToArray()),
                 ["creations"] = new JsonArray(creations.Select(x => x.DeepClone()).ToArray())
             };
-            // Written aside and moved in, so a server starting meanwhile never reads a half-written file.
-            File.WriteAllText(stateFile + ".tmp", s.ToJsonString(WriteOptions));
-            File.Move(stateFile + ".tmp", stateFile, true);
+            // Written beside it and renamed over it, so a server starting meanwhile never reads a half-written file.
+            string written = stateFile + "." + System.Guid.NewGuid().ToString("N");
+            File.WriteAllText(written, s.ToJsonString(WriteOptions));
+            File.Move(written, stateFile, true);
         }
     }
 }
