@@ -476,9 +476,23 @@ namespace Stubs.Backend
             };
         }
 
+        /// <summary>
+        /// Keeps a student's creation (the body with its score) and settles it: a creation of a known section
+        /// with at least one note or rest earns full stars; an empty one is refused.
+        /// </summary>
         private JsonNode AddCreation(Req r)
         {
             Progress p = ProgressOf(r);
+            if (!courseOfSection.ContainsKey(Long(r.Body, "sectionId")))
+            {
+                throw new Refusal(404, "小节不存在: " + Long(r.Body, "sectionId"));
+            }
+            bool hasNotes = (r.Body["score"]?["Parts"] as JsonArray)?.Any(part => (part?["Measures"] as JsonArray)?
+                .Any(m => (m?["MeasureElements"] as JsonArray)?.Count > 0) == true) == true;
+            if (!hasNotes)
+            {
+                throw new Refusal(400, "作品是空的");
+            }
             long id = NextId();
             JsonObject creation = r.Body.DeepClone().AsObject();
             creation["studentCreationId"] = id;

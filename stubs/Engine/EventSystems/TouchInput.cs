@@ -251,7 +251,7 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        /// <summary>What the `screen` command prints for a node: text, toggle, slider, input, image, or null.</summary>
+        /// <summary>What the `screen` command prints for a node: text, toggle, slider, input, image, Spine animations per track, or null.</summary>
         public static string Describe(GameObject go)
         {
             if (go == null) return null;
@@ -277,6 +277,10 @@ namespace UnityEngine.EventSystems
             if (sliced != null && sliced.enabled) parts.Add("fill=" + sliced.fillAmount.ToString("0.###", CultureInfo.InvariantCulture));
             var raw = go.GetComponent<RawImage>();
             if (raw != null && raw.enabled && raw.texture != null) parts.Add("image=" + raw.texture.name);
+            var spine = go.GetComponent<Spine.Unity.SkeletonAnimation>();
+            var tracks = spine != null && spine.enabled ? spine.state?.Tracks : null;
+            if (tracks != null && tracks.Count > 0)
+                parts.Add("spine=" + string.Join("+", tracks.Items.Take(tracks.Count).Select(e => e == null || e.IsEmptyAnimation ? "-" : e.Animation.Name)));
             if (parts.Count == 0) return null;
             if (UIGeometry.Alpha(go.transform) <= 0f) parts.Add("(invisible)");
             return string.Join(" ", parts);

@@ -337,12 +337,11 @@ namespace DaldeZo.VelsaTec{
             ChatGlass.transform.DOLocalMoveX(handInitPosx,chatGlassMoveTime);
             yield return new WaitForSeconds(chatGlassMoveTime);
 
-            // Demo hits are counted as excellent and subtracted from the total. Example: 6 good, 2
-            // miss, 0 demo gives (6-2)/8 = 0.5, the happy heart. Each miss counts against the
+            // Demo hits are counted as excellent, so they are taken out of the hits. Example: 6
+            // good, 2 miss gives (6-2)/8 = 0.5, the happy heart. Each miss counts against the
             // score twice, in the numerator and the total.
-            var totalGoodCount = goodCount + excellentCount;
+            var totalGoodCount = goodCount + excellentCount - guideCount;
             var totalCount = totalGoodCount + missCount;
-            totalCount -= guideCount;
             
             if((totalGoodCount - missCount) * 1f / totalCount >= 0.5f){
                 juiceEvaluateAudioSources[1].Play();
