@@ -101,8 +101,7 @@ namespace DaldeZo.VelsaTec
                         if (index < timePoints.Count)
                         {
                             Debug.Log($"index:{index}");
-                            // Slots with no key, as rest slots whose info was never set, are
-                            // skipped without touching the audio source.
+                            // Slots with no key are skipped without touching the audio source.
                             if (!String.IsNullOrEmpty(musicCreationKey[index]))
                             {
                                 if (CheckIsStrRestNote(musicCreationKey[index]))

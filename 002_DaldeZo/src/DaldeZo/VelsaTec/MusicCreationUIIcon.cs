@@ -60,15 +60,14 @@ namespace DaldeZo.VelsaTec
 
 
         /// <summary>
-        /// Only the shown text changes to the rest mark. strInfo keeps its old value, which is null
-        /// if it was never set.
+        /// A rest slot shows and holds the rest mark, the key GameMusicCreation plays as silence.
         /// </summary>
         public void SetIsRest(bool b)
         {
             this.IsRest = b;
             if (IsRest)
             {
-                textMeshProUgui.text = GameMusicCreation.StrRestNote;
+                SetInfo(GameMusicCreation.StrRestNote);
             }
         }
     }

@@ -71,7 +71,7 @@ namespace DaldeZo.VelsaTec
 
 
         /// <summary>
-        /// Keys come out in slot order, one per slot. Rest slots give whatever info they hold.
+        /// Keys come out in slot order, one per slot. Rest slots give the rest mark.
         /// </summary>
         public string[] GetIconKey()
         {
