@@ -68,6 +68,11 @@ namespace DaldeZo.VelsaTec.Timeline
 
         public override void OnBehaviourPlay(Playable playable, FrameData info)
         {
+            PlayVideo(playable);
+        }
+
+        private void PlayVideo(Playable playable)
+        {
             var player = GetPlayer();
             if (player == null)
             {
@@ -89,6 +94,12 @@ namespace DaldeZo.VelsaTec.Timeline
 
         public override void ProcessFrame(Playable playable, FrameData info, object playerData)
         {
+            // The scheduler stops the video on the clip's first frame when the clip starts where the director does
+            // (time 0); inside the clip it plays again.
+            if (!playing && info.effectivePlayState == PlayState.Playing)
+            {
+                PlayVideo(playable);
+            }
             if (!playing || videoPlayer == null)
             {
                 return;

@@ -87,11 +87,11 @@ namespace DaldeZo.VelsaTec.UI
 
 
             // Runs once the loading screen is done, starting from the earliest mode the section
-            // provides and then showing its timeline.
+            // provides and then showing its timeline among its lesson's sections (a lesson plays on into the next).
             loadingDomain.act = () =>
             {
                 FreedomStatusHandler(GetFirstTimeStatus());
-                TimelineManager.Instance.ShowTimeline(domain.info);
+                TimelineManager.Instance.ShowTimeline(domain.info.lesson.sections, domain.info.lesson.sections.IndexOf(domain.info));
             };
             UIManager.Show<HMView_HakLoading, LoadingLayer>(loadingDomain);
         }
