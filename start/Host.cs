@@ -41,9 +41,15 @@ namespace DaldeZo.Start
             new GameObject("StartupInit").AddComponent<StartupInit>();
         }
 
-        /// <summary>A node by hierarchy path, else the one active node of that name.</summary>
+        /// <summary>A node by hierarchy path, else the one active node of that name; NAME#N is the N-th (from 1) of several.</summary>
         public static GameObject FindNode(string path)
         {
+            int hash = path.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out int nth))
+            {
+                var name = path.Substring(0, hash);
+                return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name || Path(t).EndsWith("/" + name)).ElementAtOrDefault(nth - 1)?.gameObject;
+            }
             var go = GameObject.Find(path);
             if (go != null) return go;
             var matches = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == path || Path(t).EndsWith("/" + path)).ToArray();

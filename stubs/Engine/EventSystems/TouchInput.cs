@@ -251,7 +251,7 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        /// <summary>What the `screen` command prints for a node: text, toggle, slider, input, image, Spine animations per track, or null.</summary>
+        /// <summary>What the `screen` command prints for a node: text, toggle, slider, input, image, Spine animations per track, video, or null.</summary>
         public static string Describe(GameObject go)
         {
             if (go == null) return null;
@@ -281,6 +281,9 @@ namespace UnityEngine.EventSystems
             var tracks = spine != null && spine.enabled ? spine.state?.Tracks : null;
             if (tracks != null && tracks.Count > 0)
                 parts.Add("spine=" + string.Join("+", tracks.Items.Take(tracks.Count).Select(e => e == null || e.IsEmptyAnimation ? "-" : e.Animation.Name)));
+            var video = go.GetComponent<Video.VideoPlayer>();
+            if (video != null && video.clip != null)
+                parts.Add("video=" + video.clip.name + (video.isPlaying ? " playing " : " stopped ") + video.time.ToString("0.0", CultureInfo.InvariantCulture) + "/" + video.length.ToString("0.0", CultureInfo.InvariantCulture));
             if (parts.Count == 0) return null;
             if (UIGeometry.Alpha(go.transform) <= 0f) parts.Add("(invisible)");
             return string.Join(" ", parts);
