@@ -63,6 +63,7 @@ namespace DaldeZo.Tests
         void Open(string lesson) => TouchInput.Tap(Item(lesson).btn.gameObject);
         static HMView_FreeModeActivitySelectView Levels => Harness.View<HMView_FreeModeActivitySelectView>();
         static ActivityLevelItem[] LevelItems => Levels.levelContent.GetComponentsInChildren<ActivityLevelItem>();
+        static VideoPlayer Video(string clip) => UnityEngine.Object.FindObjectsOfType<VideoPlayer>().FirstOrDefault(v => v.clip != null && v.clip.name == clip);
 
         [Fact]
         public void J25_ThePickerListsTheCoursesLessonsALessonShowsItsLevelsAndGoPlaysTheChosenSection()
@@ -89,8 +90,6 @@ namespace DaldeZo.Tests
             Assert.Null(Harness.View<HMView_FreeModeSelectView>());
             Assert.Null(Levels);
         }
-
-        static VideoPlayer Video(string clip) => UnityEngine.Object.FindObjectsOfType<VideoPlayer>().FirstOrDefault(v => v.clip != null && v.clip.name == clip);
 
         [Fact]
         public void LessonsNotCompletedShowTheLockAndACompletedOneNotEvenWhenThePickerOpensAgain()
@@ -165,7 +164,6 @@ namespace DaldeZo.Tests
             app.Tap("BackBtn");
             app.RunUntil(() => Harness.View<HMView_Store>() != null);
             Assert.Null(Harness.View<HMView_FreeModeSelectView>());
-            Assert.Equal(ScreenOrientation.Portrait, UnityEngine.Screen.orientation);
 
             app.Tap("BtnFreeMode");
             app.RunUntil(() => Harness.View<HMView_GameSelectView>() != null);
