@@ -179,7 +179,7 @@ namespace DaldeZo.Tests
             TapAt(-0.2f);
             TapAt(0.25f);
             TapTheWait();
-            app.RunUntil(() => Harness.View<HMView_FinalSettlementView>() != null);
+            app.RunUntil(() => Harness.View<HMView_FinalSettlementView>() != null && Logs.Any());
 
             Assert.Equal(new[] { HMEvaluationResult.EXCELLENT, HMEvaluationResult.MISS, HMEvaluationResult.GOOD, HMEvaluationResult.GOOD,
                 HMEvaluationResult.EXCELLENT, HMEvaluationResult.MISS, HMEvaluationResult.MISS, HMEvaluationResult.MISS }, judged.Where(j => !j.guide).Select(j => j.result));

@@ -26,10 +26,6 @@ namespace DaldeZo.Tests
     public sealed class MiniGameTests : IDisposable, HMEventListener<HMNoteReachEvent>, HMEventListener<HMOnEvaluationEvent>,
         HMEventListener<HMGameEvent>, HMEventListener<HMSettlementEvent>, HMEventListener<HMGameEndEvent>
     {
-        /// <summary>With issue 9's final settlement view in the build, these runs hang after the game's end (its async
-        /// OnShow awaits 3 s past the test); to be resolved with issues 11 and 12.</summary>
-        const string Pending = "hangs after the final settlement view opens; see issues 11, 12";
-
         readonly Harness app;
         readonly Queue<HMNoteInfo> reached = new Queue<HMNoteInfo>();
         readonly List<HMEvaluationResult> judged = new List<HMEvaluationResult>();
@@ -112,7 +108,7 @@ namespace DaldeZo.Tests
             return Enumerable.Range(0, hearts.childCount).Select(i => hearts.GetChild(i).gameObject).SingleOrDefault(h => h.activeSelf);
         }
 
-        [Fact(Skip = Pending)]
+        [Fact]
         public void J21_FruitIsJuicedOnTheTapsAndTheRoundEndsWithTheJuiceDrunkAndAHappyHeart()
         {
             Open("HMA_FruitFactory");
@@ -139,7 +135,7 @@ namespace DaldeZo.Tests
             Assert.Equal(HMGameManager.GameStatus.GameOver, HMGameManager.Instance.Status);
         }
 
-        [Theory(Skip = Pending)]
+        [Theory]
         [InlineData(6, "Happy")]
         [InlineData(5, "Sad")]
         public void FruitHeartIsHappyWhenHitsOutweighMissesByHalfTheTapsNotCountingTheDemo(int hits, string heart)
@@ -149,7 +145,7 @@ namespace DaldeZo.Tests
             Assert.Equal(heart, Heart().name);
         }
     
-        [Fact(Skip = Pending)]
+        [Fact]
         public void J22_TapsSetHaksFaceTheTrolleyRollsBeforeEachNoteAndTheClimbEndsWithTheSummitAnimation()
         {
             Open("HMA_UpToMountain");
@@ -194,7 +190,7 @@ namespace DaldeZo.Tests
             Assert.False(HMTimer.Instance.IsRunning);
         }
 
-        [Fact(Skip = Pending)]
+        [Fact]
         public void J23_NotesDraggedIntoTheSlotsLoopWithTheDrumPlayWithTheBackingAndTheSavedCreationIsSettled()
         {
             Open("HMA_MusicCreation");
@@ -228,7 +224,7 @@ namespace DaldeZo.Tests
             Assert.Equal(3f, ended.Value.SettlementInfo.score);
         }
 
-        [Fact(Skip = Pending)]
+        [Fact]
         public void CreationSlotsAreOverwrittenPlayWaitsForAllFourAndAFailedSaveResumesThePlay()
         {
             Open("HMA_MusicCreation");

@@ -233,7 +233,7 @@ namespace UnityEngine
         /// <summary>Runs one frame of deltaTime seconds.</summary>
         public static void Step(float deltaTime)
         {
-            if (mainThread == null) Init();
+            if (mainThread != Thread.CurrentThread || !(SynchronizationContext.Current is MainThreadContext)) Init();
             Time.Advance(deltaTime);
             RunQueue();
             RunTimers();
