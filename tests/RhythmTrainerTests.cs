@@ -41,17 +41,19 @@ namespace DaldeZo.Tests
                     App.RunUntil(() => Harness.View<HMView_UserAgreement>() != null);
                     App.Tap("AgreeBtn");
                     App.RunUntil(() => DataManager.Instance.UserInfo != null);
-                    CourseInfo course = null;
-                    NetManager.Instance.CourseGet.GetInfo(15, r => course = r.data, null);
-                    App.RunUntil(() => course != null);
-                    DataManager.Instance.CourseInfo = course;
-                    var section = course.units[0].lessons.Single(l => l.lessonTag == "HMA_RhythmTrainer").sections[0];
-                    var activity = section.activities.Single(a => a.activityMode == (int)mode);
                     HMTimer.USE_STOP_WATCH = false;
+                    // The home bar's games entry shows once the course is loaded; the list opens the section's timeline:
+                    // the demo first, the mode buttons for the others.
+                    App.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
+                    App.Tap("GamesTog");
+                    App.RunUntil(() => Harness.View<GameSelectItem>() != null);
+                    TouchInput.Tap(Harness.Node("Viewport/Content").GetComponentsInChildren<GameSelectItem>()[1].bg.gameObject);
+                    App.RunUntil(() => HMGameLogger.Instance.GetActivityInfo()?.activityMode == (int)ActivityInfo.ActivityModeEnum.Guide);
+                    if (mode == ActivityInfo.ActivityModeEnum.Normal) App.Tap("OfficalPlayBtn");
+                    App.RunUntil(() => HMGameLogger.Instance.GetActivityInfo()?.activityMode == (int)mode);
                     HMEventManager.AddListener<HMNoteReachEvent>(this);
                     HMEventManager.AddListener<HMOnEvaluationEvent>(this);
                     HMEventManager.AddListener<HMGameEndEvent>(this);
-                    _ = HMGameManager.Instance.Start(activity, 0, true);
                     App.RunUntil(() => DaldeZo.Start.Host.FindNode("CountDown") != null);
                     var countDown = Harness.Node("CountDown").GetComponent<CanvasGroup>();
                     App.RunUntil(() => countDown.alpha == 1f);
@@ -148,14 +150,18 @@ namespace DaldeZo.Tests
             for (int i = 0; i < 3; i++) t.Tap(4, i);
             // The last note carries the end video: the full-screen player shows it.
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<VideoPlayer>(), v => v.isPlaying && v.name.StartsWith("FullScreenPlayer"));
+            // At the game's end it is still on, now with its controls; the result waits for it.
+            t.App.RunUntil(() => Harness.View<HMView_VideoControllView>() != null);
+            Assert.Equal(1f, Trainer.Ui.ProgressSlider.value);
+            // Full marks: after the video the progress bar gives way to the burst and fireworks.
+            t.App.RunUntil(() => Trainer.Ui.RhythmTrainerCompleteAnim.BoomSpine.gameObject.activeSelf);
+            Assert.Null(Harness.View<HMView_VideoControllView>());
+            Assert.False(Trainer.Ui.RhythmTrainerCompleteAnim.ProgressParent.activeSelf);
+            Assert.Null(t.End);
             t.App.RunUntil(() => t.End != null);
 
             Assert.All(t.Graded, g => Assert.Equal(HMEvaluationResult.EXCELLENT, g.Result));
             Assert.Equal(3, t.GradeOf(3, 0, 3).actionType);
-            Assert.Equal(1f, Trainer.Ui.ProgressSlider.value);
-            // Full marks: the progress bar gives way to the burst and fireworks.
-            Assert.False(Trainer.Ui.RhythmTrainerCompleteAnim.ProgressParent.activeSelf);
-            Assert.True(Trainer.Ui.RhythmTrainerCompleteAnim.BoomSpine.gameObject.activeSelf);
             var log = t.Settlement();
             Assert.Equal(11, Trainer.Count(log, "excellent"));
             Assert.Equal(0, Trainer.Count(log, "miss"));
@@ -177,6 +183,9 @@ namespace DaldeZo.Tests
             t.Press(3, 0);
             t.Release(0.3f);
             for (int i = 0; i < 3; i++) t.Tap(4, i);
+            t.App.RunUntil(() => Harness.View<HMView_VideoControllView>() != null);
+            // Only the last measure passed; the four failed ones before it put its evaluation in pulsation.
+            Assert.Equal(0.2f, Trainer.Ui.ProgressSlider.value, 3);
             t.App.RunUntil(() => t.End != null);
 
             Assert.Equal(HMEvaluationResult.GOOD, t.GradeOf(0, 0).Result);
@@ -185,8 +194,6 @@ namespace DaldeZo.Tests
             Assert.Equal(HMEvaluationResult.MISS, t.GradeOf(2, 1).Result);
             Assert.Equal(HMEvaluationResult.EXCELLENT, t.GradeOf(3, 0, 2).Result);
             Assert.Equal(HMEvaluationResult.MISS, t.GradeOf(3, 0, 3).Result);
-            // Only the last measure passed; the four failed ones before it put its evaluation in pulsation.
-            Assert.Equal(0.2f, Trainer.Ui.ProgressSlider.value, 3);
             var log = t.Settlement();
             var measures = log["data"].AsArray().Select(d => (string)d).Where(d => d.StartsWith("RT_")).ToList();
             Assert.Equal(new[] { "RT_0_0_0_0_1_1_4", "RT_0_1_0_2_0_1_4", "RT_0_2_0_1_0_1_4", "RT_0_3_0_0_0_1_4", "RT_0_4_0_3_0_0_1" }, measures);
