@@ -73,7 +73,10 @@ namespace DaldeZo.Start
                     if (Node() is GameObject released) TouchInput.Release(released);
                     break;
                 case "drag":
-                    if (Node() is GameObject dragged) TouchInput.Drag(dragged, float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture));
+                    if (Node() is GameObject dragged && !(words.Length == 3
+                        ? TouchInput.DragTo(dragged, Host.FindNode(words[2]))
+                        : TouchInput.Drag(dragged, float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture))))
+                        Console.WriteLine($"[host] {TouchInput.LastRefusal}");
                     break;
                 case "type":
                     if (Node() is GameObject field) TouchInput.Type(field, string.Join(" ", words.Skip(2)));
