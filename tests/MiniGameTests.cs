@@ -127,6 +127,7 @@ namespace DaldeZo.Tests
             Assert.Equal("Happy", Heart().name);
             Assert.Equal(0f, Harness.Node("Machine/Tank/Juice").GetComponent<HMFruitJuice>().CurProgress);
             Assert.Equal(0f, Harness.Node("Chat/Glass/Juice").GetComponent<HMFruitJuice>().CurProgress);
+            app.RunUntil(() => settlement != null);
             var log = app.Backend.Calls.Last(c => c.Cmd == "activity_log/add").Request["body"];
             Assert.Equal(1, (int)log["settlement"]);
             Assert.Equal(12, (int)log["excellent"]);
