@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using DaldeZo.VelsaTec;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Model;
@@ -35,7 +33,6 @@ namespace DaldeZo.Tests
 
         public MiniGameTests()
         {
-            ForgetEventListeners();
             app = new Harness();
             HMTimer.USE_STOP_WATCH = false;
             app.RunUntil(() => Harness.View<HMView_UserAgreement>() != null);
@@ -47,12 +44,7 @@ namespace DaldeZo.Tests
         {
             HMTimer.USE_STOP_WATCH = true;
             app.Dispose();
-            ForgetEventListeners();
         }
-
-        /// <summary>The kit's event bus is static: the listeners of an earlier app (or test) are dropped.</summary>
-        static void ForgetEventListeners() =>
-            ((IDictionary)typeof(HMEventManager).GetField("_subscribersList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 
         void HMEventListener<HMNoteReachEvent>.OnHMEvent(HMNoteReachEvent e) => reached.Enqueue(e.NoteInfo);
         void HMEventListener<HMOnEvaluationEvent>.OnHMEvent(HMOnEvaluationEvent e) => judged.Add(e.Result);
