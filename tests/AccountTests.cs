@@ -26,7 +26,8 @@ namespace DaldeZo.Tests
             var app = new Harness();
             app.RunUntil(() => Harness.View<HMView_UserAgreement>() != null);
             app.Tap("AgreeBtn");
-            app.RunUntil(() => Data.UserInfo != null);
+            // The home bar's games entry shows once the home screen's own login chain is over.
+            app.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
             UIManager.Show<HMView_ParentsCenter>();
             return app;
         }
@@ -109,6 +110,7 @@ namespace DaldeZo.Tests
             int logins = Sent(app, "user/login");
 
             app.Tap("CountDownBtn");
+            float asked = Time.time;
             var button = Harness.Node("CountDownBtn").GetComponent<Button>();
             Assert.False(button.enabled);
             Assert.Equal("60秒后重试", Text("CountDownBtn/Text"));
@@ -122,7 +124,8 @@ namespace DaldeZo.Tests
             Assert.Equal("验证码错误或已失效", Box);
             Assert.Equal(logins + 1, Sent(app, "user/login"));
             Assert.Equal(1, Data.UserInfo.userType);
-            app.Run(58f);
+            // The waits for the server above also let game time pass.
+            app.Run(asked + 59f - Time.time);
             Assert.False(button.enabled);
             app.Run(3f);
             Assert.True(button.enabled);

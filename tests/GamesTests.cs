@@ -31,7 +31,8 @@ namespace DaldeZo.Tests
             HMTimer.USE_STOP_WATCH = false;
             app.RunUntil(() => Harness.View<HMView_UserAgreement>() != null);
             app.Tap("AgreeBtn");
-            app.RunUntil(() => app.Backend.Calls.Any(c => c.Cmd == "user/login") && DataManager.Instance.UserInfo != null);
+            // The home bar's games entry shows once the home screen's own login chain (and its course request) is over.
+            app.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
             NetManager.Instance.CourseGet.GetInfo(15, r => DataManager.Instance.CourseInfo = r.data, r => UIManager.Show<HMView_GameSelectView>());
             app.RunUntil(() => Harness.View<GameSelectItem>() != null);
             HMEventManager.AddListener(this);

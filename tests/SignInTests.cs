@@ -35,7 +35,7 @@ namespace DaldeZo.Tests
             using var app = new Harness();
             app.RunUntil(() => Shown<HMView_UserAgreement>());
             app.Tap("AgreeBtn");
-            app.RunUntil(HomeRequested);
+            app.RunUntil(() => HomeRequested() && DataManager.Instance.UserInfo != null);
             if (addChild) app.Backend.Handle("student/auto_add", DataManager.Instance.UserInfo.token, "{}");
             logs.Clear();
             return app.DataPath;
