@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.MusicKit;
-using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.UI;
-using LightKit.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -17,8 +15,7 @@ namespace DaldeZo.Tests
 {
     /// <summary>
     /// J17-J19: the game list, a free-mode game section (HMA_TrainDogs: demo, try, official play) and its tap-along
-    /// notes. The home bar's games toggle is another job: the list is opened here the way it does (course 15, then
-    /// UIManager.Show). The kit's clock follows the loop's audio clock so that frames stepped without sleeping are
+    /// notes, from the home bar's games entry. The kit's clock follows the loop's audio clock so that frames stepped without sleeping are
     /// game time for the notes too.
     /// </summary>
     public sealed class GamesTests : IDisposable, HMEventListener<HMOnEvaluationEvent>
@@ -33,7 +30,7 @@ namespace DaldeZo.Tests
             app.Tap("AgreeBtn");
             // The home bar's games entry shows once the home screen's own login chain (and its course request) is over.
             app.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
-            NetManager.Instance.CourseGet.GetInfo(15, r => DataManager.Instance.CourseInfo = r.data, r => UIManager.Show<HMView_GameSelectView>());
+            app.Tap("GamesTog");
             app.RunUntil(() => Harness.View<GameSelectItem>() != null);
             HMEventManager.AddListener(this);
         }
