@@ -25,6 +25,9 @@ namespace DaldeZo.Tests
             lock (logs) return Harness.View<HMView_Metronome>() != null || logs.Any(l => l.Contains("HMView_Metronome.prefab"));
         }
 
+        /// <summary>The home screen may be asked for while the sign-in is still on its way.</summary>
+        static bool Sent(Harness app, string cmd) => app.Backend.Calls.Any(c => c.Cmd == cmd);
+
         static int[] LoginTypes(Harness app) => app.Backend.Calls.Where(c => c.Cmd == "user/login").Select(c => (int)c.Request["body"]["loginType"]).ToArray();
 
         static bool Shown<T>() where T : Component => Harness.View<T>() is T view && view.gameObject.activeInHierarchy;
@@ -48,7 +51,7 @@ namespace DaldeZo.Tests
             app.RunUntil(() => Shown<HMView_UserAgreement>());
             Assert.False(File.Exists(Path.Combine(app.DataPath, "DeviceInfoKey")));
             app.Tap("AgreeBtn");
-            app.RunUntil(HomeRequested);
+            app.RunUntil(() => HomeRequested() && DataManager.Instance.UserInfo != null);
             var activate = app.Backend.Calls.Single(c => c.Cmd == "device/activate");
             Assert.NotEmpty((string)activate.Request["body"]["oaid"]);
             Assert.NotEmpty((string)activate.Request["body"]["deviceUniqIdentifier"]);
@@ -84,7 +87,7 @@ namespace DaldeZo.Tests
             string data = FirstRun();
             using var app = new Harness(data);
             var saved = DataManager.Instance.UserInfo;
-            app.RunUntil(HomeRequested);
+            app.RunUntil(() => HomeRequested() && Sent(app, "user/login"));
             var login = app.Backend.Calls.Single(c => c.Cmd == "user/login");
             Assert.Equal(4, (int)login.Request["body"]["loginType"]);
             Assert.Equal(saved.token, (string)login.Request["body"]["code"]);
@@ -139,7 +142,7 @@ namespace DaldeZo.Tests
             }
             using (var app = new Harness(data))
             {
-                app.RunUntil(HomeRequested);
+                app.RunUntil(() => HomeRequested() && Sent(app, "user/login"));
                 Assert.Equal(1002, (int)app.Backend.Calls.Single(c => c.Cmd == "user/login").Response["code"]);
                 Assert.False(Shown<HMView_Download>());
                 Assert.Equal(token, DataManager.Instance.UserInfo.token);
