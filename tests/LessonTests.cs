@@ -31,9 +31,10 @@ namespace DaldeZo.Tests
             app.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
             app.Tap("GamesTog");
             app.RunUntil(() => Harness.View<GameSelectItem>() != null);
-            var item = UnityEngine.Object.FindObjectsOfType<GameSelectItem>().Single(i => i.blueGameName.text + i.redGameName.text == "节奏课");
-            TouchInput.Tap(item.btn.gameObject);
+            TouchInput.Tap(Item("节奏课").btn.gameObject);
         }
+
+        static GameSelectItem Item(string name) => UnityEngine.Object.FindObjectsOfType<GameSelectItem>().Single(i => i.blueGameName.text + i.redGameName.text == name);
 
         public void Dispose()
         {
@@ -72,6 +73,18 @@ namespace DaldeZo.Tests
             Assert.Contains(app.Backend.Calls, c => c.Cmd == "activity_log/add" && c.Request["body"]["activityId"].ToString() == "1501030101");
             // After the lesson's last timeline the section is closed: the lesson is over.
             app.RunUntil(() => Controller == null);
+
+            // Only the menu is left: its exit brings the list back in portrait, and the next item opens and plays.
+            app.Tap("MenuBtn");
+            app.Run(0.5f);
+            app.Tap("CloseBtn");
+            app.RunUntil(() => Harness.View<HMView_GameSelectView>() is HMView_GameSelectView list && list.IsVisible
+                && !UnityEngine.Object.FindObjectOfType<HMView_FreeModeGameView>(true).IsVisible);
+            Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+            Assert.Contains(app.Backend.Calls, c => c.Cmd == "track/event" && (string)c.Request["body"]["type"] == "quit");
+            TouchInput.Tap(Item("小狗训练营").btn.gameObject);
+            app.RunUntil(() => HMGameManager.Instance.Status == HMGameManager.GameStatus.GameInProgress
+                && HMGameLogger.Instance.GetActivityInfo()?.section.sectionName == "小狗训练营");
         }
 
         [Fact]

@@ -393,6 +393,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 			
 			UIManager.ChangeOrientation(false, () =>
 			{
+				UIManager.Hide<HMView_FreeModeGameView>();
 				UIManager.Show<HMView_GameSelectView>();
 			});
 		}
