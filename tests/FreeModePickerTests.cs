@@ -105,12 +105,7 @@ namespace DaldeZo.Tests
             NetManager.Instance.Post<SectionInfo, CourseLevelStatus>("student_level/update_course",
                 new NetReq<SectionInfo>(new SectionInfo { sectionId = Lessons[0].sections[0].sectionId }), r => DataManager.Instance.CourseLevel = r.data, null);
             app.RunUntil(() => DataManager.Instance.GetLessonStatus(Lessons[0].lessonId) == LevelStatusEnum.COMPLETED);
-            TouchInput.Tap(Levels.backBtn.gameObject);
-            app.Tap("BackBtn");
-            app.RunUntil(() => Harness.View<HMView_Store>() != null);
-            app.Tap("BtnFreeMode");
-            app.RunUntil(() => Harness.View<HMView_GameSelectView>() != null);
-            OpenPicker();
+            ReopenPicker();
 
             Assert.False(Item("小狗训练营").lockGo.activeSelf);
             Assert.All(Lessons.Skip(1), l => Assert.True(Item(l.lessonName).lockGo.activeSelf));
@@ -118,6 +113,21 @@ namespace DaldeZo.Tests
             app.RunUntil(() => Levels != null);
             Assert.False(LevelItems[0].lockedGo.activeSelf);
             Assert.True(LevelItems[0].indexText.gameObject.activeSelf);
+
+            // Opened again with the same statuses: the pooled items now show other lessons than before.
+            ReopenPicker();
+            Assert.All(Lessons, l => Assert.Equal(l != Lessons[0], Item(l.lessonName).lockGo.activeSelf));
+        }
+
+        /// <summary>From a lesson's levels back through the store to the game list, and the picker once more.</summary>
+        void ReopenPicker()
+        {
+            TouchInput.Tap(Levels.backBtn.gameObject);
+            app.Tap("BackBtn");
+            app.RunUntil(() => Harness.View<HMView_Store>() != null);
+            app.Tap("BtnFreeMode");
+            app.RunUntil(() => Harness.View<HMView_GameSelectView>() != null);
+            OpenPicker();
         }
 
         [Fact]

@@ -43,10 +43,7 @@ namespace DaldeZo.VelsaTec.UI
             // once per enable.
             btn.AddListener(() => { OnClickBtn(info); });
             // Lessons below COMPLETED show the lock, but the button still responds to clicks.
-            if (DataManager.Instance.GetLessonStatus(info.lessonId) < LevelStatusEnum.COMPLETED)
-            {
-                lockGo.SetActive(true);
-            }
+            lockGo.SetActive(DataManager.Instance.GetLessonStatus(info.lessonId) < LevelStatusEnum.COMPLETED);
 
             if (info.iconPath == null) return;
             // async void: the caller does not wait, and the sprite is set whenever loading ends.
