@@ -280,9 +280,15 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
-        public void LinkedTeacherIsTheCurrentChildsTeacher()
+        public void LinkedTeacherIsTheCurrentChildsTeacherAndAGuestWithoutAChildIsToldToLogIn()
         {
             using var app = Guest();
+            app.Tap("TeacherBtn");
+            Assert.Equal("您还没有登录哟！", Box);
+            app.Tap("OK/okButton");
+            Assert.True(Shown<HMView_ParentsCenter>());
+            Assert.False(Shown<HMView_RelevanceTeacherPhoneNumber>());
+
             app.Tap("SafeAreaRoot/LoginBtn");
             Login(app, "13800004444");
             app.RunUntil(() => Shown<HMView_ParentsCenter>());

@@ -29,6 +29,7 @@ namespace DaldeZo.VelsaTec.UI
         public TextMeshProUGUI VersionNumber;
         public RectTransform SafeAreaRoot;
         public Button PurchaseOrderBtn;
+        public Button TeacherBtn;
 
         /// <summary>
         /// Set in OnShow from userType; gates every button that needs an account.
@@ -52,6 +53,7 @@ namespace DaldeZo.VelsaTec.UI
             this.LoginBtn.onClick.AddListener(this.LoginBtnClick);
             this.UserPreferenceBtn.onClick.AddListener(this.UserPreferenceBtnClick);
             this.PurchaseOrderBtn.onClick.AddListener(this.PurchaseOrderBtnClick);
+            this.TeacherBtn.onClick.AddListener(this.TeacherBtnClick);
         }
 
         protected override void OnShow(object data)
@@ -193,6 +195,22 @@ namespace DaldeZo.VelsaTec.UI
                 {
                     FormViewTypeName = this.GetType().Name
                 });
+            }
+            else
+            {
+                HMview_MessageBoxPanel.ShowNoMessage("您还没有登录哟！");
+            }
+        }
+
+        /// <summary>
+        /// 关联老师点击: the teacher page reads the current child, so it opens only when there is one.
+        /// </summary>
+        void TeacherBtnClick()
+        {
+            if (Singleton<DataManager>.Instance.UserInfo.IsHaveStudent())
+            {
+                UIManager.Hide<HMView_ParentsCenter>();
+                UIManager.Show<HMView_RelevanceTeacherPhoneNumber>();
             }
             else
             {
