@@ -173,15 +173,20 @@ namespace DaldeZo.Tests
             app.Tap("Instruments/0");
             app.Tap("Instruments/2");
             app.Tap("LearnStage/1");
+            app.Tap("Role/7");
             app.Tap("OkBtn");
             app.RunUntil(() => Data.MetronomePreferenceInfo != null);
             Assert.Equal("钢琴|尤克里里", Data.MetronomePreferenceInfo.instruments);
             Assert.Equal("1-3年", Data.MetronomePreferenceInfo.learnStage);
+            Assert.Equal("非音乐专业在读", Data.MetronomePreferenceInfo.role);
             Assert.False(Shown<HMView_UserPreference>());
 
             app.Tap("UserPreferenceBtn");
             Assert.True(Harness.Node("Instruments/2").GetComponent<Toggle>().isOn);
             Assert.False(Harness.Node("Instruments/1").GetComponent<Toggle>().isOn);
+            // the role's label holds another role's label, which stays off
+            Assert.True(Harness.Node("Role/7").GetComponent<Toggle>().isOn);
+            Assert.False(Harness.Node("Role/6").GetComponent<Toggle>().isOn);
             app.Backend.Handle("user/logout", Data.UserInfo.token, "{}");
             app.Tap("Role/0");
             app.Tap("OkBtn");

@@ -148,7 +148,7 @@ namespace DaldeZo.VelsaTec.UI
 				RoleTog[i].SetText(RoleStr[i]);
 				if (prefenceInfo != null && !string.IsNullOrEmpty(prefenceInfo.role))
 				{
-					bool isOn = prefenceInfo.role.Contains(RoleStr[i]);
+					bool isOn = System.Array.IndexOf(prefenceInfo.role.Split('|'), RoleStr[i]) >= 0;
 					RoleTog[i].SetIsOn(isOn);
 				}
 				else
