@@ -217,6 +217,18 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ABoxShownByAnAnswerStaysOpenAndADestroyedBoxLeavesTheFrameLoop()
+        {
+            using var app = new Harness();
+            // a shown box destroyed without Release leaves the frame loop
+            HMview_MessageBoxPanel.ShowNoMessage("保存成功！");
+            var box = Harness.View<HMview_MessageBoxPanel>();
+            Object.Destroy(box.gameObject);
+            app.Run(0.1f);
+            Assert.DoesNotContain(GameLoop.Instance.updateAct?.GetInvocationList() ?? new System.Delegate[0], d => d.Target == (object)box);
+        }
+
+        [Fact]
         public void DeleteAccountNeedsTheAgreementAndSignsOut()
         {
             using var app = Guest();

@@ -81,6 +81,7 @@ namespace LightKit.UI
         protected void OnDestroy()
         {
             this.RemoveListeners();
+            this.UnRegistLifeFunc();
         }
 
         public void Show()
