@@ -220,6 +220,14 @@ namespace DaldeZo.Tests
         public void ABoxShownByAnAnswerStaysOpenAndADestroyedBoxLeavesTheFrameLoop()
         {
             using var app = new Harness();
+            bool answered = false;
+            HMview_MessageBoxPanel.ShowYesNoMessage("退出登录？", () => HMview_MessageBoxPanel.ShowNoMessage("绑定成功", () => answered = true));
+            app.Tap("YesNo/okButton");
+            Assert.Equal("绑定成功", Box);
+            app.Tap("OK/okButton");
+            Assert.True(answered);
+            Assert.Null(Box);
+
             // a shown box destroyed without Release leaves the frame loop
             HMview_MessageBoxPanel.ShowNoMessage("保存成功！");
             var box = Harness.View<HMview_MessageBoxPanel>();

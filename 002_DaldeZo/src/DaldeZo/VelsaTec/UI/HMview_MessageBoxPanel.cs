@@ -158,20 +158,22 @@ namespace DaldeZo.VelsaTec.UI {
         /// 点击确定的按钮事件
         /// </summary>
         private void YesBtnClick() {
-            // The callback runs before Hide and is cleared afterwards so it cannot fire twice;
-            // OnShow overwrites both callbacks on the next show.
-            yesAc?.Invoke();
-            UIManager.Hide<HMview_MessageBoxPanel>();
+            // The callback is cleared and the box hidden before it runs, so it cannot fire twice
+            // and a box it shows stays open with its own callbacks.
+            Action ac = yesAc;
             yesAc = null;
+            UIManager.Hide<HMview_MessageBoxPanel>();
+            ac?.Invoke();
         }
 
         /// <summary>
         /// 没点击确定的按钮事件
         /// </summary>
         private void NoBtnClick() {
-            noAc?.Invoke();
-            UIManager.Hide<HMview_MessageBoxPanel>();
+            Action ac = noAc;
             noAc = null;
+            UIManager.Hide<HMview_MessageBoxPanel>();
+            ac?.Invoke();
         }
     }
 
