@@ -6,8 +6,8 @@ using DaldeZo.VelsaTec.Logs;
 namespace LightKit.UI
 {
     /// <summary>
-    /// Static facade over a lazily created Screen. View and layer ids are the simple Name of the
-    /// type arguments.
+    /// Static facade over a lazily created Screen. View ids are the simple Name of the type
+    /// arguments, layer ids their full name (ToString), as Screen keys its layers.
     /// </summary>
     public class UIManager
     {
@@ -62,17 +62,17 @@ namespace LightKit.UI
 
         public static void Show<IView, ILayer>()
         {
-            Instance.Screen.Show(typeof(IView).Name, typeof(ILayer).Name);
+            Instance.Screen.Show(typeof(IView).Name, typeof(ILayer).ToString());
         }
 
         public static ViewBase GetView<IView, ILayer>()
         {
-            return Instance.Screen.GetView(typeof(IView).Name, typeof(ILayer).Name);
+            return Instance.Screen.GetView(typeof(IView).Name, typeof(ILayer).ToString());
         }
 
         public static void Show<IView, ILayer>(object data)
         {
-            Instance.Screen.Show(typeof(IView).Name, typeof(ILayer).Name, data);
+            Instance.Screen.Show(typeof(IView).Name, typeof(ILayer).ToString(), data);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace LightKit.UI
         /// </summary>
         public static void Show<ILayer>(string viewName, object data)
         {
-            Instance.Screen.Show(viewName, typeof(ILayer).Name, data);
+            Instance.Screen.Show(viewName, typeof(ILayer).ToString(), data);
         }
 
         public static void Hide<IView>()
@@ -90,7 +90,7 @@ namespace LightKit.UI
 
         public static void Hide<IView, ILayer>()
         {
-            Instance.Screen.Hide(typeof(IView).Name, typeof(ILayer).Name);
+            Instance.Screen.Hide(typeof(IView).Name, typeof(ILayer).ToString());
         }
 
         public static void Release<IView>()
@@ -100,12 +100,12 @@ namespace LightKit.UI
 
         public static void ShowLayer<ILayer>()
         {
-            Instance.Screen.ShowLayer(typeof(ILayer).Name);
+            Instance.Screen.ShowLayer(typeof(ILayer).ToString());
         }
 
         public static void HideLayer<ILayer>()
         {
-            Instance.Screen.HideLayer(typeof(ILayer).Name);
+            Instance.Screen.HideLayer(typeof(ILayer).ToString());
         }
 
         public static void ChangeOrientation(bool isLandScape, Action act = null)
