@@ -35,6 +35,7 @@ namespace DaldeZo.VelsaTec.Toast
         private static void CreateToastPool()
         {
             GameObject stage = Object.Instantiate(Resources.Load<GameObject>("ToastStage"));
+            Object.DontDestroyOnLoad(stage);
             toastStage = stage.transform;
             toastContent = toastStage.Find("Canvas/Content");
             toastPool = Singleton<ObjectPoolManager>.Instance.TryGetPool("Toast", toastPath, 0f, 10, 20);
