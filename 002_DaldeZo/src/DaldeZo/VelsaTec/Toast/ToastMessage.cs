@@ -125,9 +125,9 @@ namespace DaldeZo.VelsaTec.Toast
 
         public void Move(float speed, int targetPos)
         {
-            // Pausing the current tween stops a half-finished move from fighting the new one when
+            // Killing the current tween stops a half-finished move from fighting the new one when
             // toasts are added quickly.
-            transform.DOPause();
+            transform.DOKill();
             transform.DOLocalMoveY(targetPos * (frameRect.sizeDelta.y + 10), speed);
         }
     }
