@@ -80,6 +80,7 @@ namespace DaldeZo.VelsaTec.UI
             {
                 StopCoroutine(hideTipCoroutine);
             }
+            TipRt.DOKill();
             TipRt.DOScaleX(1, tipTweenDur).onComplete=()=>
             {
                 // The delay starts only after the open tween ends, so the tip stays fully visible
