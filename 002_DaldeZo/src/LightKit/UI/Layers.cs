@@ -1,6 +1,6 @@
 using LightKit.UI;
 
-// Layers sit in the global namespace: Screen keys them by Type.ToString() and UIManager by Type.Name.
+// Layers sit in the global namespace; Screen and UIManager key them by Type.ToString().
 
 /// <summary>
 /// The lowest layer; views shown without a layer go here.
