@@ -86,8 +86,8 @@ namespace DaldeZo.VelsaTec.Net
             }
 
             /// <summary>
-            /// The loading view shown here is hidden only when the level status succeeds. If
-            /// course/get fails, or no level callback was given, it stays up.
+            /// The loading view shown here is hidden when the level status succeeds or a request
+            /// cannot be sent. If course/get fails, or no level callback was given, it stays up.
             /// </summary>
             private void GetInfo(long courseId, long unitId = 0, string unitTag = null)
             {
@@ -107,7 +107,7 @@ namespace DaldeZo.VelsaTec.Net
                 }
                 var reqInfo = new NetReq<CourseInfo>(courseReq);
 
-                Singleton<NetManager>.Instance.Post<CourseInfo, CourseInfo>(NetCommand.GetCourse, reqInfo, OnGetCourseInfo);
+                Singleton<NetManager>.Instance.Post<CourseInfo, CourseInfo>(NetCommand.GetCourse, reqInfo, OnGetCourseInfo, OnNetErr);
             }
 
             /// <summary>
@@ -134,7 +134,7 @@ namespace DaldeZo.VelsaTec.Net
                         }
                         var courseLevelReq = new NetReq<CourseInfo>(courseReq);
 
-                        Singleton<NetManager>.Instance.Post<CourseInfo, CourseLevelStatus>(NetCommand.GetCourseLevel, courseLevelReq, OnGetCourseLevelStatus);
+                        Singleton<NetManager>.Instance.Post<CourseInfo, CourseLevelStatus>(NetCommand.GetCourseLevel, courseLevelReq, OnGetCourseLevelStatus, OnNetErr);
                     }
                 }
                 else
@@ -155,6 +155,12 @@ namespace DaldeZo.VelsaTec.Net
                     // callback has run.
                     Singleton<DataManager>.Instance.CourseLevel = info.data;
                 }
+                Release();
+            }
+
+            private void OnNetErr(NetErr err)
+            {
+                UIManager.Hide<HMView_CycleLoading>();
                 Release();
             }
 
