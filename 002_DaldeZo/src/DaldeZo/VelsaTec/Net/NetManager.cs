@@ -86,8 +86,8 @@ namespace DaldeZo.VelsaTec.Net
             }
 
             /// <summary>
-            /// The loading view shown here is hidden when the level status succeeds or a request
-            /// cannot be sent. If course/get fails, or no level callback was given, it stays up.
+            /// The loading view shown here is hidden when the chain ends, on success or failure. If
+            /// no level callback was given, it stays up.
             /// </summary>
             private void GetInfo(long courseId, long unitId = 0, string unitTag = null)
             {
@@ -139,6 +139,8 @@ namespace DaldeZo.VelsaTec.Net
                 }
                 else
                 {
+                    UIManager.Hide<HMView_CycleLoading>();
+                    _courseInfoAct?.Invoke(info);
                     Release();
                 }
             }
@@ -154,6 +156,11 @@ namespace DaldeZo.VelsaTec.Net
                     // The global course level is updated only on success, after the caller's
                     // callback has run.
                     Singleton<DataManager>.Instance.CourseLevel = info.data;
+                }
+                else
+                {
+                    UIManager.Hide<HMView_CycleLoading>();
+                    _courseLevelStatusAct?.Invoke(info);
                 }
                 Release();
             }
