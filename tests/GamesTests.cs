@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
+using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.UI;
 using TMPro;
 using UnityEngine;
@@ -93,6 +95,35 @@ namespace DaldeZo.Tests
             Assert.Equal(ScreenOrientation.LandscapeLeft, UnityEngine.Screen.orientation);
             Assert.Equal("示范中", Harness.Node("Frame/Status/Text").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal(lessons[0].sections[0].activities.First(a => a.activityMode == 2), HMGameLogger.Instance.GetActivityInfo());
+        }
+
+        [Fact]
+        public void J17_ACourseRequestThatFailsTakesItsSpinnerDownAndALaterRequestGetsOnlyItsOwnCourse()
+        {
+            static bool Spinning() => Any<HMView_CycleLoading>() is HMView_CycleLoading v && v.gameObject.activeSelf;
+            // The home screen's second sign-in (2 s after it shows) asks for the games course once more.
+            app.RunUntil(() => app.Backend.Calls.Count(c => c.Cmd == "student_level/get") == 2 && !Spinning());
+            var courseGet = NetManager.Instance.CourseGet;
+            var refused = new List<NetRet<CourseInfo>>();
+            courseGet.GetInfo(99, refused.Add, l => { });
+            app.RunUntil(() => refused.Count > 0);
+            Assert.False(refused[0].Success());
+            Assert.False(Spinning());
+
+            var first = new List<long>();
+            var second = new List<long>();
+            bool levels = false;
+            courseGet.GetInfo(14, i => first.Add(i.data.courseId), l => { });
+            courseGet.GetInfo(15, i => second.Add(i.data.courseId), l => levels = true);
+            app.RunUntil(() => levels && app.Backend.Calls.Count(c => c.Cmd == "course/get") == 5);
+            app.Run(0.2f);
+            Assert.Equal(new long[] { 15 }, second);
+            Assert.Empty(first);
+
+            app.Backend.Stop();
+            courseGet.GetInfo(15, i => { }, l => { });
+            Assert.True(Spinning());
+            app.RunUntil(() => !Spinning());
         }
 
         [Fact]

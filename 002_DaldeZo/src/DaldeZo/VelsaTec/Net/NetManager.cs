@@ -49,6 +49,7 @@ namespace DaldeZo.VelsaTec.Net
             private string _unitTag;
             private Action<NetRet<CourseInfo>> _courseInfoAct;
             private Action<NetRet<CourseLevelStatus>> _courseLevelStatusAct;
+            private int _requestId;
 
             public void GetInfo(long courseId, Action<NetRet<CourseInfo>> courseInfoAct, Action<NetRet<CourseLevelStatus>> courseLevelStatusAct)
             {
@@ -57,7 +58,7 @@ namespace DaldeZo.VelsaTec.Net
 
             /// <summary>
             /// Calling again before the chain finishes drops the earlier callbacks. Responses that
-            /// arrive late are then delivered to the newest callbacks.
+            /// arrive late for the earlier request are dropped too.
             /// </summary>
             public void GetInfo(long courseId, long unitId, Action<NetRet<CourseInfo>> courseInfoAct, Action<NetRet<CourseLevelStatus>> courseLevelStatusAct)
             {
@@ -106,8 +107,9 @@ namespace DaldeZo.VelsaTec.Net
                     courseReq.units.Add(unit);
                 }
                 var reqInfo = new NetReq<CourseInfo>(courseReq);
+                int requestId = ++_requestId;
 
-                Singleton<NetManager>.Instance.Post<CourseInfo, CourseInfo>(NetCommand.GetCourse, reqInfo, OnGetCourseInfo, OnNetErr);
+                Singleton<NetManager>.Instance.Post<CourseInfo, CourseInfo>(NetCommand.GetCourse, reqInfo, info => { if (requestId == _requestId) OnGetCourseInfo(info); }, err => { if (requestId == _requestId) OnNetErr(err); });
             }
 
             /// <summary>
@@ -133,8 +135,9 @@ namespace DaldeZo.VelsaTec.Net
                             courseReq.units.Add(unit);
                         }
                         var courseLevelReq = new NetReq<CourseInfo>(courseReq);
+                        int requestId = _requestId;
 
-                        Singleton<NetManager>.Instance.Post<CourseInfo, CourseLevelStatus>(NetCommand.GetCourseLevel, courseLevelReq, OnGetCourseLevelStatus, OnNetErr);
+                        Singleton<NetManager>.Instance.Post<CourseInfo, CourseLevelStatus>(NetCommand.GetCourseLevel, courseLevelReq, level => { if (requestId == _requestId) OnGetCourseLevelStatus(level); }, err => { if (requestId == _requestId) OnNetErr(err); });
                     }
                 }
                 else
