@@ -38,7 +38,7 @@ namespace DaldeZo.VelsaTec.Model
 				// Only one pending callback is kept. A second call made before the reply arrives
 				// replaces the first.
 				tempAction = act;
-				Singleton<NetManager>.Instance.Post<BundleConfigInfo>("bundle_config/get", OnGetBundleConfig);
+				Singleton<NetManager>.Instance.Post<BundleConfigInfo>("bundle_config/get", OnGetBundleConfig, err => tempAction?.Invoke());
 			}
 		}
 
@@ -57,7 +57,8 @@ namespace DaldeZo.VelsaTec.Model
 		}
 
 		/// <summary>
-		/// When the request fails, nothing is stored and the pending callback never runs.
+		/// When the request fails, nothing is stored and the pending callback still runs, with no new
+		/// download URL.
 		/// </summary>
 		private void OnGetBundleConfig(NetRet<BundleConfigInfo> info)
 		{
@@ -73,6 +74,10 @@ namespace DaldeZo.VelsaTec.Model
 					tempAction?.Invoke();
 					
 				});
+			}
+			else
+			{
+				tempAction?.Invoke();
 			}
 		}
 
