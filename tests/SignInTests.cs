@@ -126,6 +126,39 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void WithTheServerOutOfReachEachSignInStillGoesHomeAndTheDownloadCheckGoesOn()
+        {
+            string data = FirstRun(addChild: true);
+            // The saved token's sign-in, then the bundle config the download check waits for.
+            using (var app = new Harness(data))
+            {
+                app.Backend.Stop();
+                app.RunUntil(HomeRequested);
+                bool sizeChecked = false;
+                DataManager.Instance.DownloadInfo.GetBundleConfigPath(() => sizeChecked = true);
+                app.RunUntil(() => sizeChecked);
+            }
+            // The guest sign-in of a known device.
+            DataManager.Instance.DeletLocaData();
+            logs.Clear();
+            using (var app = new Harness(data))
+            {
+                app.Backend.Stop();
+                app.RunUntil(HomeRequested);
+            }
+            // The guest sign-in that follows the device's registration after the agreement.
+            logs.Clear();
+            using (var app = new Harness())
+            {
+                app.Backend.Stop();
+                app.RunUntil(() => Shown<HMView_UserAgreement>());
+                var device = new GameObject("Device").AddComponent<DeviceInfoBehaviour>();
+                typeof(DeviceInfoBehaviour).GetMethod("OnLoginSkipBtnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(device, null);
+                app.RunUntil(HomeRequested);
+            }
+        }
+
+        [Fact]
         public void DecliningTheDownloadHidesItAndARefusedTokenStillGoesHome()
         {
             string data = FirstRun(addChild: true);

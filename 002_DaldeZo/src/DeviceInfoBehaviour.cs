@@ -82,8 +82,8 @@ public class DeviceInfoBehaviour : MonoBehaviour
 	private void OnLoginSkipBtnClick()
 	{
 		Log.Print("游客登录");
-		// Guest sign-in uses loginType 5; the error callback does nothing, so a failed request
-		// leaves the app on the current view.
+		// Guest sign-in uses loginType 5; a failed request goes to the main view, as a failed
+		// login does in OnLogin.
 		Singleton<NetManager>.Instance.Post<LoginInfo, UserInfo>("user/login", new NetReq<LoginInfo>(new LoginInfo
 		{
 			loginType = 5
@@ -93,6 +93,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 			Singleton<EventCenter>.Instance.Broadcast(EventCenter.EventType.GetRecommendListByScene_APP_HOME_BUTTON);
 		}, delegate(NetErr netErr)
 		{
+			UIManager.Show<HMView_Metronome>();
 		});
 	}
 

@@ -72,8 +72,8 @@ public class SplashController {
 	
 	void OnLoginSkipBtnClick() {
 		Log.Print("游客登录");
-		// loginType 5 is the guest login; the error callback is empty, so a failed request never
-		// reaches OnLogin.
+		// loginType 5 is the guest login; a failed request goes to the metronome, as a failed login
+		// does in OnLogin.
 		NetManager.Instance.Post<LoginInfo, UserInfo>(
 			"user/login",
 			new NetReq<LoginInfo>(new LoginInfo() { loginType = 5 }),
@@ -81,6 +81,7 @@ public class SplashController {
 				OnLogin(ret);
 			},
 			(NetErr netErr) => {
+				UIManager.Show<HMView_Metronome>();
 			}
 		);
 	}
@@ -88,7 +89,7 @@ public class SplashController {
 	void UseTokenAutoLogin() {
 		// loginType 4 signs in with the saved token and user id.
 		NetReq<LoginInfo> loginInfo = new NetReq<LoginInfo>(new LoginInfo() { loginType = 4, code = userInfo.token, userId = userInfo.userId });
-		NetManager.Instance.Post<LoginInfo, UserInfo>("user/login", loginInfo, OnLogin, null);
+		NetManager.Instance.Post<LoginInfo, UserInfo>("user/login", loginInfo, OnLogin, (NetErr netErr) => UIManager.Show<HMView_Metronome>());
 	}
 
 	void OnLogin(NetRet<UserInfo> ret) {
