@@ -22,13 +22,13 @@ namespace DaldeZo.VelsaTec.Common.Data
         
         public bool IsAppBgmPlaying()
         {
-            return AppBGMAudioSource.IsPlaying();
+            return AppBGMAudioSource != null && AppBGMAudioSource.IsPlaying();
         }
         
         public void LoadAppBgm()
         {
             //加强了一下释放内存的条件，播放的时候又Load一次说明AppBgm不会被复用，或者要过很久，因此这里直接释放
-            teltavikAudioSource.Release();
+            teltavikAudioSource?.Release();
             // The new source is loaded at volume 0.1, with the same flags that PlayBGM does not
             // take.
             teltavikAudioSource = AudioManager.Instance.LoadAudio(DataManager.Instance.Path.AppBgmPath, 0.1f, true, false);
