@@ -54,7 +54,8 @@ namespace DaldeZo.VelsaTec.Common.Manager
             GameObject go= ObjectList.Dequeue();
             go.SetActive(true);
             // With a positive recycleTime, each handed-out object is put back in the queue after
-            // that many seconds, whether or not the caller is still using it.
+            // that many seconds, whether or not the caller is still using it, unless it was
+            // recycled already.
             if(recycleTime>0)
             {
                 WaitForRecycle(go);
@@ -163,6 +164,8 @@ namespace DaldeZo.VelsaTec.Common.Manager
         private async Task WaitForRecycle(GameObject go)
         {
             await Awaiters.Seconds(recycleTime);
+            // An object the caller already recycled is not queued a second time.
+            if (!ObjectList.Contains(go))
                 Recycle(go);
         }
     }
