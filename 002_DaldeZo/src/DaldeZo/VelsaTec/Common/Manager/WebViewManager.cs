@@ -51,7 +51,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
         void CreateWeb(RectTransform rect)
         {
             // The component goes on webContent, not on webRoot. Layout comes either from the
-            // caller's rect or from the full-screen content.
+            // caller's rect or from a full-screen frame.
             web = webContent.gameObject.AddComponent<UniWebView>();
             // The rect is read only here, when the view is first created. A later ShowWeb call
             // with a different rect keeps the first layout.
@@ -61,9 +61,9 @@ namespace DaldeZo.VelsaTec.Common.Manager
             }
             else
             {
-                web.ReferenceRectTransform = webContent;
-                // With no reference rect, the frame is the whole screen in pixels, starting at the
-                // origin.
+                // With no reference rect (one would override Frame), the frame is the whole screen in
+                // pixels, starting at the origin.
+                web.ReferenceRectTransform = null;
                 web.Frame = new Rect(0, 0, Screen.width, Screen.height);
             }
         }
