@@ -13,9 +13,11 @@ namespace DaldeZo.VelsaTec.Net
 	{
 		public override bool CanWrite => true;
 
+		public override bool CanRead => false;
+
 		/// <summary>
-		/// Create is only used for reading. Because it returns 0, incoming longs are deserialized
-		/// by the base converter.
+		/// Create is not used: with CanRead false, incoming longs (numbers or strings) are
+		/// deserialized by the serializer's own handling.
 		/// </summary>
 		public override long Create(Type objectType)
 		{
