@@ -51,8 +51,8 @@ namespace VEngine
 			foreach (var asset in preload)
 				if (asset.isDone)
 					count++;
-			// E.g. 3 of 4 done gives 0.75; with nothing preloaded this is 0f/0, which is NaN.
-			return count * 1f / preload.Count;
+			// E.g. 3 of 4 done gives 0.75; with nothing preloaded there is nothing to wait for: 1.
+			return preload.Count == 0 ? 1f : count * 1f / preload.Count;
 		}
 
 		public void Clear()
