@@ -49,6 +49,7 @@ namespace DaldeZo.VelsaTec.Net
             private string _unitTag;
             private Action<NetRet<CourseInfo>> _courseInfoAct;
             private Action<NetRet<CourseLevelStatus>> _courseLevelStatusAct;
+            private int _requestId;
 
             public void GetInfo(long courseId, Action<NetRet<CourseInfo>> courseInfoAct, Action<NetRet<CourseLevelStatus>> courseLevelStatusAct)
             {
@@ -57,7 +58,7 @@ namespace DaldeZo.VelsaTec.Net
 
             /// <summary>
             /// Calling again before the chain finishes drops the earlier callbacks. Responses that
-            /// arrive late are then delivered to the newest callbacks.
+            /// arrive late for the earlier request are dropped too.
             /// </summary>
             public void GetInfo(long courseId, long unitId, Action<NetRet<CourseInfo>> courseInfoAct, Action<NetRet<CourseLevelStatus>> courseLevelStatusAct)
             {
@@ -86,8 +87,8 @@ namespace DaldeZo.VelsaTec.Net
             }
 
             /// <summary>
-            /// The loading view shown here is hidden only when the level status succeeds. If
-            /// course/get fails, or no level callback was given, it stays up.
+            /// The loading view shown here is hidden when the chain ends, on success or failure. If
+            /// no level callback was given, it stays up.
             /// </summary>
             private void GetInfo(long courseId, long unitId = 0, string unitTag = null)
             {
@@ -106,8 +107,9 @@ namespace DaldeZo.VelsaTec.Net
                     courseReq.units.Add(unit);
                 }
                 var reqInfo = new NetReq<CourseInfo>(courseReq);
+                int requestId = ++_requestId;
 
-                Singleton<NetManager>.Instance.Post<CourseInfo, CourseInfo>(NetCommand.GetCourse, reqInfo, OnGetCourseInfo);
+                Singleton<NetManager>.Instance.Post<CourseInfo, CourseInfo>(NetCommand.GetCourse, reqInfo, info => { if (requestId == _requestId) OnGetCourseInfo(info); }, err => { if (requestId == _requestId) OnNetErr(err); });
             }
 
             /// <summary>
@@ -133,12 +135,15 @@ namespace DaldeZo.VelsaTec.Net
                             courseReq.units.Add(unit);
                         }
                         var courseLevelReq = new NetReq<CourseInfo>(courseReq);
+                        int requestId = _requestId;
 
-                        Singleton<NetManager>.Instance.Post<CourseInfo, CourseLevelStatus>(NetCommand.GetCourseLevel, courseLevelReq, OnGetCourseLevelStatus);
+                        Singleton<NetManager>.Instance.Post<CourseInfo, CourseLevelStatus>(NetCommand.GetCourseLevel, courseLevelReq, level => { if (requestId == _requestId) OnGetCourseLevelStatus(level); }, err => { if (requestId == _requestId) OnNetErr(err); });
                     }
                 }
                 else
                 {
+                    UIManager.Hide<HMView_CycleLoading>();
+                    _courseInfoAct?.Invoke(info);
                     Release();
                 }
             }
@@ -155,6 +160,17 @@ namespace DaldeZo.VelsaTec.Net
                     // callback has run.
                     Singleton<DataManager>.Instance.CourseLevel = info.data;
                 }
+                else
+                {
+                    UIManager.Hide<HMView_CycleLoading>();
+                    _courseLevelStatusAct?.Invoke(info);
+                }
+                Release();
+            }
+
+            private void OnNetErr(NetErr err)
+            {
+                UIManager.Hide<HMView_CycleLoading>();
                 Release();
             }
 
