@@ -137,7 +137,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
         public GameObject LoadTimeline(int Id)
         {
-            return LoadRes<GameObject>("Id");
+            return LoadRes<GameObject>(Id.ToString());
         }
 
 
