@@ -281,6 +281,34 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ARhythmTypeChangedBeforeItsHalfBeatKeepsTheClicksGoing()
+        {
+            PlayerLoop.Reset();
+            PlayerLoop.Init();
+            var go = new GameObject("AudioFilter");
+            var filter = go.AddComponent<AudioFilterMetronome>();
+            filter.audioSource = go.AddComponent<AudioSource>();
+            PlayerLoop.Step(1f / 60f);
+            filter.enabled = false; // the buffers are handed over here, with the audio clock standing still
+            var read = typeof(AudioFilterMetronome).GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.NonPublic);
+            float[] Buffer(int frames)
+            {
+                var data = new float[frames * 2];
+                read.Invoke(filter, new object[] { data, 2 });
+                return data;
+            }
+            filter.SetBPM(60);
+            filter.SetRhythmTypeProgress(new[] { 0f, 0.5f });
+            filter.Begin();
+            Buffer(1000);
+            // ti-ti becomes ta while the half beat is pending: the next beat (1 s on) still clicks
+            filter.SetRhythmTypeProgress(new float[1]);
+            var data = Buffer(60000);
+            Assert.InRange(data.Skip(2 * 48000).Take(200).Max(), 0.1f, 1f);
+            PlayerLoop.Reset();
+        }
+
+        [Fact]
         public void HeartbeatIsOneBeatOfTa()
         {
             using var app = Home();

@@ -161,15 +161,13 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
 
                 // Sub-beats between beats; reaching the array end sets curIndex to 0, which stops
-                // sub-beats until the next beat resets it to 1.
+                // sub-beats until the next beat resets it to 1. An array cleared or shortened while
+                // a sub-beat is pending ends them the same way, and the rest of the buffer goes on.
+                if (curIndex >= 1 && curSampleTick >= nextBeatTick && (beatProgress == null || curIndex >= beatProgress.Length))
+                    curIndex = 0;//end
+
                 if (curIndex >= 1 && curSampleTick >= nextBeatTick)
                 {
-                    if (beatProgress == null)
-                        return;
-
-                    if (curIndex >= beatProgress.Length)//end
-                        return;
-
                     float lastprogress = beatProgress[curIndex];
 
                     curIndex++;
