@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using Oboe.Clip;
 using UnityEngine;
@@ -71,6 +72,12 @@ namespace DaldeZo.Tests
             using var other = new OboeAudioClip(Tone(0.1f, 44100));
             using var player = new OboeAudioClipPlayer(other);
             Assert.Equal(MalfunctionCode.FrequencyNotMatch, source.AddAudioPlayer(player));
+
+            // a refused one-shot is not kept (it would never finish), so the next one-shot is the only one held
+            var held = (System.Collections.IList)typeof(OboeAudioSource).GetField("oneShotPlayers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            source.PlayOneShot(other);
+            source.PlayOneShot(shortClip);
+            Assert.Equal(1, held.Count);
         }
 
         [Fact]

@@ -124,9 +124,13 @@ namespace Oboe.Clip
 
             // Created already playing, not looping, and flagged one-shot.
             var player = new OboeAudioClipPlayer(clip, true, false, true);
-            // The return code is ignored, so a frequency mismatch still adds the player to the
-            // list, where it sits idle until reaped.
-            AddAudioPlayer(player);
+            // A player the source refuses (e.g. a frequency mismatch) is never mixed, so it would
+            // stay Playing and never be reaped: it is disposed at once instead.
+            if (AddAudioPlayer(player) != MalfunctionCode.Functional)
+            {
+                player.Dispose();
+                return;
+            }
 
             oneShotPlayers.Add(player);
         }
