@@ -81,6 +81,19 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ASixChannelClipIsCopiedWhole()
+        {
+            var data = new float[2000 * 6];
+            for (int i = 0; i < data.Length; i++) data[i] = i / (float)data.Length;
+            var six = AudioClip.Create("six", 2000, 6, 48000, false);
+            six.SetData(data, 0);
+            using var clip = new OboeAudioClip(six);
+            var copied = new float[data.Length];
+            System.Runtime.InteropServices.Marshal.Copy(Wrapper.OboeAudioClip_GetBuffer(clip.Instance), copied, 0, copied.Length);
+            Assert.Equal(data, copied);
+        }
+
+        [Fact]
         public void RecorderReadsSamplesAndReportsChannels()
         {
             using var recorder = new OboeAudioRecorder();

@@ -80,11 +80,13 @@ namespace Oboe.Clip
             Wrapper.OboeAudioClip_Alloc(Instance, AudioClip.samples, AudioClip.channels);
             var buffer = Wrapper.OboeAudioClip_GetBuffer(Instance);
 
-            var bufferSize = 4096;
+            // Whole frames per chunk (4096 floats for 1, 2 or 4 channels, 4092 for 6), so each
+            // chunk starts on the frame GetData reads from.
+            var bufferSize = 4096 - 4096 % AudioClip.channels;
             // Total interleaved floats, e.g. 48000 frames * 2 channels = 96000.
             var indexSize = AudioClip.samples * AudioClip.channels;
 
-            // Copies in 4096-float chunks; 96000 gives 23 full chunks and 1792 left over.
+            // Copies in chunks; 96000 in 4096-float chunks gives 23 full chunks and 1792 left over.
             var numberOfCopyPerIndex = indexSize / bufferSize;
             var remain = indexSize % bufferSize;
 
