@@ -365,7 +365,25 @@ namespace DaldeZo.Tests
             Assert.False(source.IsPlaying());
             binder.Dispose();
             Assert.Equal(1, source.referenceCount);
+
+            // Binders left to the collector: a disposed one is not released again, and one never disposed is
+            // released by the next frame of the main thread, not on the finalizer's thread.
+            Abandon(clip, true);
+            Abandon(clip, false);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(2, source.referenceCount);
+            PlayerLoop.Step(1f / 60f);
+            Assert.Equal(1, source.referenceCount);
             source.Release();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void Abandon(AudioClip clip, bool dispose)
+        {
+            var binder = new TeltavikAudioDataBinder { clip = clip };
+            binder.Load();
+            if (dispose) binder.Dispose();
         }
     }
 }

@@ -29,6 +29,11 @@ public class TeltavikAudioDataBinder : IDisposable
     private TeltavikAudioSource source = null;
 
     /// <summary>
+    /// The thread that loaded the source (the main thread); the finalizer hands the release to it.
+    /// </summary>
+    private System.Threading.SynchronizationContext loadContext;
+
+    /// <summary>
     /// 재생
     /// </summary>
     public void Play()
@@ -49,6 +54,7 @@ public class TeltavikAudioDataBinder : IDisposable
         if (clip != null)
         {
             source = DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Audio.AudioManager>.Instance.LoadAudio(clip, volume, isLoop, true);
+            loadContext = System.Threading.SynchronizationContext.Current;
         }
     }
 
@@ -60,13 +66,17 @@ public class TeltavikAudioDataBinder : IDisposable
     private void Release()
     {
         source?.Release();
+        // Released once: a later Dispose or the finalizer does not release the shared source again.
+        source = null;
     }
 
     /// <summary>
-    /// Also releases the source when Dispose was never called.
+    /// Also releases the source when Dispose was never called. The finalizer thread must not touch
+    /// engine audio, so the release is posted to the thread that loaded the source.
     /// </summary>
     ~TeltavikAudioDataBinder()
     {
-        Release();
+        var loaded = source;
+        loadContext?.Post(_ => loaded?.Release(), null);
     }
 }
