@@ -309,6 +309,25 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void AnOboeSourcePlayedAgainCompletesOnce()
+        {
+            PlayerLoop.Reset();
+            PlayerLoop.Init();
+            var source = AudioManager.Instance.LoadAudio(AudioClip.Create("Second", 48000, 1, 48000, false), 0.5f);
+            int completed = 0;
+            source.OnComplete = () => completed++;
+            source.Play();
+            PlayerLoop.Run(0.5f);
+            source.Play();
+            PlayerLoop.Run(0.75f);
+            Assert.Equal(0, completed);
+            PlayerLoop.Run(0.5f);
+            Assert.Equal(1, completed);
+            source.Release();
+            PlayerLoop.Reset();
+        }
+
+        [Fact]
         public void HeartbeatIsOneBeatOfTa()
         {
             using var app = Home();

@@ -41,6 +41,9 @@ namespace DaldeZo.VelsaTec.Audio
 
         public virtual void Play()
         {
+            // A replay drops the timer of the earlier play, so completion comes once, a clip's
+            // length after this one.
+            ClearTask();
             if (OnComplete != null)
             {
                 // One-shot timer that fires OnComplete after the clip's length in seconds. It runs
