@@ -309,7 +309,7 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
-        public void AnOboeSourcePlayedAgainCompletesOnce()
+        public void AnOboeSourcePlayedAgainCompletesOnceAndUnmutesToItsVolume()
         {
             PlayerLoop.Reset();
             PlayerLoop.Init();
@@ -323,6 +323,14 @@ namespace DaldeZo.Tests
             Assert.Equal(0, completed);
             PlayerLoop.Run(0.5f);
             Assert.Equal(1, completed);
+
+            var player = ((TeltavikOboeAudioSource)source).GetPlayer();
+            source.mute = false;
+            Assert.Equal(0.5f, player.Volume);
+            source.mute = true;
+            source.mute = true;
+            source.mute = false;
+            Assert.Equal(0.5f, player.Volume);
             source.Release();
             PlayerLoop.Reset();
         }

@@ -83,7 +83,11 @@ namespace DaldeZo.VelsaTec.Audio
         protected override void SetMuteStatus(bool isMute)
         {
             // Mute is done through volume because the Oboe player is given no separate mute flag
-            // here.
+            // here. mute still holds the old state: an unchanged state keeps the saved volume.
+            if (isMute == mute)
+            {
+                return;
+            }
             SetVolume(isMute ? 0 : tempVolume);
         }
 
