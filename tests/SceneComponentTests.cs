@@ -90,13 +90,17 @@ namespace DaldeZo.Tests
             Screen.SetResolution(2000, 1300, true);
             Assert.Equal(5.615f, Size("CameraAutoSize"), 3);
 
-            // CameraFit keeps 5 at 1920 pixels wide, and refits when the width changes.
+            // CameraFit keeps the 16:9 design's width in view (5 at 16:9, whatever the pixel count), and refits when
+            // the width or the height changes.
             var fit = Place("Cam\n  + Camera\n  + CameraFit").GetComponent<Camera>();
             PlayerLoop.Step(1f / 60f);
-            Assert.Equal(4.8f, fit.orthographicSize, 3);
+            Assert.Equal(5.778f, fit.orthographicSize, 3);
             Screen.SetResolution(960, 540, true);
             PlayerLoop.Step(1f / 60f);
-            Assert.Equal(10f, fit.orthographicSize, 3);
+            Assert.Equal(5f, fit.orthographicSize, 3);
+            Screen.SetResolution(960, 720, true);
+            PlayerLoop.Step(1f / 60f);
+            Assert.Equal(6.667f, fit.orthographicSize, 3);
 
             Screen.orientation = ScreenOrientation.Portrait;
             Screen.SetResolution(1080, 1920, true);

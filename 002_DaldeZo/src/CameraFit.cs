@@ -26,7 +26,8 @@ public class CameraFit : MonoBehaviour
     }
 
     /// <summary>
-    /// Size scales inversely with pixel width: 5 at 1920 px, 10 at 960 px.
+    /// Size follows the aspect ratio, keeping the design's visible width: 5 at 16:9 (1920x1080 or
+    /// 3840x2160), 6.67 at 4:3.
     /// </summary>
     private void CameraFitResolution()
     {
@@ -38,19 +39,18 @@ public class CameraFit : MonoBehaviour
         }
         
         // 计算比例
-        var size = (defaultSize * designRes.x) / screenResolution.x;
+        var size = (defaultSize * designRes.x * screenResolution.y) / (designRes.y * screenResolution.x);
         // 设置摄像机焦距
         camera.orthographicSize = size;
     }
     /// <summary>
-    /// Only a width change triggers a refit. A height-only change keeps the old size.
+    /// A width or height change triggers a refit.
     /// </summary>
     void Update()
     {
-        // 如果屏幕宽度有更新,则重新调整焦距
-        if (Screen.width != screenResolution.x)
+        // 如果屏幕宽高有更新,则重新调整焦距
+        if (Screen.width != screenResolution.x || Screen.height != screenResolution.y)
         {
-            // Height is stored as well, though only width is compared.
             screenResolution = new Vector2(Screen.width, Screen.height);
             CameraFitResolution();
         }
