@@ -65,8 +65,9 @@ namespace MoreMountains.Feedbacks
                 }
                 yield return null;
             }
-            // Snaps to endSize, because the last step can pass the end of the range.
-            sprite.size = endSize;
+            // Snaps to the end of the direction played (startSize in reverse), because the last
+            // step can pass the end of the range.
+            sprite.size = NormalPlayDirection ? endSize : startSize;
 
             coroutine = null;
         }
