@@ -8,6 +8,7 @@ using DaldeZo.VelsaTec.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using UnityEngine.Video;
 using Xunit;
 
@@ -85,6 +86,34 @@ namespace DaldeZo.Tests
             TouchInput.Tap(Item("小狗训练营").btn.gameObject);
             app.RunUntil(() => HMGameManager.Instance.Status == HMGameManager.GameStatus.GameInProgress
                 && HMGameLogger.Instance.GetActivityInfo()?.section.sectionName == "小狗训练营");
+        }
+
+        [Fact]
+        public void ThePracticeClipsEndFadeIsSeen()
+        {
+            // The practice timeline as the editor sets it up otherwise: the demonstration fades out at its end.
+            app.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PlayableDirector>().Any(d => d.name == "Play"));
+            var clips = ((TimelineAsset)UnityEngine.Object.FindObjectsOfType<PlayableDirector>().Single(d => d.name == "Play").playableAsset)
+                .GetOutputTracks().SelectMany(t => t.GetClips()).Select(c => c.asset).ToList();
+            var demo = clips.OfType<HMVideoScriptPlayableAsset>().Single().videoExtension;
+            var endFade = demo.endCrossFade;
+            try
+            {
+                demo.useEndCrossFade = true;
+                demo.endCrossFade = new EndFootageCrossFade { Duration = 0.3f };
+                app.RunUntil(() => Playing("Demo"), 30);
+                var render = Video("Demo").targetMaterialRenderer;
+                render.material = new Material(Shader.Find("Sprites/Default"));
+                app.RunUntil(() => !Playing("Demo"));
+                Assert.True(render.enabled);
+                app.Run(0.4f);
+                Assert.True(render == null || !render.enabled);
+            }
+            finally
+            {
+                demo.useEndCrossFade = false;
+                demo.endCrossFade = endFade;
+            }
         }
 
         [Fact]

@@ -97,13 +97,22 @@ namespace UnityEngine.Timeline
             if (!Application.isPlaying) return;
             if (render == null) return;
 
-            // The renderer is disabled and the mask closed before any end fade starts.
-            render.enabled = false;
-            SetMask(false);
+            // With an end fade the renderer stays shown until the fade is over; then (or at once
+            // without one) it is disabled and the mask closed.
             if (useEndCrossFade)
             {
-                endCrossFade.DoCrossFade(endCrossFade.StartAlpha, endCrossFade.EndAlpha, render);
+                endCrossFade.DoCrossFade(endCrossFade.StartAlpha, endCrossFade.EndAlpha, render, () =>
+                {
+                    if (render != null)
+                    {
+                        render.enabled = false;
+                        SetMask(false);
+                    }
+                });
+                return;
             }
+            render.enabled = false;
+            SetMask(false);
         }
 
         void SetMask(bool isOpen)
