@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
@@ -89,18 +90,22 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
-        public void ThePracticeClipsEndFadeIsSeen()
+        public void ThePracticeClipsSettingsTakeEffect()
         {
-            // The practice timeline as the editor sets it up otherwise: the demonstration fades out at its end.
+            // The practice timeline as the editor sets it up otherwise: the demonstration fades out at its end, and
+            // the game's clip (with no first-note timecodes) is muted and starts 0.5 s into its score.
             app.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PlayableDirector>().Any(d => d.name == "Play"));
             var clips = ((TimelineAsset)UnityEngine.Object.FindObjectsOfType<PlayableDirector>().Single(d => d.name == "Play").playableAsset)
                 .GetOutputTracks().SelectMany(t => t.GetClips()).Select(c => c.asset).ToList();
             var demo = clips.OfType<HMVideoScriptPlayableAsset>().Single().videoExtension;
+            var game = clips.OfType<HMAScriptPlayableAsset>().Single();
             var endFade = demo.endCrossFade;
             try
             {
                 demo.useEndCrossFade = true;
                 demo.endCrossFade = new EndFootageCrossFade { Duration = 0.3f };
+                game.mute = true;
+                game.clipInTime = 0.5;
                 app.RunUntil(() => Playing("Demo"), 30);
                 var render = Video("Demo").targetMaterialRenderer;
                 render.material = new Material(Shader.Find("Sprites/Default"));
@@ -108,11 +113,18 @@ namespace DaldeZo.Tests
                 Assert.True(render.enabled);
                 app.Run(0.4f);
                 Assert.True(render == null || !render.enabled);
+
+                app.RunUntil(() => HMGameManager.Instance.Status == HMGameManager.GameStatus.GameInProgress);
+                var loaded = (HMLoadedGameInfo)typeof(HMGameManager).GetField("currentGame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(HMGameManager.Instance);
+                Assert.True(loaded.Mute);
+                Assert.Equal(0.5f, loaded.ClipInTime);
             }
             finally
             {
                 demo.useEndCrossFade = false;
                 demo.endCrossFade = endFade;
+                game.mute = false;
+                game.clipInTime = 0;
             }
         }
 

@@ -88,10 +88,8 @@ namespace DaldeZo.VelsaTec.Timeline
             }
             isLoading = true;
             loadedGame = await Singleton<TimelineManager>.Instance.GetCurrentTimelineController().LoadHMA(gameEnum.FastEnumToString());
-            // The clip is moved only when there are scores and timecodes, so the first note is
-            // reached exactly at its timecode.
-            if (loadedGame != null && loadedGame.LoadedScores != null && loadedGame.LoadedScores.Count > 0 &&
-                firstActionNoteTimecodes != null && firstActionNoteTimecodes.Count > 0)
+            // The clip's settings go to every loaded game.
+            if (loadedGame != null)
             {
                 loadedGame.FromTimeline = true;
                 loadedGame.GameEnum = gameEnum;
@@ -99,6 +97,12 @@ namespace DaldeZo.VelsaTec.Timeline
                 loadedGame.Mute = this.mute;
                 loadedGame.DelayTime = (float)this.delayTime;
                 loadedGame.ClipInTime = (float)this.clipInTime;
+            }
+            // The clip is moved only when there are scores and timecodes, so the first note is
+            // reached exactly at its timecode.
+            if (loadedGame != null && loadedGame.LoadedScores != null && loadedGame.LoadedScores.Count > 0 &&
+                firstActionNoteTimecodes != null && firstActionNoteTimecodes.Count > 0)
+            {
                 var firstScore = loadedGame.LoadedScores[0];
                 var firstActionNoteSeconds = GetSecondsFromTimecode(firstActionNoteTimecodes[0]);
                 // Clip start = first note time - reach time - delay; with the note at 10s, reach
