@@ -144,7 +144,10 @@ namespace MoreMountains.Feedbacks
 
             videoPlayer.SetDirectAudioMute(0, false);
             videoPlayer.clip = clip;
+            // Removed first, so a replay on the same player keeps one handler of each.
+            videoPlayer.prepareCompleted -= OnVideoPrepare;
             videoPlayer.prepareCompleted += OnVideoPrepare;
+            videoPlayer.loopPointReached -= OnVideoComplete;
             videoPlayer.loopPointReached += OnVideoComplete;
             videoPlayer.Prepare();
             // Pause and resume events are listened to only while a clip plays. OnVideoComplete
