@@ -88,9 +88,9 @@ namespace DaldeZo.VelsaTec
             curBpmF = curBpmF >= this.MetronomeUICtrl.mMaxBpm ? (int)this.MetronomeUICtrl.mMaxBpm : curBpmF;
             curBpm = Mathf.RoundToInt(curBpmF);
             BtmText.text = curBpmF.ToString("F0");
-            // The name uses the truncated value while curBpm is rounded, so at 99.6 the label
-            // shows 100 but the name is looked up for 99.
-            TitleText.text = this.MetronomeUICtrl.GetBPMName((int)curBpmF);
+            // The name is looked up for the rounded tempo that is set, so at 99.6 the label and
+            // the name are both for 100.
+            TitleText.text = this.MetronomeUICtrl.GetBPMName(curBpm);
             SetBpm();
         }
 
@@ -115,7 +115,7 @@ namespace DaldeZo.VelsaTec
             curBpmF = curBpmF <= this.MetronomeUICtrl.mMinBpm ? (int)this.MetronomeUICtrl.mMinBpm : curBpmF;
             curBpm = Mathf.RoundToInt(curBpmF);
             BtmText.text = curBpmF.ToString("F0");
-            TitleText.text = this.MetronomeUICtrl.GetBPMName((int)curBpmF);
+            TitleText.text = this.MetronomeUICtrl.GetBPMName(curBpm);
             SetBpm();
         }
 
