@@ -73,7 +73,7 @@ namespace DaldeZo.VelsaTec
                 // reset on both pause and resume, so time in background is not counted toward any
                 // page.
                 string durationParam = string.Format("&pageDuration{0}={1}", ThemeIndex, LightKit.TimeHelper.GetCurUnixTimeMS() - openTime);
-                SendTrackEvent("Metronome_Theme", string.Format("index={0}&paused=1&{1}", ThemeIndex, durationParam));
+                SendTrackEvent("Metronome_Theme", string.Format("index={0}&paused=1{1}", ThemeIndex, durationParam));
                 openTime = LightKit.TimeHelper.GetCurUnixTimeMS();
             }
             else
