@@ -41,8 +41,13 @@ namespace DaldeZo.VelsaTec
             {
                 CycleImgs[i].color = NoneStateColor[i];
             }
-            // Sequences are not killed when remade; calling Init again leaves the earlier ones in
-            // DOTween.
+            // The sequences of an earlier Init are killed before they are remade, so none stays in
+            // DOTween or fights the new ones over the images.
+            for (int i = 0; toWeakStateColorSeqs != null && i < toWeakStateColorSeqs.Length; i++)
+            {
+                toWeakStateColorSeqs[i].Kill();
+                toStrongStateColorSeqs[i].Kill();
+            }
             toWeakStateColorSeqs = new Sequence[CycleImgs.Length];
             for (int i = 0; i < toWeakStateColorSeqs.Length; i++)
             {
