@@ -38,8 +38,10 @@ namespace DaldeZo.VelsaTec.MusicKit
         public bool running = false;
         private double startTick;
 
+        // The audio thread publishes a new object per event, then sets the flag (volatile, so the
+        // object is complete when Update sees the flag); a broadcast object is never written again.
         BroadMetronomeData broadData;
-        bool needBroad = false;
+        volatile bool needBroad = false;
         /// <summary>
         /// Fractions of one beat, from 0 upward, where each sub-beat of the current rhythm type
         /// falls.
@@ -154,9 +156,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                         amp *= 2.0F;
                     }
 
-                    broadData.isFirstInTypes = true;
-                    broadData.isStrong = accent <= 1;
-                    broadData.index = accent - 1;
+                    broadData = new BroadMetronomeData { isFirstInTypes = true, isStrong = accent <= 1, index = accent - 1 };
                     needBroad = true;
                 }
 
@@ -176,9 +176,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                     else
                         nextBeatTick += (samplesPerTick * (beatProgress[curIndex] - lastprogress));
 
-                    broadData.isFirstInTypes = false;
-                    broadData.isStrong = accent <= 1;
-                    broadData.index = accent - 1;
+                    broadData = new BroadMetronomeData { isFirstInTypes = false, isStrong = accent <= 1, index = accent - 1 };
                     needBroad = true;
                 }
 
