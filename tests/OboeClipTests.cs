@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using Oboe.Clip;
 using UnityEngine;
@@ -71,6 +72,25 @@ namespace DaldeZo.Tests
             using var other = new OboeAudioClip(Tone(0.1f, 44100));
             using var player = new OboeAudioClipPlayer(other);
             Assert.Equal(MalfunctionCode.FrequencyNotMatch, source.AddAudioPlayer(player));
+
+            // a refused one-shot is not kept (it would never finish), so the next one-shot is the only one held
+            var held = (System.Collections.IList)typeof(OboeAudioSource).GetField("oneShotPlayers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            source.PlayOneShot(other);
+            source.PlayOneShot(shortClip);
+            Assert.Equal(1, held.Count);
+        }
+
+        [Fact]
+        public void ASixChannelClipIsCopiedWhole()
+        {
+            var data = new float[2000 * 6];
+            for (int i = 0; i < data.Length; i++) data[i] = i / (float)data.Length;
+            var six = AudioClip.Create("six", 2000, 6, 48000, false);
+            six.SetData(data, 0);
+            using var clip = new OboeAudioClip(six);
+            var copied = new float[data.Length];
+            System.Runtime.InteropServices.Marshal.Copy(Wrapper.OboeAudioClip_GetBuffer(clip.Instance), copied, 0, copied.Length);
+            Assert.Equal(data, copied);
         }
 
         [Fact]

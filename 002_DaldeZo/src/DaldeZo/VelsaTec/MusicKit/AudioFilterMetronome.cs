@@ -38,8 +38,10 @@ namespace DaldeZo.VelsaTec.MusicKit
         public bool running = false;
         private double startTick;
 
+        // The audio thread publishes a new object per event, then sets the flag (volatile, so the
+        // object is complete when Update sees the flag); a broadcast object is never written again.
         BroadMetronomeData broadData;
-        bool needBroad = false;
+        volatile bool needBroad = false;
         /// <summary>
         /// Fractions of one beat, from 0 upward, where each sub-beat of the current rhythm type
         /// falls.
@@ -154,22 +156,18 @@ namespace DaldeZo.VelsaTec.MusicKit
                         amp *= 2.0F;
                     }
 
-                    broadData.isFirstInTypes = true;
-                    broadData.isStrong = accent <= 1;
-                    broadData.index = accent - 1;
+                    broadData = new BroadMetronomeData { isFirstInTypes = true, isStrong = accent <= 1, index = accent - 1 };
                     needBroad = true;
                 }
 
                 // Sub-beats between beats; reaching the array end sets curIndex to 0, which stops
-                // sub-beats until the next beat resets it to 1.
+                // sub-beats until the next beat resets it to 1. An array cleared or shortened while
+                // a sub-beat is pending ends them the same way, and the rest of the buffer goes on.
+                if (curIndex >= 1 && curSampleTick >= nextBeatTick && (beatProgress == null || curIndex >= beatProgress.Length))
+                    curIndex = 0;//end
+
                 if (curIndex >= 1 && curSampleTick >= nextBeatTick)
                 {
-                    if (beatProgress == null)
-                        return;
-
-                    if (curIndex >= beatProgress.Length)//end
-                        return;
-
                     float lastprogress = beatProgress[curIndex];
 
                     curIndex++;
@@ -178,9 +176,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                     else
                         nextBeatTick += (samplesPerTick * (beatProgress[curIndex] - lastprogress));
 
-                    broadData.isFirstInTypes = false;
-                    broadData.isStrong = accent <= 1;
-                    broadData.index = accent - 1;
+                    broadData = new BroadMetronomeData { isFirstInTypes = false, isStrong = accent <= 1, index = accent - 1 };
                     needBroad = true;
                 }
 
