@@ -325,7 +325,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and forgets all state: a fresh start for the next test.</summary>
         public static void Reset()
         {
-            foreach (var r in GameObject.Roots.ToArray()) Lifecycle.Destroy(r);
+            // An OnDestroy may create objects (a singleton asked for again); they are destroyed as well.
+            for (var roots = GameObject.Roots.ToArray(); roots.Length > 0; roots = GameObject.Roots.Except(roots).ToArray())
+                foreach (var r in roots) Lifecycle.Destroy(r);
             GameObject.Roots.Clear();
             timers.Clear();
             pendingDestroy.Clear();
