@@ -68,10 +68,11 @@ namespace DaldeZo.VelsaTec.MusicKit
             this.scoreMusic = scoreMusic;
             // The first MoveNext primes Current. An empty sequence returns before activating and
             // leaves the earlier state unchanged.
-            noteEnumerator = noteInfos.GetEnumerator();
-            if (!noteEnumerator.MoveNext()) {
+            IEnumerator<HMNoteInfo> enumerator = noteInfos.GetEnumerator();
+            if (!enumerator.MoveNext()) {
                 return;
             }
+            noteEnumerator = enumerator;
             isActive = true;
             // The timer is reset only when it is stopped, so another user of the running timer
             // keeps its time.
