@@ -218,6 +218,33 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ACreationFromLaterMeasuresRepeatsThemAndAnEmptyStartKeepsThePlayGoing()
+        {
+            // 2/4 at 120: C half | D E quarters | F half.
+            const string Note = "<note><pitch><step>{0}</step><octave>5</octave></pitch><duration>{1}</duration><voice>1</voice><type>{2}</type></note>";
+            var read = HMScore.Read("<score-partwise><part-list><score-part id=\"P1\"><part-name>P</part-name></score-part></part-list><part id=\"P1\">" +
+                "<measure number=\"1\"><attributes><divisions>1</divisions><time><beats>2</beats><beat-type>4</beat-type></time></attributes>" +
+                "<direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type><sound tempo=\"120\"/></direction>" +
+                string.Format(Note, "C", 2, "half") + "</measure><measure number=\"2\">" + string.Format(Note, "D", 1, "quarter") + string.Format(Note, "E", 1, "quarter") +
+                "</measure><measure number=\"3\">" + string.Format(Note, "F", 2, "half") + "</measure></part></score-partwise>");
+            app.RunUntil(() => read.IsCompleted);
+            var notes = read.Result.NoteList;
+
+            // The second and third measures fill the three measures of the score in turn.
+            var created = new HMScoreCreator().Create(notes, notes.Skip(1).ToList());
+            Assert.Equal("0D 0E 1F 2D 2E", string.Join(" ", created.Select(n => n.MeasureIndex + "" + n.Note.Pitch.Step)));
+
+            typeof(HMGameManager).GetProperty(nameof(HMGameManager.Status)).SetValue(HMGameManager.Instance, HMGameManager.GameStatus.GameInProgress);
+            HMEventManager.AddListener<HMNoteReachEvent>(this);
+            var spawner = new GameObject("Spawner").AddComponent<HMScoreSpawner>();
+            spawner.StartSpawn(notes, null);
+            app.Run(0.1f);
+            spawner.StartSpawn(new List<HMNoteInfo>(), null);
+            app.Run(1f);
+            Assert.Equal("CD", string.Concat(reached.Select(n => n.Note.Pitch.Step)));
+        }
+
+        [Fact]
         public void CreationSlotsAreOverwrittenPlayWaitsForAllFourAndAFailedSaveResumesThePlay()
         {
             Open("HMA_MusicCreation");

@@ -24,9 +24,9 @@ namespace DaldeZo.VelsaTec.MusicKit
             List<HMNoteInfo> result = new List<HMNoteInfo>();
 
             // The count is the last note's MeasureIndex + 1, which assumes the notes are ordered
-            // by measure.
+            // by measure; the creation's count starts at its first measure.
             int templateMeasureCount = getMeasureCount(templateScore);
-            int creationMeasureCount = getMeasureCount(creationScore);
+            int creationMeasureCount = getMeasureCount(creationScore) - creationScore[0].MeasureIndex;
             int creationStartMeasure = creationScore[0].MeasureIndex;
 
             HMNoteInfo preNote = null;
