@@ -196,6 +196,9 @@ namespace DaldeZo.Tests
             app.Tap("Item1");
             Assert.Equal("Drum1", Harness.Node("BtnDrum/CycleBG/Icon").GetComponent<Image>().sprite.name);
 
+            // The CD is tapped as the loop reaches its last note, before the loop would play again.
+            reached.Clear();
+            app.RunUntil(() => reached.Any(n => n.IsLastNote));
             app.Tap("BtnCD");
             float started = Time.time;
             reached.Clear();

@@ -36,6 +36,8 @@ namespace DaldeZo.VelsaTec.MusicKit
         }
 
         public void Stop() {
+            // A replay the last note queued would start the play again.
+            CancelInvoke("DoPlay");
             if (spawner != null)
             {
                 spawner.StopSpawn();
