@@ -227,13 +227,15 @@ namespace DaldeZo.VelsaTec.MusicKit
                 if(scoreMusicDelayTime <= currentTime && !scoreMusicPlayed) {
                     OnPlayScoreMusic();
                 }
+                // The held note ends before the next one is spawned, so a note that ends where the
+                // next begins still sends its end events.
+                if(noteReachEvent.NoteInfo != null && nextEndTime <= currentTime) {
+                    OnEndNote();
+                }
                 if(!isAllSpawned) {
                     // Spawning runs before the tick step, so a tick checks for a rest against the
                     // note that became current in this same frame.
                     OnSpawnNote();
-                }
-                if(noteReachEvent.NoteInfo != null && nextEndTime <= currentTime) {
-                    OnEndNote();
                 }
                 if(!isAllTicked) {
                     OnTick();
