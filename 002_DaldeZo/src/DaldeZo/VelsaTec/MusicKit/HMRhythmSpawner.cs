@@ -458,10 +458,10 @@ namespace DaldeZo.VelsaTec.MusicKit
             // This local shadows the field. It is never reset between notes, so notes must be in
             // rising position order, and a note that matches no tick runs it to the end, leaving
             // no match for later notes.
-            int tickIndex = 0;
+            int tickIndex = ticks.Count - beats * division;
             for (int noteIndex = 0; noteIndex < measureNotes.Count; noteIndex++) {
                 // The 0.0001 tolerance absorbs float rounding between the two position sums.
-                while (tickIndex < ticks.Count && Math.Abs(measureNotes[noteIndex].NotePositionInMeasure - ticks[tickIndex].TickPosition) > 0.0001d) {
+                while (tickIndex < ticks.Count && Math.Abs(measureNotes[noteIndex].NotePosition - noteList[0].NotePosition - ticks[tickIndex].TickPosition) > 0.0001d) {
                     tickIndex++;
                 }
                 if(tickIndex < ticks.Count) {
