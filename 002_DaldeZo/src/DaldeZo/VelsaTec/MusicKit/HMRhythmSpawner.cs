@@ -267,7 +267,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
                 
                 // 是否为音符休止.
-                if(noteReachEvent.NoteInfo != null && noteReachEvent.NoteInfo.Note.IsRest && tickInfo.TickPosition < noteReachEvent.NoteInfo.NotePositionInMeasure + noteReachEvent.NoteInfo.NoteDurationTime) {
+                if(noteReachEvent.NoteInfo != null && noteReachEvent.NoteInfo.Note.IsRest && tickInfo.TickPosition < nextEndTime) {
                     // A tick that falls inside the current rest is silent in both volume and
                     // voice.
                     tickReachEvent.VolumeType = RhythmVolumeTypeEnum.None;
