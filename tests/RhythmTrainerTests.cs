@@ -128,6 +128,74 @@ namespace DaldeZo.Tests
             }
         }
 
+        /// <summary>What a rhythm spawner sends: notes reached and ended, measures ended, and the ticks' volume.</summary>
+        sealed class Heard : HMEventListener<HMNoteReachEvent>, HMEventListener<HMNoteEndEvent>, HMEventListener<HMMeasureEndEvent>,
+            HMEventListener<HMTickReachEvent>
+        {
+            public readonly List<string> Events = new List<string>();
+            public readonly List<RhythmVolumeTypeEnum> Ticks = new List<RhythmVolumeTypeEnum>();
+            static string Name(HMNoteInfo n) => n.Note.IsRest ? "rest" : n.Note.Pitch.Step.ToString();
+            public void OnHMEvent(HMNoteReachEvent e) => Events.Add("reach " + Name(e.NoteInfo));
+            public void OnHMEvent(HMNoteEndEvent e) => Events.Add("end " + Name(e.NoteInfo));
+            public void OnHMEvent(HMMeasureEndEvent e) => Events.Add("measure end");
+            public void OnHMEvent(HMTickReachEvent e) => Ticks.Add(e.VolumeType);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TheRhythmSpawnerEndsEachNoteTicksEveryMeasureAndRestartsItsClock()
+        {
+            // 2/4 at 120: C quarter, D E eighths | a quarter rest, F G eighths.
+            const string Note = "<note><pitch><step>{0}</step><octave>5</octave></pitch><duration>1</duration><voice>1</voice><type>eighth</type></note>";
+            var score = await HMScore.Read("<score-partwise><part-list><score-part id=\"P1\"><part-name>P</part-name></score-part></part-list><part id=\"P1\">" +
+                "<measure number=\"1\"><attributes><divisions>2</divisions><time><beats>2</beats><beat-type>4</beat-type></time></attributes>" +
+                "<direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type><sound tempo=\"120\"/></direction>" +
+                "<note><pitch><step>C</step><octave>5</octave></pitch><duration>2</duration><voice>1</voice><type>quarter</type></note>" +
+                string.Format(Note, "D") + string.Format(Note, "E") + "</measure><measure number=\"2\">" +
+                "<note><rest/><duration>2</duration><voice>1</voice><type>quarter</type></note>" +
+                string.Format(Note, "F") + string.Format(Note, "G") + "</measure></part></score-partwise>");
+            PlayerLoop.Reset();
+            HMTimer.USE_STOP_WATCH = false;
+            var status = typeof(HMGameManager).GetProperty(nameof(HMGameManager.Status));
+            var oldStatus = HMGameManager.Instance.Status;
+            status.SetValue(HMGameManager.Instance, HMGameManager.GameStatus.GameInProgress);
+            var heard = new Heard();
+            HMEventManager.AddListener<HMNoteReachEvent>(heard);
+            HMEventManager.AddListener<HMNoteEndEvent>(heard);
+            HMEventManager.AddListener<HMMeasureEndEvent>(heard);
+            HMEventManager.AddListener<HMTickReachEvent>(heard);
+            try
+            {
+                var spawner = new GameObject("Spawner").AddComponent<HMRhythmSpawner>();
+                spawner.StartSpawn(score.NoteList, null);
+                PlayerLoop.Run(2.2f);
+                // Each note ends where the next begins, and both measures end.
+                Assert.Equal(new[] { "reach C", "end C", "reach D", "end D", "reach E", "end E", "measure end", "reach rest", "end rest",
+                    "reach F", "end F", "reach G", "end G", "measure end" }, heard.Events);
+                // Eighth ticks: stressed on the notes of either measure, silent through the rest.
+                var S = RhythmVolumeTypeEnum.Stress;
+                var L = RhythmVolumeTypeEnum.Light;
+                var N = RhythmVolumeTypeEnum.None;
+                Assert.Equal(new[] { S, L, S, S, N, N, S, S }, heard.Ticks);
+
+                // Started again while its clock runs, paused, then started once more: the clock starts from zero.
+                spawner.StartSpawn(score.NoteList, null);
+                spawner.PauseSpawn();
+                heard.Events.Clear();
+                spawner.StartSpawn(score.NoteList, null);
+                Assert.Equal("reach C", heard.Events.Single());
+            }
+            finally
+            {
+                HMEventManager.RemoveListener<HMNoteReachEvent>(heard);
+                HMEventManager.RemoveListener<HMNoteEndEvent>(heard);
+                HMEventManager.RemoveListener<HMMeasureEndEvent>(heard);
+                HMEventManager.RemoveListener<HMTickReachEvent>(heard);
+                status.SetValue(HMGameManager.Instance, oldStatus);
+                HMTimer.USE_STOP_WATCH = true;
+                PlayerLoop.Reset();
+            }
+        }
+
         [Fact]
         public void SightReadingCountsInScrollsTheRowsGradesTheDrumAndSettles()
         {

@@ -122,6 +122,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             if(!Singleton<HMTimer>.Instance.IsRunning) {
                 Singleton<HMTimer>.Instance.Reset();
                 Singleton<HMTimer>.Instance.Start();
+                timeOffset = 0;
             }
             else {
                 timeOffset = Singleton<HMTimer>.Instance.ElapsedSeconds + delayTime;
