@@ -303,6 +303,30 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ARhythmTypeOfOneNoteInTheLastMeasureIsRead()
+        {
+            using var app = Home();
+            // The 1/8 beat's rhythm types with the one-note type last: tiri | ti.
+            var read = HMScore.Read("<score-partwise><part-list><score-part id=\"P1\"><part-name>P</part-name></score-part></part-list><part id=\"P1\">" +
+                "<measure number=\"1\"><attributes><divisions>4</divisions><time><beats>1</beats><beat-type>8</beat-type></time></attributes>" +
+                "<direction><direction-type><words>节奏型:tiri</words></direction-type><sound tempo=\"60\"/></direction>" +
+                "<note><duration>1</duration><type>16th</type></note><note><duration>1</duration><type>16th</type></note></measure>" +
+                "<measure number=\"2\"><direction><direction-type><words>节奏型:ti</words></direction-type></direction>" +
+                "<note><duration>2</duration><type>eighth</type></note></measure></part></score-partwise>");
+            app.RunUntil(() => read.IsCompleted);
+            const BindingFlags Own = BindingFlags.Instance | BindingFlags.NonPublic;
+            var ctrl = Harness.View<DaldeZo.VelsaTec.MetronomeUICtrl>();
+            var play = ctrl.GetType().GetField("metronomeGamePlay", Own).GetValue(ctrl);
+            var types = (System.Threading.Tasks.Task<List<MetronomeGamePlay.RhythmTypeData>>)typeof(MetronomeGamePlay)
+                .GetMethod("GetRhythmTypeDataList", Own).Invoke(play, new object[] { read.Result.NoteList });
+            app.RunUntil(() => types.IsCompleted);
+            Assert.Equal(new[] { "tiri", "ti" }, types.Result.Select(t => t.rhythmTypeName));
+            Assert.Equal(new[] { 0f, 0.5f }, types.Result[0].beatProgress);
+            Assert.Null(types.Result[1].beatProgress);
+            Assert.NotNull(types.Result[1].imageAsset);
+        }
+
+        [Fact]
         public void GuestIsHeldOnThemePageOneAndAskedToSignIn()
         {
             using var app = Home();

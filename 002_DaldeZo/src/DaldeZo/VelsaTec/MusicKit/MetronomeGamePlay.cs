@@ -357,9 +357,11 @@ namespace DaldeZo.VelsaTec.MusicKit
                 assets.Add(data1);
 
                 temp.Clear();
-                temp.Add(note);
-                tempTotal = note.Note.Duration;
+                tempTotal = 0;
                 lastMeaure = note.MeasureIndex;
+                // The note is read again as the first of its measure, so a measure that starts at
+                // the last note is still added.
+                i--;
             }
 
             return assets;
