@@ -122,6 +122,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             if(!Singleton<HMTimer>.Instance.IsRunning) {
                 Singleton<HMTimer>.Instance.Reset();
                 Singleton<HMTimer>.Instance.Start();
+                timeOffset = 0;
             }
             else {
                 timeOffset = Singleton<HMTimer>.Instance.ElapsedSeconds + delayTime;
@@ -227,13 +228,15 @@ namespace DaldeZo.VelsaTec.MusicKit
                 if(scoreMusicDelayTime <= currentTime && !scoreMusicPlayed) {
                     OnPlayScoreMusic();
                 }
+                // The held note ends before the next one is spawned, so a note that ends where the
+                // next begins still sends its end events.
+                if(noteReachEvent.NoteInfo != null && nextEndTime <= currentTime) {
+                    OnEndNote();
+                }
                 if(!isAllSpawned) {
                     // Spawning runs before the tick step, so a tick checks for a rest against the
                     // note that became current in this same frame.
                     OnSpawnNote();
-                }
-                if(noteReachEvent.NoteInfo != null && nextEndTime <= currentTime) {
-                    OnEndNote();
                 }
                 if(!isAllTicked) {
                     OnTick();
@@ -265,7 +268,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
                 
                 // 是否为音符休止.
-                if(noteReachEvent.NoteInfo != null && noteReachEvent.NoteInfo.Note.IsRest && tickInfo.TickPosition < noteReachEvent.NoteInfo.NotePositionInMeasure + noteReachEvent.NoteInfo.NoteDurationTime) {
+                if(noteReachEvent.NoteInfo != null && noteReachEvent.NoteInfo.Note.IsRest && tickInfo.TickPosition < nextEndTime) {
                     // A tick that falls inside the current rest is silent in both volume and
                     // voice.
                     tickReachEvent.VolumeType = RhythmVolumeTypeEnum.None;
@@ -456,10 +459,10 @@ namespace DaldeZo.VelsaTec.MusicKit
             // This local shadows the field. It is never reset between notes, so notes must be in
             // rising position order, and a note that matches no tick runs it to the end, leaving
             // no match for later notes.
-            int tickIndex = 0;
+            int tickIndex = ticks.Count - beats * division;
             for (int noteIndex = 0; noteIndex < measureNotes.Count; noteIndex++) {
                 // The 0.0001 tolerance absorbs float rounding between the two position sums.
-                while (tickIndex < ticks.Count && Math.Abs(measureNotes[noteIndex].NotePositionInMeasure - ticks[tickIndex].TickPosition) > 0.0001d) {
+                while (tickIndex < ticks.Count && Math.Abs(measureNotes[noteIndex].NotePosition - noteList[0].NotePosition - ticks[tickIndex].TickPosition) > 0.0001d) {
                     tickIndex++;
                 }
                 if(tickIndex < ticks.Count) {
