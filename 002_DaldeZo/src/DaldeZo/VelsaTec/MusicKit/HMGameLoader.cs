@@ -39,8 +39,8 @@ namespace DaldeZo.VelsaTec.MusicKit
             loadedGame.GameGo.SetActive(false);
             GameObject gameObject = Object.Instantiate(prefab, loadedGame.GameGo.transform);
             // Only the first listener found is disabled, leaving the host scene's listener in
-            // charge.
-            AudioListener audioListener = loadedGame.GameGo.GetComponentInChildren<AudioListener>();
+            // charge. The root is inactive, so every search below includes inactive objects.
+            AudioListener audioListener = loadedGame.GameGo.GetComponentInChildren<AudioListener>(true);
             if (audioListener != null)
             {
                 audioListener.enabled = false;
@@ -50,7 +50,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             // longer take taps.
             if (activityInfo.activityMode == 2)
             {
-                var btns = loadedGame.GameGo.GetComponentsInChildren<ColiderButton>();
+                var btns = loadedGame.GameGo.GetComponentsInChildren<ColiderButton>(true);
                 if (btns != null)
                 {
                     foreach (var button in btns)
@@ -60,12 +60,12 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
             }
 
-            loadedGame.GamePlay = loadedGame.GameGo.GetComponentInChildren<HMBaseGamePlay>();
+            loadedGame.GamePlay = loadedGame.GameGo.GetComponentInChildren<HMBaseGamePlay>(true);
             if (loadedGame.GamePlay == null)
             {
                 // An older prefab with only an HMGame is wrapped in an added HMBaseGamePlay, and
                 // the HMGame is disabled so its own Start cannot start a game too.
-                HMGame compatiable = loadedGame.GameGo.GetComponentInChildren<HMGame>();
+                HMGame compatiable = loadedGame.GameGo.GetComponentInChildren<HMGame>(true);
                 if (compatiable == null)
                 {
                     return null;
