@@ -299,19 +299,21 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
         }
 
+        // Rounds come from the preloaded scores when the game was loaded, otherwise from
+        // musicXmlPaths.
+        private int RoundCount => loadedGameInfo != null && loadedGameInfo.LoadedScores != null ? loadedGameInfo.LoadedScores.Count : musicXmlPaths.Length;
+
         protected bool HasNextRound()
         {
             // Guide and Try modes loop, so they always report another round.
-            return curRound < musicXmlPaths.Length - 1 || loop;
+            return curRound < RoundCount - 1 || loop;
         }
 
         protected void StartNextRound()
         {
             curRound++;
 
-            // Round count follows musicXmlPaths.Length even when the rounds come from
-            // LoadedScores.
-            if (curRound >= musicXmlPaths.Length)
+            if (curRound >= RoundCount)
             {
                 if (!loop)
                 {
