@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.UI;
 using TMPro;
@@ -193,6 +195,20 @@ namespace DaldeZo.Tests
             app.RunUntil(() => Mode == 2 && HMGameManager.Instance.Status == HMGameManager.GameStatus.GameInProgress);
             Assert.Null(Harness.View<HMView_FinalSettlementView>());
             Assert.True(Harness.View<HMView_FreeModeGameView>().IsVisible && Active("TryItBtn"));
+        }
+
+        [Fact]
+        public void AScoreWithoutNotesIsLeftOutAndThePlayEndsAfterTheOtherScore()
+        {
+            var empty = Path.Combine(app.DataPath, "Empty.xml");
+            File.WriteAllText(empty, "<score-partwise><part-list><score-part id=\"P1\"><part-name>P</part-name></score-part></part-list>" +
+                "<part id=\"P1\"><measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part></score-partwise>");
+            DataManager.Instance.CourseInfo.units[0].lessons[0].sections[0].activities.First(a => a.activityMode == 1).scoreList
+                .Add(new ScoreInfo { scoreId = 1, xmlPath = empty });
+
+            OpenSectionAndPlay("OfficalPlayBtn", 1);
+            TapTheWait();
+            app.RunUntil(() => Harness.View<HMView_FinalSettlementView>() != null);
         }
 
         [Fact]

@@ -109,6 +109,13 @@ namespace DaldeZo.VelsaTec.MusicKit
                     audioClips.Add(audioSource);
                 }
 
+                // A score the loader gives as null (no notes, or no text) is left out of the rounds;
+                // its path and music stay in the arrays beside the others.
+                if (score == null)
+                {
+                    continue;
+                }
+
                 HMLoadedScoreInfo loadedScoreInfo = new HMLoadedScoreInfo();
                 loadedScoreInfo.scoreId = scoreList[i].scoreId;
                 loadedScoreInfo.Score = score;
