@@ -6,6 +6,7 @@ using DaldeZo.VelsaTec;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Model;
+using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Timeline;
 using DaldeZo.VelsaTec.UI;
 using TMPro;
@@ -348,6 +349,25 @@ namespace DaldeZo.Tests
             var score = Score(N("节奏:Drum#Clap", true) + N() + N() + N("音频结束"), N() + N() + N() + N());
             Assert.Equal(new[] { "-", "Drum", "Clap", "Drum", "-", "Drum", "Clap", "Drum", "Drum" },
                 Create(score, new[] { null, "Drum", "Clap", "Drum" }, 0.25f, 0.75f, 1.25f, 1.75f, 2.25f, 2.75f, 3.25f, 3.75f, 4.5f));
+        }
+
+        sealed class Listener<T> : HMEventListener<T> where T : struct
+        {
+            public Action<T> On;
+            public void OnHMEvent(T e) => On(e);
+        }
+
+        [Fact]
+        public void TapGamePlacedWithAScorePathLoadsAndStartsIt()
+        {
+            File.WriteAllText(Path.Combine(dir, "game.xml"), Score(N() + N() + N() + N()));
+            var ready = new List<HMScoreReadyEvent>();
+            var listener = new Listener<HMScoreReadyEvent> { On = ready.Add };
+            HMEventManager.AddListener(listener);
+            Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/game.xml\"\n    DelayTime = 0");
+            Until(() => ready.Count > 0);
+            HMEventManager.RemoveListener(listener);
+            Assert.Equal(4, ready[0].NoteList.Count);
         }
 
         [Fact]

@@ -46,8 +46,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 return;
             }
 
-            // ScorePath already equals this argument here, so the early return in StartGame takes
-            // effect and no score loads from this call.
+            // StartGame loads ScorePath here unless LoadGame has loaded it already.
             StartGame(ScorePath, ScoreMusic, DelayTime);
         }
 
@@ -75,9 +74,9 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         public virtual async void StartGame(string scorePath, TeltavikAudioSource scoreMusic, float delayTime)
         {
-            // Returns early when the requested path is already the current one, so calling again
-            // with the same path does not reload.
-            if (ScorePath == scorePath)
+            // Returns early when the requested path is already the current, loaded one, so calling
+            // again with the same path does not reload.
+            if (ScorePath == scorePath && score != null)
             {
                 return;
             }
