@@ -212,6 +212,20 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ASettlementAfterASaveWithNothingNewIsStillPostedAndAnswered()
+        {
+            var logger = HMGameLogger.Instance;
+            logger.SetActivityInfo(DataManager.Instance.CourseInfo.units[0].lessons[0].sections[0].activities.First(a => a.activityMode == 1));
+            logger.LogAction("0_1_0_0_0_0");
+            logger.Save();
+            DaldeZo.VelsaTec.Net.NetRet<ActivitySettlementInfo> answer = null;
+            logger.DoSettlement(r => answer = r);
+            app.RunUntil(() => answer != null, 5f);
+            Assert.True(answer.Success());
+            Assert.Single(Logs, l => (int?)l["settlement"] == 1);
+        }
+
+        [Fact]
         public void LeavingTheAppOpensThePausedMenuWhichResumesRestartsAndExits()
         {
             OpenSectionAndPlay("OfficalPlayBtn", 1);

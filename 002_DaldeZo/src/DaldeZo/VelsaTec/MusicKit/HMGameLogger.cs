@@ -142,9 +142,9 @@ namespace DaldeZo.VelsaTec.MusicKit
         }
         private void DoSave(Action<NetRet<ActivitySettlementInfo>> callback, bool doSettlement)
         {
-            // Nothing is sent when there is no session, no change since the last post, or
-            // activityMode is 2.
-            if (activityLogInfo == null || saved || activityInfo == null || activityInfo.activityMode == 2)
+            // Nothing is sent when there is no session, no change since the last post (a
+            // settlement is still sent), or activityMode is 2.
+            if (activityLogInfo == null || (saved && !doSettlement) || activityInfo == null || activityInfo.activityMode == 2)
             {
                 return;
             }
