@@ -371,6 +371,37 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void NotesThatStandStillAreDueOnTheBeatsTheSpawnerReachesWhateverTheFrameRate()
+        {
+            File.WriteAllText(Path.Combine(dir, "static.xml"), Score(N() + N() + N() + N(), N() + N() + N() + N()));
+            var reached = new Dictionary<HMNoteInfo, float>();
+            var due = new Dictionary<HMNoteInfo, float>();
+            var listener = new Listener<HMNoteReachEvent> { On = e => reached[e.NoteInfo] = HMTimer.Instance.ElapsedSeconds };
+            HMEventManager.AddListener(listener);
+            HMTimer.USE_STOP_WATCH = false;
+            try
+            {
+                Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/static.xml\"\n    DelayTime = 0\n  + HMNoteSpawner");
+                // Long frames: each spawn comes up to a frame late.
+                for (int i = 0; i < 300 && reached.Count < 8; i++)
+                {
+                    PlayerLoop.Step(0.07f);
+                    System.Threading.Thread.Sleep(1);
+                    foreach (var note in Object.FindObjectsOfType<HMNote>())
+                        if (note.GetNoteInfo() is HMNoteInfo info && !due.ContainsKey(info)) due[info] = HMTimer.Instance.ElapsedSeconds + info.ReachTime;
+                }
+            }
+            finally
+            {
+                HMTimer.USE_STOP_WATCH = true;
+                HMEventManager.RemoveListener(listener);
+            }
+            // Read the frame after its spawn, a note is due up to that frame after the reach.
+            Assert.Equal(8, due.Count);
+            Assert.All(due, d => Assert.InRange(reached[d.Key] - d.Value, -0.08f, 0.001f));
+        }
+
+        [Fact]
         public void AudioBinderPlaysItsClip()
         {
             var clip = AudioClip.Create("Chime", 2400, 1, 48000, false);

@@ -658,12 +658,13 @@ namespace DaldeZo.VelsaTec.MusicKit
                     if (IsMoving())
                     {
                         // Moving notes are spaced by this note's duration. Static notes use their
-                        // computed reach time as the gap to the next spawn.
+                        // reach time before the overshoot was taken off as the gap to the next
+                        // spawn: the overshoot is already carried in timeSinceLastSpawn.
                         timeUntilNextSpawn = noteInfo.NoteDurationTime;
                     }
                     else
                     {
-                        timeUntilNextSpawn = noteInfo.ReachTime;
+                        timeUntilNextSpawn = noteInfo.ReachTime + timeOffset;
                     }
                 }
 
