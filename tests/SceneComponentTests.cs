@@ -402,6 +402,31 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ANoteThatStandsStillAndIsHitEarlyShowsItsHitUntilItWasDueThenLeaves()
+        {
+            File.WriteAllText(Path.Combine(dir, "hit.xml"), Score(N() + N() + N() + N()));
+            HMTimer.USE_STOP_WATCH = false;
+            try
+            {
+                Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/hit.xml\"\n    DelayTime = 0\n  + HMNoteSpawner\n    MusicNote = @Note\n" +
+                    "  Note [inactive]\n    + HMNote\n      HitNotes = [{ key = Quarter, value = @Note/Hit }]\n    Hit [inactive]\n");
+                HMNote note = null;
+                Until(() => (note = Object.FindObjectsOfType<HMNote>().FirstOrDefault(n => n.GetNoteInfo()?.NoteIndex == 0)) != null);
+                while (note.GetNoteInfo().ReachTime > 0.1f) PlayerLoop.Step(1f / 60f);
+                Singleton<HMEvaluator>.Instance.Evaluate();
+                Assert.Equal(HMEvaluationResult.EXCELLENT, note.GetNoteInfo().Result);
+                Assert.True(note.transform.Find("Hit").gameObject.activeSelf);
+                Frames(0.2f);
+                // Gone, or pooled again for a later note.
+                Assert.False(note.gameObject.activeSelf && note.GetNoteInfo().NoteIndex == 0);
+            }
+            finally
+            {
+                HMTimer.USE_STOP_WATCH = true;
+            }
+        }
+
+        [Fact]
         public void AudioBinderPlaysItsClip()
         {
             var clip = AudioClip.Create("Chime", 2400, 1, 48000, false);

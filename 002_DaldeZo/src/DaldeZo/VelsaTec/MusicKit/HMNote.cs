@@ -107,12 +107,16 @@ namespace DaldeZo.VelsaTec.MusicKit
                 return;
             }
 
-            // The countdown stops once the note has been judged, so remainReachTime freezes at the
-            // moment of the hit or miss.
+            // The note's reach time stops once the note has been judged, so it keeps the moment of
+            // the hit or miss; remainReachTime runs on to the time the note was due.
             if (noteInfo.Result == HMEvaluationResult.NONE)
             {
                 noteInfo.ReachTime -= HMTimer.Instance.DeltaTime(this);
                 remainReachTime = noteInfo.ReachTime;
+            }
+            else
+            {
+                remainReachTime -= HMTimer.Instance.DeltaTime(this);
             }
             
 
@@ -131,7 +135,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             {
                 // A note that does not move has no path to leave, so it disappears when its reach
                 // time runs out.
-                if (noteInfo.ReachTime <= 0)
+                if (remainReachTime <= 0)
                 {
                     gameObject.SetActive(false);
                 }
