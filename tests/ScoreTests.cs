@@ -35,6 +35,19 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public async Task ARhythmTypeTakenFromTheNoteBeforeLeavesARestOrACountdownNoteUnscored()
+        {
+            static string Note(string words, string pitch) => $"<direction><direction-type><words>{words}</words></direction-type></direction><note>" +
+                (pitch == null ? "<rest/>" : $"<pitch><step>{pitch}</step><octave>5</octave></pitch>") + "<duration>1</duration><voice>1</voice><type>quarter</type></note>";
+            var score = await HMScore.Read(Head +
+                "<measure number=\"1\"><attributes><divisions>1</divisions><time><beats>4</beats><beat-type>4</beat-type></time></attributes><sound tempo=\"120\"/>" +
+                Note("节奏型:ta", "C") + Note("倒计时:1", "D") + Note("节奏型:ta", "E") + Note("播放音频:Hi", null) + "</measure></part></score-partwise>");
+
+            // The note before the countdown is the prelude.
+            Assert.Equal(new[] { false, false, true, false }, score.NoteList.ConvertAll(n => n.NeedEvaluate).ToArray());
+        }
+
+        [Fact]
         public async Task AScoreWithNoNotesGivesAnEmptyList()
         {
             var score = await HMScore.Read(Head + "<measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part></score-partwise>");

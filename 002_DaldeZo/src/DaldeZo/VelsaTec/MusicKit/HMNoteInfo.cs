@@ -220,7 +220,8 @@ namespace DaldeZo.VelsaTec.MusicKit
             HandleNodeActions();
 
             // A rhythm type turns evaluation back on, even for question notes. It is inherited
-            // from the previous note only, and only if this note has actions of its own.
+            // from the previous note only, and only if this note has actions of its own; an
+            // inherited type leaves a rest or a countdown note unscored.
             if (this.noteActions != null)
             {
                 if (this.noteActions.ContainsKey(HMNoteAction.RHYTHM_TYPE))
@@ -231,7 +232,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 else if (prev != null && prev.noteActions != null && prev.noteActions.ContainsKey(HMNoteAction.RHYTHM_TYPE))
                 {
                     rhythmType = prev.noteActions[HMNoteAction.RHYTHM_TYPE];
-                    this.NeedEvaluate = true;
+                    this.NeedEvaluate |= !note.IsRest && this.Countdown == 0;
                 }
             }
 
