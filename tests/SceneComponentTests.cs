@@ -426,6 +426,22 @@ namespace DaldeZo.Tests
             }
         }
 
+        struct Ping { }
+
+        [Fact]
+        public void AListenerThatStopsListeningWhileHandlingAnEventLeavesTheNextOneItsCall()
+        {
+            var heard = new List<string>();
+            Listener<Ping> first = null;
+            first = new Listener<Ping> { On = e => { heard.Add("first"); HMEventManager.RemoveListener(first); } };
+            var second = new Listener<Ping> { On = e => heard.Add("second") };
+            HMEventManager.AddListener(first);
+            HMEventManager.AddListener(second);
+            HMEventManager.TriggerEvent(new Ping());
+            HMEventManager.RemoveListener(second);
+            Assert.Equal(new[] { "first", "second" }, heard);
+        }
+
         [Fact]
         public void AudioBinderPlaysItsClip()
         {

@@ -63,10 +63,16 @@ namespace  DaldeZo.VelsaTec.MusicKit
                 return;
             }
             // Reads Count on every pass, so a listener added while the event is being handled is
-            // also called in the same pass.
+            // also called in the same pass. A listener that removed itself (or one before it)
+            // shifted the rest down one place, so that place is read again.
             for (int i = 0; i < list.Count; i++)
             {
-                (list[i] as HMEventListener<HMEvent>).OnHMEvent(newEvent);
+                HMEventListenerBase listener = list[i];
+                (listener as HMEventListener<HMEvent>).OnHMEvent(newEvent);
+                if (i < list.Count && list[i] != listener)
+                {
+                    i--;
+                }
             }
         }
 
