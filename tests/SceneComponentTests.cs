@@ -426,6 +426,31 @@ namespace DaldeZo.Tests
             }
         }
 
+        [Fact]
+        public void TheCountInShowsEachBeatThenStart()
+        {
+            File.WriteAllText(Path.Combine(dir, "count.xml"), Score(N("倒计时:4") + N() + N() + N(), N() + N() + N() + N()));
+            HMTimer.USE_STOP_WATCH = false;
+            var shown = new List<string>();
+            try
+            {
+                var count = Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/count.xml\"\n    DelayTime = 0\n  + HMNoteSpawner\n    Countdown = @Countdown\n  Countdown\n    count\n")
+                    .transform.Find("Countdown/count");
+                Until(() => count.GetComponentsInChildren<TextMeshPro>().Any());
+                for (int i = 0; i < 240; i++)
+                {
+                    string label = string.Concat(count.GetComponentsInChildren<TextMeshPro>().Select(t => t.text));
+                    if (label != shown.LastOrDefault()) shown.Add(label);
+                    PlayerLoop.Step(1f / 60f);
+                }
+            }
+            finally
+            {
+                HMTimer.USE_STOP_WATCH = true;
+            }
+            Assert.Equal(new[] { "4", "3", "2", "1", "开始", "" }, shown);
+        }
+
         struct Ping { }
 
         [Fact]

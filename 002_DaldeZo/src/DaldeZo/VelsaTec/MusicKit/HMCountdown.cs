@@ -14,7 +14,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 {
     /// <summary>
     /// Drives a count-in: each entry of countdownTimes is one beat, shown by the matching entry of
-    /// countdownGos, and the component disables itself after the last beat.
+    /// countdownGos, then the "开始" label for one beat, and the component disables itself.
     /// </summary>
     public class HMCountdown : MonoBehaviour
     {
@@ -85,15 +85,17 @@ namespace DaldeZo.VelsaTec.MusicKit
             time += HMTimer.Instance.DeltaTime(this);
 
             // Subtracting the beat length instead of zeroing keeps the overshoot, so frame jitter
-            // does not pile up over the beats.
-            if (time >= countdownTimes[countdownIndex])
+            // does not pile up over the beats. The "开始" label after the last beat is shown for
+            // one more beat as long as the last.
+            float beat = countdownTimes[Mathf.Min(countdownIndex, countdownTimes.Count - 1)];
+            if (time >= beat)
             {
-                time -= countdownTimes[countdownIndex];
+                time -= beat;
                 countdownGos[countdownIndex].SetActive(false);
                 countdownIndex++;
-                // Past the last beat the component turns itself off; the final shown object is
+                // Past the "开始" label the component turns itself off; the final shown object is
                 // already hidden at this point.
-                if (countdownIndex >= countdownTimes.Count)
+                if (countdownIndex > countdownTimes.Count)
                 {
                     enabled = false;
                     return;
