@@ -198,13 +198,13 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
-        public void AScoreWithoutNotesIsLeftOutAndThePlayEndsAfterTheOtherScore()
+        public void ScoresWithoutNotesOrFileAreLeftOutAndThePlayEndsAfterTheOtherScore()
         {
             var empty = Path.Combine(app.DataPath, "Empty.xml");
             File.WriteAllText(empty, "<score-partwise><part-list><score-part id=\"P1\"><part-name>P</part-name></score-part></part-list>" +
                 "<part id=\"P1\"><measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part></score-partwise>");
             DataManager.Instance.CourseInfo.units[0].lessons[0].sections[0].activities.First(a => a.activityMode == 1).scoreList
-                .Add(new ScoreInfo { scoreId = 1, xmlPath = empty });
+                .AddRange(new[] { new ScoreInfo { scoreId = 1, xmlPath = empty }, new ScoreInfo { scoreId = 2, xmlPath = empty + ".missing" } });
 
             OpenSectionAndPlay("OfficalPlayBtn", 1);
             TapTheWait();

@@ -337,7 +337,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             TextAsset textAsset = asset.asset as TextAsset;
             Log.Error(scorePath);
 
-            string text = textAsset.text;
+            string text = textAsset?.text;
             return await LoadScore(scorePath, text);
         }
 
@@ -350,7 +350,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             // This overload loads its text synchronously, and the asset is not tracked for
             // release.
-            string text = Singleton<ResManager>.Instance.LoadTextAsset(scorePath).text;
+            string text = Singleton<ResManager>.Instance.LoadTextAsset(scorePath)?.text;
             return await LoadScore(scorePath, text);
         }
 
