@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using DaldeZo.VelsaTec.Common.Manager;
@@ -224,6 +225,34 @@ namespace DaldeZo.Tests
             app.RunUntil(() => Mode == 2 && HMGameManager.Instance.Status == HMGameManager.GameStatus.GameInProgress);
             Assert.Null(Harness.View<HMView_FinalSettlementView>());
             Assert.True(Harness.View<HMView_FreeModeGameView>().IsVisible && Active("TryItBtn"));
+        }
+
+        [Fact]
+        public void ScoresWithoutNotesOrFileAreLeftOutAndThePlayEndsAfterTheOtherScore()
+        {
+            var empty = Path.Combine(app.DataPath, "Empty.xml");
+            File.WriteAllText(empty, "<score-partwise><part-list><score-part id=\"P1\"><part-name>P</part-name></score-part></part-list>" +
+                "<part id=\"P1\"><measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part></score-partwise>");
+            DataManager.Instance.CourseInfo.units[0].lessons[0].sections[0].activities.First(a => a.activityMode == 1).scoreList
+                .AddRange(new[] { new ScoreInfo { scoreId = 1, xmlPath = empty }, new ScoreInfo { scoreId = 2, xmlPath = empty + ".missing" } });
+
+            OpenSectionAndPlay("OfficalPlayBtn", 1);
+            TapTheWait();
+            app.RunUntil(() => Harness.View<HMView_FinalSettlementView>() != null);
+        }
+
+        [Fact]
+        public void ASettlementAfterASaveWithNothingNewIsStillPostedAndAnswered()
+        {
+            var logger = HMGameLogger.Instance;
+            logger.SetActivityInfo(DataManager.Instance.CourseInfo.units[0].lessons[0].sections[0].activities.First(a => a.activityMode == 1));
+            logger.LogAction("0_1_0_0_0_0");
+            logger.Save();
+            DaldeZo.VelsaTec.Net.NetRet<ActivitySettlementInfo> answer = null;
+            logger.DoSettlement(r => answer = r);
+            app.RunUntil(() => answer != null, 5f);
+            Assert.True(answer.Success());
+            Assert.Single(Logs, l => (int?)l["settlement"] == 1);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using DaldeZo.VelsaTec;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Model;
+using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Timeline;
 using DaldeZo.VelsaTec.UI;
 using TMPro;
@@ -352,6 +353,122 @@ namespace DaldeZo.Tests
             var score = Score(N("节奏:Drum#Clap", true) + N() + N() + N("音频结束"), N() + N() + N() + N());
             Assert.Equal(new[] { "-", "Drum", "Clap", "Drum", "-", "Drum", "Clap", "Drum", "Drum" },
                 Create(score, new[] { null, "Drum", "Clap", "Drum" }, 0.25f, 0.75f, 1.25f, 1.75f, 2.25f, 2.75f, 3.25f, 3.75f, 4.5f));
+        }
+
+        sealed class Listener<T> : HMEventListener<T> where T : struct
+        {
+            public Action<T> On;
+            public void OnHMEvent(T e) => On(e);
+        }
+
+        [Fact]
+        public void TapGamePlacedWithAScorePathLoadsAndStartsIt()
+        {
+            File.WriteAllText(Path.Combine(dir, "game.xml"), Score(N() + N() + N() + N()));
+            var ready = new List<HMScoreReadyEvent>();
+            var listener = new Listener<HMScoreReadyEvent> { On = ready.Add };
+            HMEventManager.AddListener(listener);
+            Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/game.xml\"\n    DelayTime = 0");
+            Until(() => ready.Count > 0);
+            HMEventManager.RemoveListener(listener);
+            Assert.Equal(4, ready[0].NoteList.Count);
+        }
+
+        [Fact]
+        public void NotesThatStandStillAreDueOnTheBeatsTheSpawnerReachesWhateverTheFrameRate()
+        {
+            File.WriteAllText(Path.Combine(dir, "static.xml"), Score(N() + N() + N() + N(), N() + N() + N() + N()));
+            var reached = new Dictionary<HMNoteInfo, float>();
+            var due = new Dictionary<HMNoteInfo, float>();
+            var listener = new Listener<HMNoteReachEvent> { On = e => reached[e.NoteInfo] = HMTimer.Instance.ElapsedSeconds };
+            HMEventManager.AddListener(listener);
+            HMTimer.USE_STOP_WATCH = false;
+            try
+            {
+                Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/static.xml\"\n    DelayTime = 0\n  + HMNoteSpawner");
+                // Long frames: each spawn comes up to a frame late.
+                for (int i = 0; i < 300 && reached.Count < 8; i++)
+                {
+                    PlayerLoop.Step(0.07f);
+                    System.Threading.Thread.Sleep(1);
+                    foreach (var note in Object.FindObjectsOfType<HMNote>())
+                        if (note.GetNoteInfo() is HMNoteInfo info && !due.ContainsKey(info)) due[info] = HMTimer.Instance.ElapsedSeconds + info.ReachTime;
+                }
+            }
+            finally
+            {
+                HMTimer.USE_STOP_WATCH = true;
+                HMEventManager.RemoveListener(listener);
+            }
+            // Read the frame after its spawn, a note is due up to that frame after the reach.
+            Assert.Equal(8, due.Count);
+            Assert.All(due, d => Assert.InRange(reached[d.Key] - d.Value, -0.08f, 0.001f));
+        }
+
+        [Fact]
+        public void ANoteThatStandsStillAndIsHitEarlyShowsItsHitUntilItWasDueThenLeaves()
+        {
+            File.WriteAllText(Path.Combine(dir, "hit.xml"), Score(N() + N() + N() + N()));
+            HMTimer.USE_STOP_WATCH = false;
+            try
+            {
+                Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/hit.xml\"\n    DelayTime = 0\n  + HMNoteSpawner\n    MusicNote = @Note\n" +
+                    "  Note [inactive]\n    + HMNote\n      HitNotes = [{ key = Quarter, value = @Note/Hit }]\n    Hit [inactive]\n");
+                HMNote note = null;
+                Until(() => (note = Object.FindObjectsOfType<HMNote>().FirstOrDefault(n => n.GetNoteInfo()?.NoteIndex == 0)) != null);
+                while (note.GetNoteInfo().ReachTime > 0.1f) PlayerLoop.Step(1f / 60f);
+                Singleton<HMEvaluator>.Instance.Evaluate();
+                Assert.Equal(HMEvaluationResult.EXCELLENT, note.GetNoteInfo().Result);
+                Assert.True(note.transform.Find("Hit").gameObject.activeSelf);
+                Frames(0.2f);
+                // Gone, or pooled again for a later note.
+                Assert.False(note.gameObject.activeSelf && note.GetNoteInfo().NoteIndex == 0);
+            }
+            finally
+            {
+                HMTimer.USE_STOP_WATCH = true;
+            }
+        }
+
+        [Fact]
+        public void TheCountInShowsEachBeatThenStart()
+        {
+            File.WriteAllText(Path.Combine(dir, "count.xml"), Score(N("倒计时:4") + N() + N() + N(), N() + N() + N() + N()));
+            HMTimer.USE_STOP_WATCH = false;
+            var shown = new List<string>();
+            try
+            {
+                var count = Place($"Game\n  + HMGame\n    ScorePath = \"{dir}/count.xml\"\n    DelayTime = 0\n  + HMNoteSpawner\n    Countdown = @Countdown\n  Countdown\n    count\n")
+                    .transform.Find("Countdown/count");
+                Until(() => count.GetComponentsInChildren<TextMeshPro>().Any());
+                for (int i = 0; i < 240; i++)
+                {
+                    string label = string.Concat(count.GetComponentsInChildren<TextMeshPro>().Select(t => t.text));
+                    if (label != shown.LastOrDefault()) shown.Add(label);
+                    PlayerLoop.Step(1f / 60f);
+                }
+            }
+            finally
+            {
+                HMTimer.USE_STOP_WATCH = true;
+            }
+            Assert.Equal(new[] { "4", "3", "2", "1", "开始", "" }, shown);
+        }
+
+        struct Ping { }
+
+        [Fact]
+        public void AListenerThatStopsListeningWhileHandlingAnEventLeavesTheNextOneItsCall()
+        {
+            var heard = new List<string>();
+            Listener<Ping> first = null;
+            first = new Listener<Ping> { On = e => { heard.Add("first"); HMEventManager.RemoveListener(first); } };
+            var second = new Listener<Ping> { On = e => heard.Add("second") };
+            HMEventManager.AddListener(first);
+            HMEventManager.AddListener(second);
+            HMEventManager.TriggerEvent(new Ping());
+            HMEventManager.RemoveListener(second);
+            Assert.Equal(new[] { "first", "second" }, heard);
         }
 
         [Fact]

@@ -39,8 +39,8 @@ namespace DaldeZo.VelsaTec.MusicKit
             loadedGame.GameGo.SetActive(false);
             GameObject gameObject = Object.Instantiate(prefab, loadedGame.GameGo.transform);
             // Only the first listener found is disabled, leaving the host scene's listener in
-            // charge.
-            AudioListener audioListener = loadedGame.GameGo.GetComponentInChildren<AudioListener>();
+            // charge. The root is inactive, so every search below includes inactive objects.
+            AudioListener audioListener = loadedGame.GameGo.GetComponentInChildren<AudioListener>(true);
             if (audioListener != null)
             {
                 audioListener.enabled = false;
@@ -50,7 +50,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             // longer take taps.
             if (activityInfo.activityMode == 2)
             {
-                var btns = loadedGame.GameGo.GetComponentsInChildren<ColiderButton>();
+                var btns = loadedGame.GameGo.GetComponentsInChildren<ColiderButton>(true);
                 if (btns != null)
                 {
                     foreach (var button in btns)
@@ -60,12 +60,12 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
             }
 
-            loadedGame.GamePlay = loadedGame.GameGo.GetComponentInChildren<HMBaseGamePlay>();
+            loadedGame.GamePlay = loadedGame.GameGo.GetComponentInChildren<HMBaseGamePlay>(true);
             if (loadedGame.GamePlay == null)
             {
                 // An older prefab with only an HMGame is wrapped in an added HMBaseGamePlay, and
                 // the HMGame is disabled so its own Start cannot start a game too.
-                HMGame compatiable = loadedGame.GameGo.GetComponentInChildren<HMGame>();
+                HMGame compatiable = loadedGame.GameGo.GetComponentInChildren<HMGame>(true);
                 if (compatiable == null)
                 {
                     return null;
@@ -107,6 +107,13 @@ namespace DaldeZo.VelsaTec.MusicKit
                     // resulting source is still added to the list.
                     audioSource = Singleton<AudioManager>.Instance.LoadAudio(audioClip, 1f, false, true);
                     audioClips.Add(audioSource);
+                }
+
+                // A score the loader gives as null (no notes, or no text) is left out of the rounds;
+                // its path and music stay in the arrays beside the others.
+                if (score == null)
+                {
+                    continue;
                 }
 
                 HMLoadedScoreInfo loadedScoreInfo = new HMLoadedScoreInfo();
@@ -330,7 +337,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             TextAsset textAsset = asset.asset as TextAsset;
             Log.Error(scorePath);
 
-            string text = textAsset.text;
+            string text = textAsset?.text;
             return await LoadScore(scorePath, text);
         }
 
@@ -343,7 +350,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             // This overload loads its text synchronously, and the asset is not tracked for
             // release.
-            string text = Singleton<ResManager>.Instance.LoadTextAsset(scorePath).text;
+            string text = Singleton<ResManager>.Instance.LoadTextAsset(scorePath)?.text;
             return await LoadScore(scorePath, text);
         }
 
