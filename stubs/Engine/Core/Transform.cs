@@ -119,7 +119,6 @@ namespace UnityEngine
             t.gameObject.isAsset ? t.gameObject.activeSelf && (t.parentValue == null || Searchable(t.parentValue)) : t.gameObject.activeInHierarchy;
         // Down the hierarchy, without includeInactive a GameObject is searched when it and every GameObject between it and
         // the one searched from are active themselves: the searched object's own state and its parents' do not count.
-        // The game relies on this rule (HMGameLoader searches the game it has just put under an inactive root).
         IEnumerable<Component> Below(Type type, bool includeInactive)
         {
             foreach (var c in gameObject.GetComponents(type)) yield return c;
