@@ -60,6 +60,8 @@ public class HMFruitNote : HMNote
         if(noteInfo.Result == HMEvaluationResult.NONE){
             noteInfo.ReachTime -= HMTimer.Instance.DeltaTime(this);
             remainReachTime = noteInfo.ReachTime;
+        }else{
+            remainReachTime -= HMTimer.Instance.DeltaTime(this);
         }
 
         if(isMoving){
@@ -82,7 +84,7 @@ public class HMFruitNote : HMNote
                     gameObject.SetActive(false);
                 });
             }
-        }else if(noteInfo.ReachTime <= 0){
+        }else if(remainReachTime <= 0){
             gameObject.SetActive(false);
         }
     }
