@@ -96,10 +96,10 @@ namespace DaldeZo.VelsaTec.UI {
             }
 
             Debug.Log("Settlement ShowFinalSettlement");
-            // These sources are created in SetRankBG, so a rank must have been applied before this
-            // runs.
-            rankAudioSource.Play();
-            starVoiceAudioSource.Play();
+            // These sources are created in SetRankBG; without settlement data no rank was applied
+            // and there is none to play.
+            rankAudioSource?.Play();
+            starVoiceAudioSource?.Play();
         }
 
 
@@ -259,13 +259,13 @@ namespace DaldeZo.VelsaTec.UI {
         /// The audio sources and the AD panel are released before base.Release tears down the view.
         /// </summary>
         public override void Release() {
-            rankAudioSource.Release();
+            rankAudioSource?.Release();
             foreach (var source in starAudioSources)
             {
                 source.Release();
             }
 
-            starVoiceAudioSource.Release();
+            starVoiceAudioSource?.Release();
 
             // 页面释放的时候，一定要把管理器销毁，否则会有异常
             UIManager.Release<HMView_VelsaTecADPanel>();
