@@ -175,7 +175,7 @@ namespace DaldeZo.VelsaTec.UI {
                 SetRankBG(index);
             }
 
-            if (this.settlementInfo != null)
+            if (this.settlementInfo != null && this.settlementInfo.ActivityInfo != null)
             {
                 Singleton<HMGameManager>.Instance.EndGameTrackEvent(this.settlementInfo.ActivityInfo);
             }
@@ -193,7 +193,7 @@ namespace DaldeZo.VelsaTec.UI {
             // ReqAd uses whatever list is already cached, or shows nothing.
             await Awaiters.Seconds(3f);
 
-            ReqAd(this.settlementInfo.ActivityInfo.activityId);
+            ReqAd(this.settlementInfo?.ActivityInfo?.activityId ?? 0);
         }
 
         private void ReqAd(long activityId)
