@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.UI;
+using LightKit.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -193,6 +194,21 @@ namespace DaldeZo.Tests
             app.RunUntil(() => Mode == 2 && HMGameManager.Instance.Status == HMGameManager.GameStatus.GameInProgress);
             Assert.Null(Harness.View<HMView_FinalSettlementView>());
             Assert.True(Harness.View<HMView_FreeModeGameView>().IsVisible && Active("TryItBtn"));
+        }
+
+        [Fact]
+        public void AResultWithoutSettlementDataShowsThePromotionLaterUnlessOkWasPressedFirst()
+        {
+            UIManager.Show<HMView_FinalSettlementView, TimelineUILayer>(null);
+            app.Run(1f);
+            app.Tap("OkBtn");
+            app.Run(3f);
+            Assert.Null(Harness.View<HMView_FinalSettlementView>());
+            Assert.Null(Harness.View<HMView_VelsaTecADPanel>());
+
+            UIManager.Show<HMView_FinalSettlementView, TimelineUILayer>(null);
+            app.Run(3.5f);
+            Assert.NotNull(Harness.View<HMView_VelsaTecADPanel>());
         }
 
         [Fact]

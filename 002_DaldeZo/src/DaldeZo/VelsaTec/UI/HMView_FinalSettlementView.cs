@@ -192,6 +192,8 @@ namespace DaldeZo.VelsaTec.UI {
             // The wait gives the recommend request time to come back. If it has not returned,
             // ReqAd uses whatever list is already cached, or shows nothing.
             await Awaiters.Seconds(3f);
+            // OK or retry may have released the view during the wait.
+            if (this == null) return;
 
             ReqAd(this.settlementInfo?.ActivityInfo?.activityId ?? 0);
         }
