@@ -119,6 +119,21 @@ namespace DaldeZo.Tests
             Assert.All(Lessons, l => Assert.Equal(l != Lessons[0], Item(l.lessonName).lockGo.activeSelf));
         }
 
+        [Fact]
+        public void ALessonOpensOnItsFirstSectionNotCompletedAndGoPlaysIt()
+        {
+            var sections = Lessons.Single(l => l.lessonName == "节奏课").sections;
+            NetManager.Instance.Post<SectionInfo, CourseLevelStatus>("student_level/update_course",
+                new NetReq<SectionInfo>(new SectionInfo { sectionId = sections[0].sectionId }), r => DataManager.Instance.CourseLevel = r.data, null);
+            app.RunUntil(() => DataManager.Instance.GetSectionStatus(sections[0].sectionId) == LevelStatusEnum.COMPLETED);
+            OpenPicker();
+            Open("节奏课");
+            app.RunUntil(() => Levels != null);
+            Assert.Same(LevelItems[1].transform, Levels.selectCycle.parent);
+            TouchInput.Tap(Levels.goBtn.gameObject);
+            app.RunUntil(() => Video("Outro") is VideoPlayer v && v.isPlaying);
+        }
+
         /// <summary>From a lesson's levels back through the store to the game list, and the picker once more.</summary>
         void ReopenPicker()
         {

@@ -90,17 +90,16 @@ namespace DaldeZo.VelsaTec.UI
                 item.transform.localScale = Vector3.one;
                 item.transform.localPosition = Vector3.zero;
                 item.GetComponent<ActivityLevelItem>().Init(section, i, OnClickActivity);
-                // Takes the first section whose status is below COMPLETED and keeps the index of the
-                // section before it; e.g. sections 0 and 1 finished, 2 not, gives 1.
+                // Takes the first section whose status is below COMPLETED; e.g. sections 0 and 1
+                // finished, 2 not, gives 2.
                 if (unFinishedIndex < 0 && dataManager.GetSectionStatus(section.sectionId) <
                     LevelStatusEnum.COMPLETED)
                 {
-                    unFinishedIndex = i - 1;
+                    unFinishedIndex = i;
                 }
             }
 
-            // This covers no unfinished section and also an unfinished section 0, whose i - 1 is
-            // -1; both fall back to the first section.
+            // With no unfinished section this falls back to the first section.
             if (unFinishedIndex < 0)
             {
                 unFinishedIndex = 0;
