@@ -127,6 +127,14 @@ namespace DaldeZo.Tests
             app.Run(0.5f);
             Assert.InRange(controls.timeSlider.value, 0.6f, 0.7f);
 
+            // A drag back seeks back on release, and the slider follows the playback again.
+            TouchInput.Drag(Harness.Node("TimeSlider"), -200, 0);
+            float dragged = controls.timeSlider.value;
+            Assert.InRange(video.time, video.length / 4, video.length / 2);
+            app.Run(0.5f);
+            Assert.True(controls.timeSlider.value > dragged);
+            Assert.InRange(controls.timeSlider.value, video.time / video.length - 0.01, video.time / video.length);
+
             app.Tap("SkipBtn");
             app.RunUntil(() => Harness.View<HMView_VideoControllView>() == null);
             Assert.True(video == null || !video.isPlaying);

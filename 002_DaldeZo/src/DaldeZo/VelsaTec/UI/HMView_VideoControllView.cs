@@ -136,7 +136,7 @@ namespace DaldeZo.VelsaTec.UI
 				}
 				else
 				{
-					while (domain != null && this.domain.videoPlayer != null && this.domain.videoPlayer.time >= doubleTime)
+					while (domain != null && this.domain.videoPlayer != null && this.domain.videoPlayer.time > doubleTime)
 					{
 						await Awaiters.NextFrame;
 					}
