@@ -126,6 +126,19 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ADownloadCutOffGoesBackToTheAskAndNotHome()
+        {
+            using var app = new Harness(FirstRun(addChild: true));
+            app.RunUntil(() => Shown<HMView_Download>() && Harness.Node("Size").GetComponent<TMPro.TextMeshProUGUI>().text != "");
+            app.Backend.Stop();
+            app.Tap("ConfirmBtn");
+            app.RunUntil(() => !VEngine.Download.Working);
+            app.Run(0.5f);
+            Assert.False(HomeRequested());
+            Assert.True(Shown<HMView_Download>() && Harness.Node("ConfirmBtn").activeInHierarchy);
+        }
+
+        [Fact]
         public void DecliningTheDownloadHidesItAndARefusedTokenStillGoesHome()
         {
             string data = FirstRun(addChild: true);

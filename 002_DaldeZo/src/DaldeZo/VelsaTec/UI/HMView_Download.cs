@@ -125,8 +125,18 @@ namespace DaldeZo.VelsaTec.UI
         {
             downloadBg.SetActive(true);
             // Downloads exactly the list measured in the size check, so the confirm path relies on
-            // that check having completed.
-            Versions.DownloadAsync(getDownloadSize.result.ToArray()).completed += (Operation download) => { OnDownloadComplete(); };
+            // that check having completed. A failed download goes back to the prompt.
+            Versions.DownloadAsync(getDownloadSize.result.ToArray()).completed += (Operation download) =>
+            {
+                if (download.status == OperationStatus.Success)
+                {
+                    OnDownloadComplete();
+                    return;
+                }
+                downloadBg.SetActive(false);
+                DowningInfo.gameObject.SetActive(false);
+                DownTip.gameObject.SetActive(true);
+            };
         }
 
         private void OnClickCancel()
