@@ -48,9 +48,7 @@ namespace DaldeZo.VelsaTec.UI
         {
             lockedGo.SetActive(isLocked);
             indexText.gameObject.SetActive(!isLocked);
-            // The colour is always finishedColor whatever isPrepare says, so prepareColor is never
-            // applied here.
-            cycleBg.color = finishedColor;
+            cycleBg.color = isPrepare ? prepareColor : finishedColor;
         }
 
         /// <summary>
