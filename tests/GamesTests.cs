@@ -200,7 +200,7 @@ namespace DaldeZo.Tests
         public void AResultWithoutSettlementDataShowsThePromotionLaterUnlessOkWasPressedFirst()
         {
             UIManager.Show<HMView_FinalSettlementView, TimelineUILayer>(null);
-            app.Run(1f);
+            app.RunUntil(() => DataManager.Instance.RecommendInfoDict.ContainsKey(DaldeZo.VelsaTec.Model.RecommendSceneEnum.APP_FINAL_SETTLEMENT));
             app.Tap("OkBtn");
             app.Run(3f);
             Assert.Null(Harness.View<HMView_FinalSettlementView>());
