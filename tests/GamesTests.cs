@@ -8,6 +8,7 @@ using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.UI;
+using LightKit.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -253,6 +254,21 @@ namespace DaldeZo.Tests
             app.RunUntil(() => answer != null, 5f);
             Assert.True(answer.Success());
             Assert.Single(Logs, l => (int?)l["settlement"] == 1);
+        }
+
+        [Fact]
+        public void AResultWithoutSettlementDataShowsThePromotionLaterUnlessOkWasPressedFirst()
+        {
+            UIManager.Show<HMView_FinalSettlementView, TimelineUILayer>(null);
+            app.RunUntil(() => DataManager.Instance.RecommendInfoDict.ContainsKey(DaldeZo.VelsaTec.Model.RecommendSceneEnum.APP_FINAL_SETTLEMENT));
+            app.Tap("OkBtn");
+            app.Run(3f);
+            Assert.Null(Harness.View<HMView_FinalSettlementView>());
+            Assert.Null(Harness.View<HMView_VelsaTecADPanel>());
+
+            UIManager.Show<HMView_FinalSettlementView, TimelineUILayer>(null);
+            app.Run(3.5f);
+            Assert.NotNull(Harness.View<HMView_VelsaTecADPanel>());
         }
 
         [Fact]

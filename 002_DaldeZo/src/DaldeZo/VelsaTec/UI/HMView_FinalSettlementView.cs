@@ -96,10 +96,10 @@ namespace DaldeZo.VelsaTec.UI {
             }
 
             Debug.Log("Settlement ShowFinalSettlement");
-            // These sources are created in SetRankBG, so a rank must have been applied before this
-            // runs.
-            rankAudioSource.Play();
-            starVoiceAudioSource.Play();
+            // These sources are created in SetRankBG; without settlement data no rank was applied
+            // and there is none to play.
+            rankAudioSource?.Play();
+            starVoiceAudioSource?.Play();
         }
 
 
@@ -175,7 +175,7 @@ namespace DaldeZo.VelsaTec.UI {
                 SetRankBG(index);
             }
 
-            if (this.settlementInfo != null)
+            if (this.settlementInfo != null && this.settlementInfo.ActivityInfo != null)
             {
                 Singleton<HMGameManager>.Instance.EndGameTrackEvent(this.settlementInfo.ActivityInfo);
             }
@@ -192,8 +192,10 @@ namespace DaldeZo.VelsaTec.UI {
             // The wait gives the recommend request time to come back. If it has not returned,
             // ReqAd uses whatever list is already cached, or shows nothing.
             await Awaiters.Seconds(3f);
+            // OK or retry may have released the view during the wait.
+            if (this == null) return;
 
-            ReqAd(this.settlementInfo.ActivityInfo.activityId);
+            ReqAd(this.settlementInfo?.ActivityInfo?.activityId ?? 0);
         }
 
         private void ReqAd(long activityId)
@@ -259,13 +261,13 @@ namespace DaldeZo.VelsaTec.UI {
         /// The audio sources and the AD panel are released before base.Release tears down the view.
         /// </summary>
         public override void Release() {
-            rankAudioSource.Release();
+            rankAudioSource?.Release();
             foreach (var source in starAudioSources)
             {
                 source.Release();
             }
 
-            starVoiceAudioSource.Release();
+            starVoiceAudioSource?.Release();
 
             // 页面释放的时候，一定要把管理器销毁，否则会有异常
             UIManager.Release<HMView_VelsaTecADPanel>();
