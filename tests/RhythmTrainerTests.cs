@@ -217,5 +217,19 @@ namespace DaldeZo.Tests
             Assert.Null(t.End);
             Assert.DoesNotContain(t.App.Backend.Calls, c => c.Cmd == "activity_log/add");
         }
+
+        [Fact]
+        public void ARefusedSettlementStillEndsTheGame()
+        {
+            using var t = new Trainer();
+            // An earlier game's result is still in the kit's shared settlement event; the server forgets the
+            // session's token, so it refuses the uploads.
+            typeof(HMBaseGamePlay).GetField("settlementEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(null, new HMSettlementEvent { SettlementInfo = new ActivitySettlementInfo { score = 3f } });
+            t.App.Backend.Handle("user/logout", DataManager.Instance.UserInfo.token, null);
+            t.App.RunUntil(() => t.End != null, 30f);
+            Assert.NotEqual(0, (int)t.App.Backend.Calls.Last(c => c.Cmd == "activity_log/add").Response["code"]);
+            Assert.Null(t.End.Value.SettlementInfo);
+        }
     }
 }

@@ -328,9 +328,15 @@ namespace DaldeZo.VelsaTec.MusicKit
             if (result.Success())
             {
                 SetSettlementInfo(result.data);
-                // Game end runs only on a successful settlement; on failure nothing triggers it.
-                StartCoroutine(TriggerGameEnd());
             }
+            else
+            {
+                // The settlement event is shared by all games, so a failed settlement clears an
+                // earlier game's result rather than showing it.
+                SetSettlementInfo(null);
+            }
+            // Game end runs whatever the settlement's result.
+            StartCoroutine(TriggerGameEnd());
         }
 
         protected override IEnumerator TriggerGameEnd()
