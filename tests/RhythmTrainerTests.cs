@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using DaldeZo.VelsaTec;
@@ -34,7 +35,8 @@ namespace DaldeZo.Tests
             public HMGameEndEvent? End;
             public float CountInStart, CountInEnd;
 
-            public Trainer(ActivityInfo.ActivityModeEnum mode = ActivityInfo.ActivityModeEnum.Normal)
+            /// <param name="lastMeasure">MusicXML of a measure that takes the place of the score's last one.</param>
+            public Trainer(ActivityInfo.ActivityModeEnum mode = ActivityInfo.ActivityModeEnum.Normal, string lastMeasure = null)
             {
                 try
                 {
@@ -45,6 +47,14 @@ namespace DaldeZo.Tests
                     // The home bar's games entry shows once the course is loaded; the list opens the section's timeline:
                     // the demo first, the mode buttons for the others.
                     App.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
+                    if (lastMeasure != null)
+                    {
+                        var xml = File.ReadAllText(AssetLoader.FullPath("Assets/Resource/RuntimeRes/Games/HMA_RhythmTrainer/Scores/SightReading_01.xml"));
+                        var score = Path.Combine(App.DataPath, "score.xml");
+                        File.WriteAllText(score, xml.Substring(0, xml.LastIndexOf("<measure ")) + lastMeasure + "</part></score-partwise>");
+                        foreach (var a in DataManager.Instance.CourseInfo.units.SelectMany(u => u.lessons).SelectMany(l => l.sections).SelectMany(s => s.activities))
+                            if (a.activityName == "HMA_RhythmTrainer") a.scoreList[0].xmlPath = score;
+                    }
                     App.Tap("GamesTog");
                     App.RunUntil(() => Harness.View<GameSelectItem>() != null);
                     TouchInput.Tap(Harness.Node("Viewport/Content").GetComponentsInChildren<GameSelectItem>()[1].bg.gameObject);
@@ -216,6 +226,20 @@ namespace DaldeZo.Tests
             Assert.All(t.Graded, g => Assert.Equal(HMEvaluationResult.EXCELLENT, g.Result));
             Assert.Null(t.End);
             Assert.DoesNotContain(t.App.Backend.Calls, c => c.Cmd == "activity_log/add");
+        }
+
+        [Fact]
+        public void ADemoEndingOnOneHeldNoteHandsOnWithoutAVideoNote()
+        {
+            // The demo's video note is the third from the end of the last measure; this one holds a single note.
+            using var t = new Trainer(ActivityInfo.ActivityModeEnum.Guide, "<measure number=\"5\"><direction><direction-type><words>节奏型:ta-m</words>" +
+                "</direction-type></direction><note><unpitched/><duration>4</duration><type>half</type></note></measure>");
+            bool next = false;
+            void OnNext() => next = true;
+            EventCenter.Instance.AddListener(EventCenter.EventType.PlayNextMode, OnNext);
+            t.App.RunUntil(() => next);
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.PlayNextMode, OnNext);
+            Assert.Equal(MusicXml.Domain.Note.NoteType.half, t.Reached.Last().note.Note.Type);
         }
 
         [Fact]

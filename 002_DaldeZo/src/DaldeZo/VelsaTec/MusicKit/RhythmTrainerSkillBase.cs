@@ -823,10 +823,14 @@ namespace DaldeZo.VelsaTec.MusicKit
             {
                 // The mode index is mirrored (0→2, 2→0) and counted back from the last note of the
                 // final measure. Example: index 0 becomes 2, which picks the third-from-last note.
+                // A final measure with fewer notes than that has no video note.
                 index = 2 - index;
                 var list = GetMeasureNoteList(maxMeasureCount - 1);
+                if (index < list.Count)
+                {
                     var note = list[list.Count - 1 - index];
-                await gamePlay.PlayVideo(note);
+                    await gamePlay.PlayVideo(note);
+                }
             }
 
             
