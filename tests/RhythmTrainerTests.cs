@@ -243,6 +243,25 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void RowsScrolledDownPutTheBottomRowOnTop()
+        {
+            PlayerLoop.Reset();
+            PlayerLoop.Init();
+            string Row(int y) => $"  Row{y}\n    + RectTransform\n      anchoredPosition = (0, {y})\n    + RhythmTrainerVerticalRowNote\n" +
+                "    ItemParent\n      + RectTransform\n    Mask\n      + RectTransform\n";
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".prefab");
+            File.WriteAllText(file, "Rows\n  + RectTransform\n  + RhythmTrainerVerticalMove\n    HYLimit = 400\n" + Row(200) + Row(0) + Row(-200));
+            var rows = UnityEngine.Object.Instantiate(AssetLoader.Load<GameObject>(file)).GetComponent<RhythmTrainerVerticalMove>();
+            File.Delete(file);
+            bool moved = false;
+            rows.StartMove(-0.1f, () => moved = true);
+            for (int i = 0; i < 30 && !moved; i++) PlayerLoop.Step(1f / 60f);
+            Assert.True(moved);
+            Assert.Equal(new[] { ("Row-200", 200f), ("Row200", 0f), ("Row0", -200f) }, rows.GetItems().Select(r => (r.name, r.RectTransform.anchoredPosition.y)));
+            PlayerLoop.Reset();
+        }
+
+        [Fact]
         public void ARefusedSettlementStillEndsTheGame()
         {
             using var t = new Trainer();

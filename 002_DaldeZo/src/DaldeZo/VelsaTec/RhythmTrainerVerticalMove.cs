@@ -132,15 +132,16 @@ namespace DaldeZo.VelsaTec
             {
                 if (isTop)
                 {
-                    // A row that fell below the bottom is moved to the front and takes slot 0.
-                    // Both the list order and the sibling order are changed to match.
+                    // A row that fell below the bottom is moved to the front and takes slot 1, the
+                    // top row's; row i takes slot i + 1. Both the list order and the sibling order
+                    // are changed to match.
                     listItem.Remove(list);
                     listItem.Insert(0, list);
                     list.transform.SetAsFirstSibling();
-                    for (int i = 0; i < itemYPoss.Count; i++)
+                    for (int i = 0; i < listItem.Count; i++)
                     {
                         listItem[i].RectTransform.anchoredPosition = new Vector2(
-                            listItem[i].RectTransform.anchoredPosition.x, itemYPoss[i]);
+                            listItem[i].RectTransform.anchoredPosition.x, itemYPoss[i + 1]);
                     }
                 }
                 else
