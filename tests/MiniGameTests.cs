@@ -218,6 +218,17 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void TheChosenDrumStillSoundsAfterTheCreationScreenIsHiddenAndShownAgain()
+        {
+            Open("HMA_MusicCreation");
+            var screen = Find<HMAMusicCreationUICtrl>().gameObject;
+            screen.SetActive(false);
+            screen.SetActive(true);
+            app.Tap("Item1");
+            Assert.True(Find<HMScorePlayer>().instrumentAudio.IsPlaying());
+        }
+
+        [Fact]
         public void CreationSlotsAreOverwrittenPlayWaitsForAllFourAndAFailedSaveResumesThePlay()
         {
             Open("HMA_MusicCreation");

@@ -82,7 +82,7 @@ namespace DaldeZo.VelsaTec
                 return sources[index];
             }
             /// <summary>
-            /// Entries can be null because of the ?. check. Release is called from OnDisable, but
+            /// Entries can be null because of the ?. check. Release is called from OnDestroy, and
             /// Init runs only once, from Start.
             /// </summary>
             public void Release()
@@ -124,11 +124,16 @@ namespace DaldeZo.VelsaTec
             this.HMEventStartListening<HMGameEvent>();
         }
 
-        /// <summary>
-        /// Audio is released whenever the screen is disabled, but it is loaded again only through
-        /// Start. After a disable and enable, the sources stay released.
-        /// </summary>
         private void OnDisable()
+        {
+            this.HMEventStopListening<HMGameEvent>();
+        }
+
+        /// <summary>
+        /// Audio is loaded once, through Start, so it is released only when the screen is
+        /// destroyed.
+        /// </summary>
+        private void OnDestroy()
         {
             if (InsturmentTypeInfos.Count > 0)
             {
@@ -137,7 +142,6 @@ namespace DaldeZo.VelsaTec
                     item.Release();
                 }
             }
-            this.HMEventStopListening<HMGameEvent>();
         }
         #endregion
 
