@@ -199,8 +199,8 @@ namespace DaldeZo.VelsaTec
         /// <summary>
         /// Each call builds one measure for one hand. The measure is a copy of that hand's spawn
         /// template, placed one measure width to the right of the previous measure of the same
-        /// hand, so measures sit in a row with no gaps. A Hand.None call returns before anything is
-        /// built, but it still starts the elapsed timer on the first call.
+        /// hand, so measures sit in a row with no gaps. A Hand.None call, or one without note infos,
+        /// returns before anything is built, but it still starts the elapsed timer on the first call.
         /// </summary>
         public void ShowNotes(List<GameObject> noteGos, List<HMNoteInfo> list, Hand hand)
         {
@@ -212,7 +212,7 @@ namespace DaldeZo.VelsaTec
             }
 
             var elapsed = Singleton<HMTimer>.Instance.ElapsedSeconds;
-            if (hand == Hand.None)
+            if (hand == Hand.None || list == null || list.Count == 0)
             {
                 return;
             }
