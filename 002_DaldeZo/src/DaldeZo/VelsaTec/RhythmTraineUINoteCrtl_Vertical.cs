@@ -410,13 +410,18 @@ namespace DaldeZo.VelsaTec
         /// Finds the first block whose running share total reaches f, then turns f into progress
         /// within that block. For example, with shares [0.25, 0.5, 0.25] and f = 0.5, the second
         /// block is chosen (total 0.75). The result is (0.5 − 0.25) / 0.5 = 0.5, then divided by
-        /// LongPressRatio. If f is beyond the total, block 0 is used with a multiplier of 0.
+        /// LongPressRatio. If f is beyond the total, the last block is used and shows full; a row
+        /// with no blocks shows nothing.
         /// </summary>
         protected override void SetLongPressProgress(float f)
         {
             var item = RhythmTrainerVerticalMove.GetItem(curIndex);
             //记录note的数量
             int totalCount = item.rhythmTraineUINotes.Count;
+            if (totalCount == 0)
+            {
+                return;
+            }
             float sizeMul = 0f;
             float per = 0f;
             int index = 0;
@@ -427,7 +432,7 @@ namespace DaldeZo.VelsaTec
                 {
                     tmp += item.rhythmTraineUINoteProgress[j];
                 }
-                if (f <= tmp)
+                if (f <= tmp || i == totalCount - 1)
                 {
                     sizeMul = item.rhythmTraineUINoteProgress[i];
                     per = tmp - f;
