@@ -630,6 +630,10 @@ namespace DaldeZo.VelsaTec
         protected override void SetLongPressProgress(float f)
         {
             var count = rhythmTraineUINotes.Count;
+            if (count == 0)
+            {
+                return;
+            }
             float totalNoteWidth = 0;
             int targetindex = 0;
             float start = 0;
@@ -641,7 +645,7 @@ namespace DaldeZo.VelsaTec
                     total += rhythmTraineUINoteProgress[j];
                 }
 
-                if (f <= total)
+                if (f <= total || i == count - 1)
                 {
                     totalNoteWidth = rhythmTraineUINoteProgress[i];
                     start = total - f;
@@ -650,8 +654,7 @@ namespace DaldeZo.VelsaTec
                 }
             }
 
-            // If f is beyond the total, or no notes are laid out, totalNoteWidth stays 0 and the
-            // division below is by zero.
+            // If f is beyond the total, the last prefab is taken and comes out full.
             start = totalNoteWidth - start;
             start /= totalNoteWidth;
             start /= LongPressRatio;
