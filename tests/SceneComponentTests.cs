@@ -367,5 +367,27 @@ namespace DaldeZo.Tests
             Assert.Equal(1, source.referenceCount);
             source.Release();
         }
+
+        [Fact]
+        public void NoteMoveReachesItsTargetInTheNotesTime()
+        {
+            var go = Place("Note\n  + MoreMountains.InfiniteRunnerEngine.NoteMove");
+            var move = go.GetComponent<MoreMountains.InfiniteRunnerEngine.NoteMove>();
+            var data = new MoreMountains.InfiniteRunnerEngine.NoteData { currentTime = 0.5f };
+            MoreMountains.InfiniteRunnerEngine.NoteData reached = null;
+            move.Init(new Vector3(3, 0, 0), data, d => reached = d);
+            Frames(0.45f);
+            Assert.Null(reached);
+            Frames(0.1f);
+            Assert.Same(data, reached);
+
+            // Moved at half the way per second: there after two seconds, and then done.
+            bool done = false;
+            move.StartCoroutine(move.MoveObject(go.transform.position, Vector3.zero, go.transform, 0.5f, null, () => done = true));
+            Frames(1.9f);
+            Assert.False(done);
+            Frames(0.2f);
+            Assert.True(done);
+        }
     }
 }

@@ -51,7 +51,7 @@ namespace MoreMountains.InfiniteRunnerEngine
             {   
                 dur+=Time.deltaTime;
                 act?.Invoke(dur);
-                tran.position = Vector3.Lerp(startPos, endPos, speed);
+                tran.position = Vector3.Lerp(startPos, endPos, dur * speed);
                 yield return null;
             }
         
@@ -81,12 +81,18 @@ namespace MoreMountains.InfiniteRunnerEngine
             }
         
             // MoveTowards never overshoots, so the note settles exactly on targetPos; with speed
-            // 2.5 at 60 fps one frame moves up to about 4.17 units.
+            // 2.5 at 60 fps one frame moves up to about 0.042 units.
             transform.position = Vector3.MoveTowards(
                 transform.position, 
                 targetPos, 
-                speed * Time.deltaTime*100
+                speed * Time.deltaTime
             );
+
+            if (transform.position == targetPos)
+            {
+                isStart = false;
+                OnReached();
+            }
         }
     }
 }
