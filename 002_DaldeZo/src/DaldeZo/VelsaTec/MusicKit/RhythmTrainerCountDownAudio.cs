@@ -106,16 +106,16 @@ namespace DaldeZo.VelsaTec.MusicKit
             if (!IsRunning)
                 return ;
 
-            // Searches from the latest due click downward but plays only one per frame and
-            // advances startIndex by one, so a late frame spreads overdue clicks across following
-            // frames.
+            // Searches from the latest due click downward but plays only the earliest unplayed one
+            // per frame and advances startIndex by one, so a late frame spreads overdue clicks
+            // across following frames.
             int i = count-1;
             for (; i>=startIndex;i--)
             {
                 float time = audioTime[i];
                 if (Singleton<HMTimer>.Instance.ElapsedSeconds - beginTime >= time)
                 {
-                    startIndex++;;
+                    i = startIndex++;
                     // Index 0 uses the strong clip.
                     if (i==0)
                     {
