@@ -101,9 +101,9 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         private ObjectPoolData LoadGameObjectByString(HMNoteInfo info, string patternsName)
         {
-            // A prefab name starting with "sh" on a non-rest note is logged as a score error but
-            // still loaded.
-            if (patternsName.StartsWith("sh") && !info.Note.IsRest)
+            // A prefab name starting with "rhythm_sh" on a non-rest note is logged as a score error
+            // but still loaded.
+            if (patternsName.StartsWith("rhythm_sh") && !info.Note.IsRest)
             {
                 Logs.Log.Error($"第{info.MeasureIndex + 1}小节，是否是休止符{info.Note.IsRest}，积分音符：{info.Note.Type}");
             }
