@@ -56,6 +56,10 @@ namespace DaldeZo.VelsaTec
         protected override void Awake()
         {
             base.Awake();
+        }
+
+        private void OnEnable()
+        {
             // Every log message is added to logText with "||" between entries, so the text keeps
             // growing for as long as the listener is registered.
             Singleton<EventCenter>.Instance.AddListener<string>(
