@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using DaldeZo.VelsaTec;
@@ -34,7 +35,8 @@ namespace DaldeZo.Tests
             public HMGameEndEvent? End;
             public float CountInStart, CountInEnd;
 
-            public Trainer(ActivityInfo.ActivityModeEnum mode = ActivityInfo.ActivityModeEnum.Normal)
+            /// <param name="lastMeasure">MusicXML of a measure that takes the place of the score's last one.</param>
+            public Trainer(ActivityInfo.ActivityModeEnum mode = ActivityInfo.ActivityModeEnum.Normal, string lastMeasure = null)
             {
                 try
                 {
@@ -45,6 +47,14 @@ namespace DaldeZo.Tests
                     // The home bar's games entry shows once the course is loaded; the list opens the section's timeline:
                     // the demo first, the mode buttons for the others.
                     App.RunUntil(() => DaldeZo.Start.Host.FindNode("GamesTog") != null);
+                    if (lastMeasure != null)
+                    {
+                        var xml = File.ReadAllText(AssetLoader.FullPath("Assets/Resource/RuntimeRes/Games/HMA_RhythmTrainer/Scores/SightReading_01.xml"));
+                        var score = Path.Combine(App.DataPath, "score.xml");
+                        File.WriteAllText(score, xml.Substring(0, xml.LastIndexOf("<measure ")) + lastMeasure + "</part></score-partwise>");
+                        foreach (var a in DataManager.Instance.CourseInfo.units.SelectMany(u => u.lessons).SelectMany(l => l.sections).SelectMany(s => s.activities))
+                            if (a.activityName == "HMA_RhythmTrainer") a.scoreList[0].xmlPath = score;
+                    }
                     App.Tap("GamesTog");
                     App.RunUntil(() => Harness.View<GameSelectItem>() != null);
                     TouchInput.Tap(Harness.Node("Viewport/Content").GetComponentsInChildren<GameSelectItem>()[1].bg.gameObject);
@@ -284,6 +294,53 @@ namespace DaldeZo.Tests
             Assert.All(t.Graded, g => Assert.Equal(HMEvaluationResult.EXCELLENT, g.Result));
             Assert.Null(t.End);
             Assert.DoesNotContain(t.App.Backend.Calls, c => c.Cmd == "activity_log/add");
+        }
+
+        [Fact]
+        public void ADemoEndingOnOneHeldNoteHandsOnWithoutAVideoNote()
+        {
+            // The demo's video note is the third from the end of the last measure; this one holds a single note.
+            using var t = new Trainer(ActivityInfo.ActivityModeEnum.Guide, "<measure number=\"5\"><direction><direction-type><words>节奏型:ta-m</words>" +
+                "</direction-type></direction><note><unpitched/><duration>4</duration><type>half</type></note></measure>");
+            bool next = false;
+            void OnNext() => next = true;
+            EventCenter.Instance.AddListener(EventCenter.EventType.PlayNextMode, OnNext);
+            t.App.RunUntil(() => next);
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.PlayNextMode, OnNext);
+            Assert.Equal(MusicXml.Domain.Note.NoteType.half, t.Reached.Last().note.Note.Type);
+        }
+
+        [Fact]
+        public void RowsScrolledDownPutTheBottomRowOnTop()
+        {
+            PlayerLoop.Reset();
+            PlayerLoop.Init();
+            string Row(int y) => $"  Row{y}\n    + RectTransform\n      anchoredPosition = (0, {y})\n    + RhythmTrainerVerticalRowNote\n" +
+                "    ItemParent\n      + RectTransform\n    Mask\n      + RectTransform\n";
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".prefab");
+            File.WriteAllText(file, "Rows\n  + RectTransform\n  + RhythmTrainerVerticalMove\n    HYLimit = 400\n" + Row(200) + Row(0) + Row(-200));
+            var rows = UnityEngine.Object.Instantiate(AssetLoader.Load<GameObject>(file)).GetComponent<RhythmTrainerVerticalMove>();
+            File.Delete(file);
+            bool moved = false;
+            rows.StartMove(-0.1f, () => moved = true);
+            for (int i = 0; i < 30 && !moved; i++) PlayerLoop.Step(1f / 60f);
+            Assert.True(moved);
+            Assert.Equal(new[] { ("Row-200", 200f), ("Row200", 0f), ("Row0", -200f) }, rows.GetItems().Select(r => (r.name, r.RectTransform.anchoredPosition.y)));
+            PlayerLoop.Reset();
+        }
+
+        [Fact]
+        public void ARefusedSettlementStillEndsTheGame()
+        {
+            using var t = new Trainer();
+            // An earlier game's result is still in the kit's shared settlement event; the server forgets the
+            // session's token, so it refuses the uploads.
+            typeof(HMBaseGamePlay).GetField("settlementEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(null, new HMSettlementEvent { SettlementInfo = new ActivitySettlementInfo { score = 3f } });
+            t.App.Backend.Handle("user/logout", DataManager.Instance.UserInfo.token, null);
+            t.App.RunUntil(() => t.End != null, 30f);
+            Assert.NotEqual(0, (int)t.App.Backend.Calls.Last(c => c.Cmd == "activity_log/add").Response["code"]);
+            Assert.Null(t.End.Value.SettlementInfo);
         }
     }
 }
