@@ -243,6 +243,19 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void ARefusedSettlementLeavesNoEarlierGamesResult()
+        {
+            var shared = typeof(HMBaseGamePlay).GetField("settlementEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            shared.SetValue(null, new HMSettlementEvent { SettlementInfo = new ActivitySettlementInfo { score = 3f } });
+            OpenSectionAndPlay("OfficalPlayBtn", 1);
+            app.Backend.Handle("user/logout", DataManager.Instance.UserInfo.token, null);
+            TapTheWait();
+            app.RunUntil(() => Harness.View<HMView_FinalSettlementView>() != null);
+            Assert.NotEqual(0, (int)app.Backend.Calls.Last(c => c.Cmd == "activity_log/add").Response["code"]);
+            Assert.Null(((HMSettlementEvent)shared.GetValue(null)).SettlementInfo);
+        }
+
+        [Fact]
         public void ASettlementAfterASaveWithNothingNewIsStillPostedAndAnswered()
         {
             var logger = HMGameLogger.Instance;

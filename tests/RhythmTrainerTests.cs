@@ -329,17 +329,23 @@ namespace DaldeZo.Tests
             PlayerLoop.Reset();
         }
 
-        [Fact]
-        public void ARefusedSettlementStillEndsTheGame()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ARefusedSettlementStillEndsTheGame(bool serverOutOfReach)
         {
             using var t = new Trainer();
             // An earlier game's result is still in the kit's shared settlement event; the server forgets the
-            // session's token, so it refuses the uploads.
+            // session's token, so it refuses the uploads, or it cannot be reached at all.
             typeof(HMBaseGamePlay).GetField("settlementEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(null, new HMSettlementEvent { SettlementInfo = new ActivitySettlementInfo { score = 3f } });
-            t.App.Backend.Handle("user/logout", DataManager.Instance.UserInfo.token, null);
+            if (serverOutOfReach)
+                t.App.Backend.Stop();
+            else
+                t.App.Backend.Handle("user/logout", DataManager.Instance.UserInfo.token, null);
             t.App.RunUntil(() => t.End != null, 30f);
-            Assert.NotEqual(0, (int)t.App.Backend.Calls.Last(c => c.Cmd == "activity_log/add").Response["code"]);
+            if (!serverOutOfReach)
+                Assert.NotEqual(0, (int)t.App.Backend.Calls.Last(c => c.Cmd == "activity_log/add").Response["code"]);
             Assert.Null(t.End.Value.SettlementInfo);
         }
     }

@@ -274,6 +274,12 @@ namespace DaldeZo.VelsaTec.MusicKit
             {
                 TriggerSettlement(result.data);
             }
+            else
+            {
+                // The settlement event is shared by all games: a failed settlement leaves no
+                // earlier game's result for the game end.
+                SetSettlementInfo(null);
+            }
         }
 
         protected virtual IEnumerator TriggerGameEnd()

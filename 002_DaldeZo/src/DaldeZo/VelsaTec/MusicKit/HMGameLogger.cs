@@ -159,7 +159,9 @@ namespace DaldeZo.VelsaTec.MusicKit
             // Marked saved before the reply comes back, so a failed post is not resent unless new
             // data arrives.
             saved = true;
-            Singleton<NetManager>.Instance.Post<ActivityLogInfo, ActivitySettlementInfo>("activity_log/add", netReq, OnSave);
+            // A post that cannot be sent is answered as a failed one, so a settlement's caller still hears back.
+            Singleton<NetManager>.Instance.Post<ActivityLogInfo, ActivitySettlementInfo>("activity_log/add", netReq, OnSave,
+                err => OnSave(new NetRet<ActivitySettlementInfo> { code = -1, message = err.error }));
         }
 
         private void OnSave(NetRet<ActivitySettlementInfo> result)
