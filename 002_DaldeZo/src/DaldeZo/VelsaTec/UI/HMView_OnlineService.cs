@@ -82,7 +82,7 @@ namespace DaldeZo.VelsaTec.UI
         }
         IEnumerator Dowmload(CustomerServiceInfo info)
         {
-            var request = UnityWebRequestTexture.GetTexture(info.qrcodeUrl);
+            using var request = UnityWebRequestTexture.GetTexture(info.qrcodeUrl);
             yield return request.SendWebRequest();
 
             // A failed download is only logged, and QRCode keeps its previous sprite.
