@@ -1,78 +1,69 @@
-using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {
-	public class HMGameResultEffect : HMGameResult
-	{
-		private Coroutine dalayCoroutine;
+    /// <summary>
+    /// Shows only the object that matches a rating and hides all the others first; subclasses
+    /// decide how it appears.
+    /// </summary>
+    public abstract class HMGameResult : MonoBehaviour
+    {
+        public GameObject Excellent;
+        public GameObject Good;
+        public GameObject Miss;
+        public GameObject Poor;
 
-		protected override void DoShow(GameObject go)
-		{
-			if (go == null)
-			{
-				return;
-			}
+        protected List<GameObject> resultGos = new List<GameObject>();
 
-			// Toggling off then on restarts the effect's OnEnable logic even if it is already
-			// showing.
-			go.SetActive(false);
-			go.SetActive(true);
-			print("show effect");
-			if (dalayCoroutine != null)
-			{
-				StopCoroutine(dalayCoroutine);
-			}
-			// A newer show cancels the pending hide so the effect stays visible a full 0.5 s.
-			dalayCoroutine = StartCoroutine(DalayHide(go));
-		}
+        protected abstract void DoShow(GameObject transform);
+        protected virtual void Awake()
+        {
+            if (Excellent != null)
+            {
+                resultGos.Add(Excellent);
+            }
+            if (Good != null)
+            {
+                resultGos.Add(Good);
+            }
+            if (Miss != null)
+            {
+                resultGos.Add(Miss);
+            }
+            if (Poor != null)
+            {
+                resultGos.Add(Poor);
+            }
+        }
 
-		private IEnumerator DalayHide(GameObject go)
-		{
-			yield return new WaitForSeconds(0.5f);
-			if (go != null)
-			{
-				go.SetActive(false);
-			}
-			// Clearing the handle keeps StopCoroutine from being called on a finished coroutine.
-			dalayCoroutine = null;
-		}
-	}
-
-	public class HMGameResultFeedbacks : HMGameResult
-	{
-		protected override void Awake()
-		{
-			base.Awake();
-			foreach (var item in resultGos)
-			{
-				var feedbacks = item.GetComponent<MoreMountains.Feedbacks.MMFeedbacks>();
-				if (feedbacks != null && feedbacks.Feedbacks != null)
-				{
-					feedbacks.Initialization();
-					for (int i = 0; i < feedbacks.Feedbacks.Count; i++)
-					{
-						if (feedbacks.Feedbacks[i] is MoreMountains.Feedbacks.MMFeedbackParticles particleFB)
-						{
-							// Particle feedbacks restart on each play so repeated results replay
-							// from the start.
-							particleFB.needRestart = true;
-						}
-					}
-				}
-			}
-		}
-		protected override void DoShow(GameObject go)
-		{
-			if (go == null)
-			{
-				return;
-			}
-
-			go.SetActive(false);
-			go.SetActive(true);
-			var feedbacks = go.GetComponent<MoreMountains.Feedbacks.MMFeedbacks>();
-			feedbacks?.PlayFeedbacks();
-		}
-	}
+        /// <summary>
+        /// A result with no case here only hides every object.
+        /// </summary>
+        public void ShowResult(HMEvaluationResult result)
+        {
+            foreach (GameObject resultGo in resultGos)
+            {
+                if (resultGo != null)
+                {
+                    resultGo.SetActive(false);
+                }
+            }
+            switch (result)
+            {
+                case HMEvaluationResult.EXCELLENT:
+                    DoShow(Excellent);
+                    break;
+                case HMEvaluationResult.GOOD:
+                    DoShow(Good);
+                    break;
+                case HMEvaluationResult.MISS:
+                    DoShow(Miss);
+                    break;
+                case HMEvaluationResult.POOR:
+                    DoShow(Poor);
+                    break;
+            }
+        }
+    }
 }
