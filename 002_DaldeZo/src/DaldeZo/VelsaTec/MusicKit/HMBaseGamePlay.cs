@@ -341,7 +341,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         async public Task PrepareVideoPlayer(string videoName, Asset videoAsset)
         {
             var videoPlayer = GetVideoPlayer();
-            videoPlayer.clip = videoAsset.asset as UnityEngine.Video.VideoClip;
+            videoPlayer.clip = videoAsset.asset as VideoClip;
             // When a video finishes it leaves the playing set and gives back one resource
             // reference.
             videoPlayer.loopPointReached += source => 

@@ -2,11 +2,13 @@ using System.Collections;
 using UnityEngine;
 using DG.Tweening;
 using DaldeZo.VelsaTec.Common.Manager;
+using MoreMountains.InfiniteRunnerEngine;
+using MoreMountains.Tools;
 
 
 namespace DaldeZo.VelsaTec.MusicKit {
-    public class HMCharacter : MoreMountains.InfiniteRunnerEngine.PlayableCharacter,
-        HMEventListener<MoreMountains.Tools.MMGameEvent>
+    public class HMCharacter : PlayableCharacter,
+        HMEventListener<MMGameEvent>
     {
         public bool UseTimeBasedEvaluator = true;
         public float JumpHeight;
@@ -49,7 +51,7 @@ namespace DaldeZo.VelsaTec.MusicKit {
             // enabled for 0.05s to detect hits.
             if (UseTimeBasedEvaluator)
             {
-                DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.MusicKit.HMEvaluator>.Instance.Evaluate(false);
+                Singleton<HMEvaluator>.Instance.Evaluate(false);
             }
             else if (boxCollider2D != null)
             {
@@ -89,7 +91,7 @@ namespace DaldeZo.VelsaTec.MusicKit {
         {
         }
 
-        public virtual void OnHMEvent(MoreMountains.Tools.MMGameEvent gameEvent)
+        public virtual void OnHMEvent(MMGameEvent gameEvent)
         {
             if (gameEvent.EventName == "GameStart")
             {
@@ -98,11 +100,11 @@ namespace DaldeZo.VelsaTec.MusicKit {
         }
         
         protected virtual void OnEnable() {
-            EventRegister.HMEventStartListening<MoreMountains.Tools.MMGameEvent>(this);
+            EventRegister.HMEventStartListening<MMGameEvent>(this);
         }
         
         protected virtual void OnDisable() {
-            EventRegister.HMEventStopListening<MoreMountains.Tools.MMGameEvent>(this);
+            EventRegister.HMEventStopListening<MMGameEvent>(this);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,19 +8,19 @@ namespace  DaldeZo.VelsaTec.MusicKit
     public static class HMEventManager
     {
         //订阅者类型与订阅者列表的映射表
-        private static Dictionary<System.Type, List<HMEventListenerBase>> _subscribersList;
+        private static Dictionary<Type, List<HMEventListenerBase>> _subscribersList;
         /// <summary>
         /// Maps each event struct type to its listeners; the dictionary is shared for the whole app
         /// domain.
         /// </summary>
         static HMEventManager()
         {
-            _subscribersList = new Dictionary<System.Type, List<HMEventListenerBase>>();
+            _subscribersList = new Dictionary<Type, List<HMEventListenerBase>>();
         }
 
         public static void AddListener<HMEvent>(HMEventListener<HMEvent> listener) where HMEvent : struct
         {
-            System.Type eventType = typeof(HMEvent);
+            Type eventType = typeof(HMEvent);
             if (!_subscribersList.ContainsKey(eventType))
             {
                 _subscribersList[eventType] = new List<HMEventListenerBase>();
@@ -32,7 +33,7 @@ namespace  DaldeZo.VelsaTec.MusicKit
         }
         public static void RemoveListener<HMEvent>(HMEventListener<HMEvent> listener) where HMEvent : struct
         {
-            System.Type eventType = typeof(HMEvent);
+            Type eventType = typeof(HMEvent);
             if (!_subscribersList.ContainsKey(eventType))
             {
                 return;
@@ -76,7 +77,7 @@ namespace  DaldeZo.VelsaTec.MusicKit
             }
         }
 
-        private static bool SubscriptionExists(System.Type type, HMEventListenerBase receiver)
+        private static bool SubscriptionExists(Type type, HMEventListenerBase receiver)
         {
             List<HMEventListenerBase> eventList;
             if (!_subscribersList.TryGetValue(type, out eventList))

@@ -150,7 +150,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
             this.callback = callback;
             NetReq<ActivityLogInfo> netReq = new NetReq<ActivityLogInfo>();
-            activityLogInfo.endTime = System.DateTime.Now.ToString(TIME_FORMAT);
+            activityLogInfo.endTime = DateTime.Now.ToString(TIME_FORMAT);
             activityLogInfo.settlement = doSettlement ? 1 : 0;
             // seq rises with each post in a session, so the server can order repeated saves of one
             // session.

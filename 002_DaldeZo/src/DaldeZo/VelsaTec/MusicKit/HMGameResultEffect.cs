@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using MoreMountains.Feedbacks;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {
@@ -46,13 +47,13 @@ namespace DaldeZo.VelsaTec.MusicKit
 			base.Awake();
 			foreach (var item in resultGos)
 			{
-				var feedbacks = item.GetComponent<MoreMountains.Feedbacks.MMFeedbacks>();
+				var feedbacks = item.GetComponent<MMFeedbacks>();
 				if (feedbacks != null && feedbacks.Feedbacks != null)
 				{
 					feedbacks.Initialization();
 					for (int i = 0; i < feedbacks.Feedbacks.Count; i++)
 					{
-						if (feedbacks.Feedbacks[i] is MoreMountains.Feedbacks.MMFeedbackParticles particleFB)
+						if (feedbacks.Feedbacks[i] is MMFeedbackParticles particleFB)
 						{
 							// Particle feedbacks restart on each play so repeated results replay
 							// from the start.
@@ -71,7 +72,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
 			go.SetActive(false);
 			go.SetActive(true);
-			var feedbacks = go.GetComponent<MoreMountains.Feedbacks.MMFeedbacks>();
+			var feedbacks = go.GetComponent<MMFeedbacks>();
 			feedbacks?.PlayFeedbacks();
 		}
 	}

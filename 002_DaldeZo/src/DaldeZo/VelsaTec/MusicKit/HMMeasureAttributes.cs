@@ -15,7 +15,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// given in their own XML, so pass the last result in reading order. Returns null for a
         /// measure without attributes, not an inherited copy.
         /// </summary>
-        public static HMMeasureAttributes GetMeasureAttributes(MusicXml.Domain.Measure measure, HMMeasureAttributes curMeasureAttributes)
+        public static HMMeasureAttributes GetMeasureAttributes(Measure measure, HMMeasureAttributes curMeasureAttributes)
         {
             if (measure == null || measure.Attributes == null)
             {
