@@ -377,10 +377,9 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
                 else 
                 {
-                    var scalableComponent = video.gameObject;
-                    foreach (var item in scalableComponent.transform)
+                    foreach (Transform child in video.transform)
                     {
-                        ((Transform)item).gameObject.layer = LayerMask.NameToLayer("SceneStage");
+                        child.gameObject.layer = LayerMask.NameToLayer("SceneStage");
                     }
                 }
             }

@@ -37,7 +37,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             // The root starts inactive so the instantiated prefab's Awake and Start do not run
             // until the caller activates it.
             loadedGame.GameGo.SetActive(false);
-            GameObject gameObject = Object.Instantiate(prefab, loadedGame.GameGo.transform);
+            Object.Instantiate(prefab, loadedGame.GameGo.transform);
             // Only the first listener found is disabled, leaving the host scene's listener in
             // charge. The root is inactive, so every search below includes inactive objects.
             AudioListener audioListener = loadedGame.GameGo.GetComponentInChildren<AudioListener>(true);

@@ -384,10 +384,9 @@ namespace DaldeZo.VelsaTec.MusicKit
 		public void ExitSection(SectionInfo fromSectionInfo)
 		{
 			long durationTime = TimeHelper.GetCurUnixTimeMS() - startTime;
-			SectionInfo sectionInfo = fromSectionInfo;
 			// Assumes the section has at least one activity; the quit event is reported under the
 			// first one.
-			ActivityInfo info = sectionInfo.activities[0];
+			ActivityInfo info = fromSectionInfo.activities[0];
 			string detail =$"CourseId={info.courseId}&ActivityId={info.activityId}&Duration={durationTime}";
 			SendTrackEvent(info.activityName, "quit", detail);
 			

@@ -26,7 +26,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 		public virtual void SetNoteInfo(HMNoteInfo noteInfo, float timeOffset)
 		{
 			this.noteInfo = noteInfo;
-			var deltaTime = Singleton<HMTimer>.Instance.DeltaTime(this);
+			Singleton<HMTimer>.Instance.DeltaTime(this);
 			// Moves the note ahead by the time already elapsed; e.g. speed 4 and timeOffset 0.5
 			// moves it 2 units along Direction.
 			_movement = Direction * Speed * timeOffset;

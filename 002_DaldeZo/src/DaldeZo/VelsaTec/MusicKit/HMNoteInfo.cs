@@ -121,10 +121,9 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             get
             {
-                HMNoteInfo next = this.Next;
                 if(Next != null)
                 {
-                    return MeasureIndex != next.MeasureIndex;
+                    return MeasureIndex != Next.MeasureIndex;
                 }
 
                 return IsLastNote;
