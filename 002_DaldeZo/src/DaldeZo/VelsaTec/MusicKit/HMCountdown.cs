@@ -107,19 +107,19 @@ namespace DaldeZo.VelsaTec.MusicKit
         public void SetCountdown(GameObject countdown)
         {
             this.countdown = countdown;
-            GameObject gameObject = countdown.transform.Find("count").gameObject;
-            if (gameObject != null)
+            GameObject countRoot = countdown.transform.Find("count").gameObject;
+            if (countRoot != null)
             {
                 countdownGos.Clear();
-                for (int i = 0; i < gameObject.transform.childCount; i++)
+                for (int i = 0; i < countRoot.transform.childCount; i++)
                 {
-                    GameObject child = gameObject.transform.GetChild(i).gameObject;
+                    GameObject child = countRoot.transform.GetChild(i).gameObject;
                     // Inserting at the front reverses child order, so the last child becomes the
                     // first one shown.
                     countdownGos.Insert(0, child);
                     child.SetActive(false);
                 }
-                gameObject.SetActive(true);
+                countRoot.SetActive(true);
             }
         }
 
@@ -131,8 +131,8 @@ namespace DaldeZo.VelsaTec.MusicKit
         public void SetCountDown(GameObject countdown, List<HMNoteInfo> list)
         {
             this.countdown = countdown;
-            GameObject gameObject = countdown.transform.Find("count").gameObject;
-            if (gameObject != null)
+            GameObject countRoot = countdown.transform.Find("count").gameObject;
+            if (countRoot != null)
             {
                 if (list == null || list.Count == 0 || countdownGos == null)
                 {
@@ -154,7 +154,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 int countdownNumber = countdownTimes.Count;
 
                 countdownGos.Clear();
-                GameObject startGo = GetCountDownFromPool("开始", color[3], gameObject.transform);
+                GameObject startGo = GetCountDownFromPool("开始", color[3], countRoot.transform);
                 startGo.SetActive(false);
                 // "开始" is inserted first, and each later insert goes in front of it, so it ends up
                 // last and the labels run "1", "2", ... in ascending order.
@@ -169,12 +169,12 @@ namespace DaldeZo.VelsaTec.MusicKit
                         //颜色循环
                         colorIndex = 0;
                     }
-                    GameObject child = GetCountDownFromPool((i + 1).ToString(), color[colorIndex], gameObject.transform);
+                    GameObject child = GetCountDownFromPool((i + 1).ToString(), color[colorIndex], countRoot.transform);
                     child.SetActive(false);
                     countdownGos.Insert(0, child);
                     colorIndex++;
                 }
-                gameObject.SetActive(true);
+                countRoot.SetActive(true);
             }
         }
 

@@ -77,7 +77,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
 
             List<string> xmlPaths = new List<string>();
-            List<TeltavikAudioSource> audioClips = new List<TeltavikAudioSource>();
+            List<TeltavikAudioSource> bgmSources = new List<TeltavikAudioSource>();
             loadedGame.LoadedScores = new List<HMLoadedScoreInfo>();
             loadedGame.Assets = new List<Asset>();
 
@@ -106,7 +106,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                     // A null clip is passed through when the audio asset fails to load, and the
                     // resulting source is still added to the list.
                     audioSource = Singleton<AudioManager>.Instance.LoadAudio(audioClip, 1f, false, true);
-                    audioClips.Add(audioSource);
+                    bgmSources.Add(audioSource);
                 }
 
                 // A score the loader gives as null (no notes, or no text) is left out of the rounds;
@@ -136,7 +136,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
 
             loadedGame.GamePlay.musicXmlPaths = xmlPaths.ToArray();
-            loadedGame.GamePlay.bgms = audioClips.ToArray();
+            loadedGame.GamePlay.bgms = bgmSources.ToArray();
             // Resources must load after LoadedScores is complete, since they are gathered from
             // every loaded score.
             await LoadResources(loadedGame);
@@ -217,10 +217,10 @@ namespace DaldeZo.VelsaTec.MusicKit
 
                 foreach (HMLoadedScoreInfo loadedScore in loadedGame.LoadedScores)
                 {
-                    var partItem = loadedScore.Score.NoteList;
-                    if (partItem != null)
+                    var noteList = loadedScore.Score.NoteList;
+                    if (noteList != null)
                     {
-                        foreach (HMNoteInfo noteInfo in partItem)
+                        foreach (HMNoteInfo noteInfo in noteList)
                         {
                             if (noteInfo.AudioResources != null)
                             {
@@ -317,15 +317,15 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         private static async Task<Asset> LoadVideoAsync(HMLoadedGameInfo loadedGame, string path)
         {
-            Asset videoClip = await Singleton<ResManager>.Instance.LoadVideoARAsync(path);
-            if (videoClip == null)
+            Asset videoAsset = await Singleton<ResManager>.Instance.LoadVideoARAsync(path);
+            if (videoAsset == null)
             {
                 return null;
             }
 
-            loadedGame.Assets.Add(videoClip);
+            loadedGame.Assets.Add(videoAsset);
 
-            return videoClip;
+            return videoAsset;
         }
 
         public static async Task<HMScore> LoadScoreAsync(string scorePath, HMLoadedGameInfo loadedGameInfo)

@@ -402,10 +402,10 @@ namespace DaldeZo.VelsaTec.MusicKit
         float GetNoteDurationTime()
         {
             //一个四分音符的时间长度
-            var quarterTime = 4 * MeasureAttributes.bpm / MeasureAttributes.bpmUnit;
+            var quarterNotesPerMinute = 4 * MeasureAttributes.bpm / MeasureAttributes.bpmUnit;
             // Example: Duration 2 with division 2 at 120 quarters per minute = 2 × 0.5 / 2 = 0.5
             // s.
-            return Note.Duration * (60f / quarterTime) / MeasureAttributes.division;
+            return Note.Duration * (60f / quarterNotesPerMinute) / MeasureAttributes.division;
         }
 
         float GetBeats()

@@ -118,11 +118,11 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
 
             SetColiderButtonStatus(onEvaluationEvent.NoteInfo.Next);
-            bool result = onEvaluationEvent.Result == HMEvaluationResult.EXCELLENT ||
+            bool isHit = onEvaluationEvent.Result == HMEvaluationResult.EXCELLENT ||
                           onEvaluationEvent.Result == HMEvaluationResult.GOOD;
             // A wait note with WaitTime 0 releases only on an EXCELLENT or GOOD judgement. Timed
             // waits release through the coroutine instead.
-            if (waiting && result && onEvaluationEvent.NoteInfo.WaitTime == 0)
+            if (waiting && isHit && onEvaluationEvent.NoteInfo.WaitTime == 0)
             {
                 UnWait(onEvaluationEvent.NoteInfo);
             }
@@ -733,7 +733,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             noteInfo.Result = HMEvaluationResult.NONE;
             Vector3 spawnPos = SpawnPos.position;
             var note = noteInfo.Note;
-            var reachTime = noteInfo.NoteDurationTime;
+            var noteDurationTime = noteInfo.NoteDurationTime;
             if (spawnPosProvider != null)
             {
                 spawnPos = spawnPosProvider(spawnPos, noteInfo);
@@ -778,7 +778,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
 
             var divsions = noteInfo.MeasureAttributes.division;
-            var speed = BeatUnitWidth * note.Duration / divsions / reachTime;
+            var speed = BeatUnitWidth * note.Duration / divsions / noteDurationTime;
             var hmMoving = go.GetComponent<HMMoving>();
             if (hmMoving != null)
             {
