@@ -16,7 +16,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         protected List<GameObject> resultGos = new List<GameObject>();
 
-        protected abstract void DoShow(GameObject transform);
+        protected abstract void DoShow(GameObject go);
         protected virtual void Awake()
         {
             if (Excellent != null)
