@@ -431,9 +431,9 @@ namespace DaldeZo.VelsaTec.MusicKit
             {
                 // Note actions "播放视频" and "播放音频" cue a video or sound by name; empty names are
                 // ignored.
-                if (gamePlay.isPlayVideo && eventType.NoteInfo.HasAction("播放视频"))
+                if (gamePlay.isPlayVideo && eventType.NoteInfo.HasAction(HMNoteAction.PLAY_VIDEO))
                 {
-                    var videoName = eventType.NoteInfo.GetActionValue("播放视频");
+                    var videoName = eventType.NoteInfo.GetActionValue(HMNoteAction.PLAY_VIDEO);
 
                     if (!string.IsNullOrEmpty(videoName))
                     {
@@ -441,9 +441,9 @@ namespace DaldeZo.VelsaTec.MusicKit
                     }
                 }
 
-                if (gamePlay.isPlayAudio && eventType.NoteInfo.HasAction("播放音频"))
+                if (gamePlay.isPlayAudio && eventType.NoteInfo.HasAction(HMNoteAction.PLAY_AUDIO))
                 {
-                    var audioName = eventType.NoteInfo.GetActionValue("播放音频");
+                    var audioName = eventType.NoteInfo.GetActionValue(HMNoteAction.PLAY_AUDIO);
 
                     if (!string.IsNullOrEmpty(audioName))
                     {
@@ -455,7 +455,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             public void OnHMEvent(HMNoteEndEvent eventType)
             {
                 // Only notes carrying the "结算" action trigger settlement.
-                if (eventType.NoteInfo.HasAction("结算"))
+                if (eventType.NoteInfo.HasAction(HMNoteAction.SETTLEMENT))
                 {
                     gamePlay.DoSettlement(eventType.NoteInfo);
                 }

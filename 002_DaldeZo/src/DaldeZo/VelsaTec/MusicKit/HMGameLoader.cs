@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Model;
 using UnityEngine;
@@ -48,7 +49,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             
             // In activity mode 2 every ColiderButton loses its 2D collider, so those buttons no
             // longer take taps.
-            if (activityInfo.activityMode == 2)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Guide)
             {
                 var btns = loadedGame.GameGo.GetComponentsInChildren<ColiderButton>(true);
                 if (btns != null)
@@ -274,7 +275,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                                     string uri = "";
                                     // Course 12 takes videos from a shared folder; every other
                                     // course uses the folder named for the activity.
-                                    if (loadedGame.ActivityInfo.courseId == 12)
+                                    if (loadedGame.ActivityInfo.courseId == AppConfig.RhythmTrainerCourseId)
                                     {
                                         uri =
                                             $"Assets/Resource/RuntimeRes/RhythmTrainerVideos/{videoName}.mp4";

@@ -144,7 +144,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             // Nothing is sent when there is no session, no change since the last post (a
             // settlement is still sent), or activityMode is 2.
-            if (activityLogInfo == null || (saved && !doSettlement) || activityInfo == null || activityInfo.activityMode == 2)
+            if (activityLogInfo == null || (saved && !doSettlement) || activityInfo == null || activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Guide)
             {
                 return;
             }

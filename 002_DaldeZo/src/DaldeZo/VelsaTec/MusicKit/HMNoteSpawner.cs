@@ -564,7 +564,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
             var noteInfo = noteList[reachNoteIndex];
 
-            if (noteInfo.HasAction("倒计时") && noteInfo.Countdown > 0 &&
+            if (noteInfo.HasAction(HMNoteAction.COUNTDOWN) && noteInfo.Countdown > 0 &&
                 reachNoteIndex >= firstActionNoteIndex)
             {
                 ShowCountdown(FindCountdownStartWith(noteInfo));
