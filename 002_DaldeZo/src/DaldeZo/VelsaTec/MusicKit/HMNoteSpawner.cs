@@ -863,8 +863,8 @@ namespace DaldeZo.VelsaTec.MusicKit
                 GuideFeebacks.PlayFeedbacks();
             }
 
-            // The demonstration submits its own judgement, presumably as a hit, so the queued note
-            // does not count as a miss.
+            // The demonstration submits its own judgement (EXCELLENT once the note is within
+            // ExcellentTimeGap), so the queued note does not count as a miss.
             Singleton<HMEvaluator>.Instance.Evaluate(true);
         }
 
