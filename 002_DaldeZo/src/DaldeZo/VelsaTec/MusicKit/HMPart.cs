@@ -23,7 +23,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             HMMeasureAttributes measureInfo = null;
             HMNoteInfo prev = null;
             int measureCount = part.Measures.Count;
-            int noteIndex = 0;
+            int expandedMeasureIndex = 0;
             for (int measureIndex = 0; measureIndex < measureCount; measureIndex++)
             {
                 var measure = part.Measures[measureIndex];
@@ -50,7 +50,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 // note entries.
                 for (int re = 0; re < repeatCount; re++)
                 {
-                    int measureBeatIndex = 0;
+                    int noteIndexInMeasure = 0;
                     for (int i = 0; i < count; i++)
                     {
                         var e = measure.MeasureElements[i];
@@ -59,14 +59,14 @@ namespace DaldeZo.VelsaTec.MusicKit
                             continue;
                         }
                         var temp = prev;
-                        // noteIndex counts measures including repeats and goes in as the measure
-                        // index; measureBeatIndex is the note's place in that copy. A measure
+                        // expandedMeasureIndex counts measures including repeats and goes in as the measure
+                        // index; noteIndexInMeasure is the note's place in that copy. A measure
                         // repeated twice gives indices 0 and 1; the next measure gets 2.
-                        prev = this.ParseNote(measureInfo, e, noteIndex, measureBeatIndex, temp);
+                        prev = this.ParseNote(measureInfo, e, expandedMeasureIndex, noteIndexInMeasure, temp);
                         prev.Part = this;
-                        measureBeatIndex++;
+                        noteIndexInMeasure++;
                     }
-                    noteIndex++;
+                    expandedMeasureIndex++;
                 }
             }
 

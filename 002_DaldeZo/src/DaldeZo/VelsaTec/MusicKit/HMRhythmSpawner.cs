@@ -336,14 +336,14 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// </summary>
         private void OnEndNote()
         {
-            HMNoteInfo temp = noteReachEvent.NoteInfo;
+            HMNoteInfo endedNote = noteReachEvent.NoteInfo;
             // The held note is cleared before the event is sent, so the same note never ends
             // twice.
             noteReachEvent.NoteInfo = null;
-            noteEndEvent.NoteInfo = temp;
+            noteEndEvent.NoteInfo = endedNote;
             HMEventManager.TriggerEvent(noteEndEvent);
             // 每小节最后一个音符结束时派发一次小节音符结束事件.
-            if(temp.Next == null || (temp.Next != null && temp.MeasureIndex != temp.Next.MeasureIndex)) {
+            if(endedNote.Next == null || (endedNote.Next != null && endedNote.MeasureIndex != endedNote.Next.MeasureIndex)) {
                 measureEndEvent.NoteList = noteList;
                 HMEventManager.TriggerEvent(measureEndEvent);
             }
@@ -364,25 +364,25 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// 派发达到的音符.
         /// </summary>
         private void OnSpawnNote() {
-            HMNoteInfo temp = noteList[noteIndex];
+            HMNoteInfo noteInfo = noteList[noteIndex];
             // Positions are taken relative to the first note, so a list cut from mid-score starts
             // at 0. For example, a first note at 8.0 and this note at 9.5 make it due at 1.5.
-            float temp2 = temp.NotePosition - noteList[0].NotePosition;
-            if(currentTime >= temp2) {
-                noteReachEvent.NoteInfo = temp;
+            float relativePosition = noteInfo.NotePosition - noteList[0].NotePosition;
+            if(currentTime >= relativePosition) {
+                noteReachEvent.NoteInfo = noteInfo;
                 if(noteIndex == 0) {
-                    Singleton<HMRhythmEvaluator>.Instance.SetMeasureStartTime(temp.Part.PartIndex);
+                    Singleton<HMRhythmEvaluator>.Instance.SetMeasureStartTime(noteInfo.Part.PartIndex);
                 }
                 HMEventManager.TriggerEvent(noteReachEvent);
                 // This is the relative start plus the length. For example, 1.5 + 0.5 ends at 2.0.
-                nextEndTime = (temp2 + temp.NoteDurationTime);
+                nextEndTime = (relativePosition + noteInfo.NoteDurationTime);
                 noteIndex++;
                 if(noteIndex == noteList.Count) {
                     isAllSpawned = true;
                 }
                 // This is sent whatever the log flag says. The value is elapsed time divided by
                 // one measure's time, so it counts measures.
-                Singleton<EventCenter>.Instance.Broadcast<string>(EventCenter.EventType.OnLogReceive, string.Format("spawnNote: currentTime={0}", currentTime / temp.GetMeasureTime()));
+                Singleton<EventCenter>.Instance.Broadcast<string>(EventCenter.EventType.OnLogReceive, string.Format("spawnNote: currentTime={0}", currentTime / noteInfo.GetMeasureTime()));
             }
         }
 

@@ -175,11 +175,11 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// 派发达到的音符.
         /// </summary>
         private void OnSpawnNote() {
-            HMNoteInfo temp = noteEnumerator.Current;
+            HMNoteInfo noteInfo = noteEnumerator.Current;
             // Positions are used as they are, without shifting to the first note. At most one note
             // is sent per frame.
-            if (currentTime >= temp.NotePosition) {
-                noteReachEvent.NoteInfo = temp;
+            if (currentTime >= noteInfo.NotePosition) {
+                noteReachEvent.NoteInfo = noteInfo;
                 HMEventManager.TriggerEvent(noteReachEvent);
 
                 // Advancing pulls the player's iterator, which is where a pending score update

@@ -146,19 +146,19 @@ namespace DaldeZo.VelsaTec.MusicKit
           return (float)(now - last);
         }
 
-        double now_2 = elapsedDspTime + (isRunning ? AudioSettings.dspTime - startDspTime : 0);
-        double last_2 = now_2;
+        double dspNow = elapsedDspTime + (isRunning ? AudioSettings.dspTime - startDspTime : 0);
+        double dspLast = dspNow;
         if (lastTimes.ContainsKey(obj))
         {
-          last_2 = lastTimes[obj];
-          lastTimes[obj] = now_2;
+          dspLast = lastTimes[obj];
+          lastTimes[obj] = dspNow;
         }
         else
         {
-          lastTimes.Add(obj, now_2);
+          lastTimes.Add(obj, dspNow);
         }
 
-        return (float)(now_2 - last_2);
+        return (float)(dspNow - dspLast);
       }
     }
   }

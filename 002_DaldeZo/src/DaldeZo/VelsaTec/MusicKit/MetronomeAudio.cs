@@ -55,16 +55,16 @@ namespace DaldeZo.VelsaTec.MusicKit
             int audioCount = config.Count;
             for (int i = 0; i < audioCount; i++)
             {
-                TabToySpace.MetronomeAudioData _cur = config[i];
-                int actionCount = _cur.AudioName.Count;
-                TeltavikAudioSource[] aduioSources = new TeltavikAudioSource[actionCount];
-                for (int j = 0; j < actionCount; j++)
+                TabToySpace.MetronomeAudioData audioData = config[i];
+                int clipCount = audioData.AudioName.Count;
+                TeltavikAudioSource[] aduioSources = new TeltavikAudioSource[clipCount];
+                for (int j = 0; j < clipCount; j++)
                 {
-                    string path = Singleton<DataManager>.Instance.Path.GetMetronomeAudioPath(_cur.AudioResPathId, _cur.AudioName[j]);
+                    string path = Singleton<DataManager>.Instance.Path.GetMetronomeAudioPath(audioData.AudioResPathId, audioData.AudioName[j]);
                     aduioSources[j] = Singleton<AudioManager>.Instance.LoadAudio(path, 1f, false, true);
 
                 }
-                audioDics.Add(_cur.ID, aduioSources);
+                audioDics.Add(audioData.ID, aduioSources);
             }
         }
 

@@ -303,13 +303,13 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// </summary>
         private async Task<List<RhythmTypeData>> GetRhythmTypeDataList(List<HMNoteInfo> list)
         {
-            List<RhythmTypeData> assets = new List<RhythmTypeData>();
+            List<RhythmTypeData> rhythmTypes = new List<RhythmTypeData>();
 
             int count = list.Count;
             int lastMeaure = 0;
 
-            int tempTotal = 0;
-            List<HMNoteInfo> temp = new List<HMNoteInfo>();
+            int measureDuration = 0;
+            List<HMNoteInfo> measureNotes = new List<HMNoteInfo>();
 
             //按模块读取
             for (int i = 0; i < count; i++)
@@ -319,13 +319,13 @@ namespace DaldeZo.VelsaTec.MusicKit
                 //循环节拍类型列表中每个节拍类型
                 if (note.MeasureIndex == lastMeaure)
                 {
-                    tempTotal += note.Note.Duration;
-                    temp.Add(note);
+                    measureDuration += note.Note.Duration;
+                    measureNotes.Add(note);
                     //最后当前集合中全部添加
                     if (i >= count - 1)
                     {
                         RhythmTypeData data = new RhythmTypeData();
-                        if (temp[0].TryGetAction("节奏型", out string actionName))
+                        if (measureNotes[0].TryGetAction("节奏型", out string actionName))
                         {
                             data.rhythmTypeName = actionName;
                             Asset asset = await LoadRhythmTypeImg(actionName);
@@ -333,38 +333,38 @@ namespace DaldeZo.VelsaTec.MusicKit
                                 data.imageAsset = asset;
                         }
 
-                        data.beatProgress = GetRhythmProgress(temp, tempTotal);
-                        assets.Add(data);
-                        temp.Clear();
-                        temp.Add(note);
-                        // The last note is already in temp when the final group is built, so this
+                        data.beatProgress = GetRhythmProgress(measureNotes, measureDuration);
+                        rhythmTypes.Add(data);
+                        measureNotes.Clear();
+                        measureNotes.Add(note);
+                        // The last note is already in measureNotes when the final group is built, so this
                         // reset is discarded by the break.
-                        tempTotal = note.Note.Duration;
+                        measureDuration = note.Note.Duration;
                         break;
                     }
                     continue;
                 }
 
                 RhythmTypeData data1 = new RhythmTypeData();
-                if (temp[0].TryGetAction("节奏型", out string actionName1))
+                if (measureNotes[0].TryGetAction("节奏型", out string actionName1))
                 {
                     data1.rhythmTypeName = actionName1;
                     Asset asset = await LoadRhythmTypeImg(actionName1);
                     if (asset != null)
                         data1.imageAsset = asset;
                 }
-                data1.beatProgress = GetRhythmProgress(temp, tempTotal);
-                assets.Add(data1);
+                data1.beatProgress = GetRhythmProgress(measureNotes, measureDuration);
+                rhythmTypes.Add(data1);
 
-                temp.Clear();
-                tempTotal = 0;
+                measureNotes.Clear();
+                measureDuration = 0;
                 lastMeaure = note.MeasureIndex;
                 // The note is read again as the first of its measure, so a measure that starts at
                 // the last note is still added.
                 i--;
             }
 
-            return assets;
+            return rhythmTypes;
         }
 
         /// <summary>

@@ -45,9 +45,9 @@ namespace DaldeZo.VelsaTec.MusicKit
             // Elapsed timer time, shifted by the count-in length and a fixed 0.2 s, is compared
             // with the track time.
             var time = HMTimer.Instance.ElapsedSeconds + countDownTime-0.2f;
-            var t2 = scoreData.ScoreMusic.GetTime();
-            off = (time - t2);
-            Log.Error($"{time}=={t2}=={off}");
+            var musicTime = scoreData.ScoreMusic.GetTime();
+            off = (time - musicTime);
+            Log.Error($"{time}=={musicTime}=={off}");
         }
         
         
@@ -79,14 +79,14 @@ namespace DaldeZo.VelsaTec.MusicKit
                 StartEvaluator(curMeasureNotes,0);
                 sw.Stop();
                 // Time left of the count-in measure after the count-in await, in milliseconds.
-                // With a 2.0 s measure and 1.35 s already elapsed, d = (2.0 - 1.35) * 1000 = 650,
+                // With a 2.0 s measure and 1.35 s already elapsed, remainingMs = (2.0 - 1.35) * 1000 = 650,
                 // so the delay covers the remaining 650 ms.
-                var d = (noteInfo.GetMeasureTime() -(float)sw.ElapsedMilliseconds/1000f) * 1000;
+                var remainingMs = (noteInfo.GetMeasureTime() -(float)sw.ElapsedMilliseconds/1000f) * 1000;
                 // A count-in that ran longer than the measure gives zero or a negative value, and
                 // the delay is skipped.
-                if (d > 0)
+                if (remainingMs > 0)
                 {
-                    await Task.Delay((int)d);
+                    await Task.Delay((int)remainingMs);
                 }
 
                 // Moves the track to the end of the count-in, so the music and the first spawned

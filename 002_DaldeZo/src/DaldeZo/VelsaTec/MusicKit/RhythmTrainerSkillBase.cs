@@ -325,12 +325,12 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
             }
             //序列遍历  打破 key 的限制 防止前面 key 0 索引从4 开始
-            int dex = 0;
+            int measureOrder = 0;
             foreach (KeyValuePair<int, List<HMNoteInfo>> kv in map)
             {
                 var noteInfos = kv.Value[0];
-                dic.Add(dex, kv.Value);
-                dex++;
+                dic.Add(measureOrder, kv.Value);
+                measureOrder++;
             }
 
             maxMeasureCount = dic.Count;
@@ -409,9 +409,9 @@ namespace DaldeZo.VelsaTec.MusicKit
         protected List<HMNoteInfo> GetMeasureNoteList(int measureIndex, int partIndex = 0)
         {
             List<HMNoteInfo> list = null;
-            if (measureNoteDic != null && measureNoteDic.TryGetValue(partIndex, out var dex))
+            if (measureNoteDic != null && measureNoteDic.TryGetValue(partIndex, out var partMeasures))
             {
-                if (dex.TryGetValue(measureIndex, out list))
+                if (partMeasures.TryGetValue(measureIndex, out list))
                 {
                     return list;
                 }
@@ -916,8 +916,8 @@ namespace DaldeZo.VelsaTec.MusicKit
             var packType =
                 (RhythmTrainerDisplayData.PackType) (activityInfo.courseId == 12 ? 1 : 2);
             // Only the text before the first space of the lesson name is shown.
-            var _lesson = activityInfo.section.lesson.lessonName.Split(' ');
-            var lesson = _lesson.Length >= 1 ? _lesson[0] : "";
+            var lessonNameParts = activityInfo.section.lesson.lessonName.Split(' ');
+            var lesson = lessonNameParts.Length >= 1 ? lessonNameParts[0] : "";
             var unit = activityInfo.section.lesson.unit.unitName;
             if (doublehandNoteCtrl != null)
             {
