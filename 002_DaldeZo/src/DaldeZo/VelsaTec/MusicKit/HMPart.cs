@@ -83,7 +83,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// Only the first note is checked; its "重复小节" act value is the count, and int.Parse throws
         /// on a non-number. Otherwise the count is 1.
         /// </summary>
-        private int GetRepeatCount(MusicXml.Domain.Measure measure)
+        private int GetRepeatCount(Measure measure)
         {
             int count = measure.MeasureElements.Count;
             for (int i = 0; i < measure.MeasureElements.Count; i++)

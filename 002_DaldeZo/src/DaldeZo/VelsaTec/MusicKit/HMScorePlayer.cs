@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DaldeZo.VelsaTec.Audio;
+using MusicXml.Domain;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {
@@ -97,37 +98,37 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// 获取当前乐谱
         /// </summary>
         /// <returns></returns>
-        public MusicXml.Domain.Score GetScore()
+        public Score GetScore()
         {
-            MusicXml.Domain.Score score = new MusicXml.Domain.Score();
-            score.Parts = new List<MusicXml.Domain.Part>();
+            Score score = new Score();
+            score.Parts = new List<Part>();
 
-            MusicXml.Domain.Part part = new MusicXml.Domain.Part();
-            List<MusicXml.Domain.Measure> measures = new List<MusicXml.Domain.Measure>();
+            Part part = new Part();
+            List<Measure> measures = new List<Measure>();
             part.Measures = measures;
             score.Parts.Add(part);
 
             HMNoteInfo preNote = null;
-            MusicXml.Domain.Measure measure = null;
+            Measure measure = null;
             foreach (HMNoteInfo noteInfo in noteList)
             {
                 // A new measure starts whenever MeasureIndex changes from the previous note.
                 if (preNote == null || noteInfo.MeasureIndex != preNote.MeasureIndex)
                 {
-                    measure = new MusicXml.Domain.Measure();
-                    measure.MeasureElements = new List<MusicXml.Domain.MeasureElement>();
+                    measure = new Measure();
+                    measure.MeasureElements = new List<MeasureElement>();
                     measures.Add(measure);
                 }
                 // Attributes are written whenever they differ from the previous note's, so a
                 // change in mid-measure replaces that measure's attributes.
                 if (preNote == null || noteInfo.MeasureAttributes != preNote.MeasureAttributes)
                 {
-                    measure.Attributes = new MusicXml.Domain.MeasureAttributes();
+                    measure.Attributes = new MeasureAttributes();
                     measure.Attributes.Divisions = noteInfo.MeasureAttributes.division;
                     measure.Attributes.Time = new MusicXml.Domain.Time();
                     measure.Attributes.Time.Beats = noteInfo.MeasureAttributes.beats;
                     measure.Attributes.Time.Mode = noteInfo.MeasureAttributes.beatType.ToString();
-                    measure.BpmInfo = new MusicXml.Domain.BPMInfo();
+                    measure.BpmInfo = new BPMInfo();
                     measure.BpmInfo.bpm = noteInfo.MeasureAttributes.bpm;
                     // A bpmUnit other than 2, 4 or 8 leaves the unit unset.
                     if (noteInfo.MeasureAttributes.bpmUnit == 2)
@@ -143,8 +144,8 @@ namespace DaldeZo.VelsaTec.MusicKit
                         measure.BpmInfo.unit = "eighth";
                     }
                 }
-                MusicXml.Domain.MeasureElement measureElement = new MusicXml.Domain.MeasureElement();
-                measureElement.Type = MusicXml.Domain.MeasureElementType.Note;
+                MeasureElement measureElement = new MeasureElement();
+                measureElement.Type = MeasureElementType.Note;
                 measureElement.Element = noteInfo.Note;
                 measure.MeasureElements.Add(measureElement);
                 preNote = noteInfo;

@@ -1,5 +1,6 @@
 using DaldeZo.VelsaTec.Common.Manager;
 using System.Collections.Generic;
+using System.Diagnostics;
 using UnityEngine;
 
 namespace DaldeZo.VelsaTec.MusicKit
@@ -14,7 +15,7 @@ namespace DaldeZo.VelsaTec.MusicKit
     private bool isRunning;
     private double elapsedDspTime = 0;
     private double startDspTime = 0;
-    private System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+    private Stopwatch stopwatch = new Stopwatch();
 
     /// <summary>
     /// Static flags shared by every caller and checked on each call; with the defaults the

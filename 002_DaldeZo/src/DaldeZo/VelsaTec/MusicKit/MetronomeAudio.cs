@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.Common.Manager;
+using TabToySpace;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {
@@ -28,7 +29,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         bool isHumanVoice = false;
         int curAudioCount;
 
-        public void Init(List<TabToySpace.MetronomeAudioData> config)
+        public void Init(List<MetronomeAudioData> config)
         {
 
             LoadAudios(config);
@@ -38,7 +39,7 @@ namespace DaldeZo.VelsaTec.MusicKit
 
         }
 
-        private void LoadAudios(List<TabToySpace.MetronomeAudioData> config)
+        private void LoadAudios(List<MetronomeAudioData> config)
         {
 
 
@@ -55,7 +56,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             int audioCount = config.Count;
             for (int i = 0; i < audioCount; i++)
             {
-                TabToySpace.MetronomeAudioData audioData = config[i];
+                MetronomeAudioData audioData = config[i];
                 int clipCount = audioData.AudioName.Count;
                 TeltavikAudioSource[] aduioSources = new TeltavikAudioSource[clipCount];
                 for (int j = 0; j < clipCount; j++)

@@ -198,7 +198,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             return rhythmBackgroundRootPath + "/" + unitTag + "/Textures/Background/" + bgName + ".png";
         }
 
-        private List<VEngine.Asset> resList = new List<VEngine.Asset>();
+        private List<Asset> resList = new List<Asset>();
 
         void ChangeBG(HMNoteInfo info)
         {
@@ -236,7 +236,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
         }
 
-        private void SetTheme(VEngine.Asset ar)
+        private void SetTheme(Asset ar)
         {
             // The single-hand note controller takes precedence when both are assigned.
             if (uiNoteCtrl != null)

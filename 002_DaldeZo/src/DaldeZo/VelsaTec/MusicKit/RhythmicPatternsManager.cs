@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Common.Manager;
 using UnityEngine;
+using MusicXml.Domain;
 
 namespace DaldeZo.VelsaTec.MusicKit
 {
@@ -73,23 +74,23 @@ namespace DaldeZo.VelsaTec.MusicKit
             // sixteenth); other note types keep the bare name.
             if (info.Note.IsRest && patternsName == "sh")
             {
-                if (info.Note.Type == MusicXml.Domain.Note.NoteType.whole && (!patternsName.EndsWith("_quan")))
+                if (info.Note.Type == Note.NoteType.whole && (!patternsName.EndsWith("_quan")))
                 {
                     patternsName += "_quan";
                 }
-                else if (info.Note.Type == MusicXml.Domain.Note.NoteType.half && (!patternsName.EndsWith("_2")))
+                else if (info.Note.Type == Note.NoteType.half && (!patternsName.EndsWith("_2")))
                 {
                     patternsName += "_2";
                 }
-                else if (info.Note.Type == MusicXml.Domain.Note.NoteType.quarter && (!patternsName.EndsWith("_4")))
+                else if (info.Note.Type == Note.NoteType.quarter && (!patternsName.EndsWith("_4")))
                 {
                     patternsName += "_4";
                 }
-                else if (info.Note.Type == MusicXml.Domain.Note.NoteType.eighth && (!patternsName.EndsWith("_8")))
+                else if (info.Note.Type == Note.NoteType.eighth && (!patternsName.EndsWith("_8")))
                 {
                     patternsName += "_8";
                 }
-                else if (info.Note.Type == MusicXml.Domain.Note.NoteType.sixteenth && (!patternsName.EndsWith("_16")))
+                else if (info.Note.Type == Note.NoteType.sixteenth && (!patternsName.EndsWith("_16")))
                 {
                     patternsName += "_16";
                 }
