@@ -58,11 +58,10 @@ namespace DaldeZo.VelsaTec.MusicKit
                         {
                             continue;
                         }
-                        var temp = prev;
                         // expandedMeasureIndex counts measures including repeats and goes in as the measure
                         // index; noteIndexInMeasure is the note's place in that copy. A measure
                         // repeated twice gives indices 0 and 1; the next measure gets 2.
-                        prev = this.ParseNote(measureInfo, e, expandedMeasureIndex, noteIndexInMeasure, temp);
+                        prev = this.ParseNote(measureInfo, e, expandedMeasureIndex, noteIndexInMeasure, prev);
                         prev.Part = this;
                         noteIndexInMeasure++;
                     }
@@ -85,7 +84,6 @@ namespace DaldeZo.VelsaTec.MusicKit
         /// </summary>
         private int GetRepeatCount(Measure measure)
         {
-            int count = measure.MeasureElements.Count;
             for (int i = 0; i < measure.MeasureElements.Count; i++)
             {
                 var e = measure.MeasureElements[i];

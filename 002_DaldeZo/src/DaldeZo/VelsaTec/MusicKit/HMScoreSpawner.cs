@@ -145,9 +145,8 @@ namespace DaldeZo.VelsaTec.MusicKit
                 return;
             }
             if(isActive) { 
-                float temp = Singleton<HMTimer>.Instance.DeltaTime(this);
                 // Time is summed from per-frame deltas and restarts at 0 on each start.
-                currentTime += temp;
+                currentTime += Singleton<HMTimer>.Instance.DeltaTime(this);
                 if(scoreMusicDelayTime <= currentTime && !scoreMusicPlayed) {
                     OnPlayScoreMusic();
                 }

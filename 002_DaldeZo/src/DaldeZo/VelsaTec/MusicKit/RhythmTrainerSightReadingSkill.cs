@@ -32,7 +32,6 @@ namespace DaldeZo.VelsaTec.MusicKit
         public override void OnScoreSwitch(HMScoreSwitchEvent data)
         {
             base.OnScoreSwitch(data);
-            var m = scoreData.ScoreMusic;
             BeginMeasure(curIndex, true);
         }
         

@@ -205,7 +205,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
 
                 string mode = value[1];
-                if ((int)activityInfo.activityMode == (int)GetModeByString(mode))
+                if (activityInfo.activityMode == (int)GetModeByString(mode))
                 {
                     string audioKey = "Dialog/" + value[0];
                     dialogData.dialogAudio = scoreData.LoadedScore.LoadedGame.AudioResources[audioKey];
@@ -328,7 +328,6 @@ namespace DaldeZo.VelsaTec.MusicKit
             int measureOrder = 0;
             foreach (KeyValuePair<int, List<HMNoteInfo>> kv in map)
             {
-                var noteInfos = kv.Value[0];
                 dic.Add(measureOrder, kv.Value);
                 measureOrder++;
             }

@@ -141,8 +141,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             for (int i = 0, count = list.Count; i < count; i++)
             {
-                var t = list[i];
-                RecycleNote(t);
+                RecycleNote(list[i]);
             }
         }
 
