@@ -348,7 +348,7 @@ namespace DaldeZo.VelsaTec.MusicKit
           onEvaluationEvent.Result = HMEvaluationResult.MISS;
         }
 
-        onEvaluationEvent.actionType = 1;
+        onEvaluationEvent.actionType = (int)PressTypeEnum.Normal;
 
         if (onEvaluationEvent.NoteInfo != null)
         {
@@ -362,7 +362,7 @@ namespace DaldeZo.VelsaTec.MusicKit
           onEvaluationEvent.TimeGap = evaluationTime - getRelatvieNotePosition(onEvaluationEvent.NoteInfo);
           if (onEvaluationEvent.NoteInfo.LongPressNoteData != null)
           {
-            onEvaluationEvent.actionType = 2;
+            onEvaluationEvent.actionType = (int)PressTypeEnum.PressDown;
           }
         }
 
@@ -408,7 +408,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         onEvaluationEvent.TimeGap = timegap;
         onEvaluationEvent.NoteInfo.Result = onEvaluationEvent.Result;
         onEvaluationEvent.EvaluationTime = curTime;
-        onEvaluationEvent.actionType = 3;
+        onEvaluationEvent.actionType = (int)PressTypeEnum.PressUp;
 
         HMEventManager.TriggerEvent(onEvaluationEvent);
 

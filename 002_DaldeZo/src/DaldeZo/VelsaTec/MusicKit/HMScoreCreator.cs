@@ -120,7 +120,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 case CellType.None:
                     Note rest = new Note();
                     rest.IsRest = true;
-                    rest.Type = (Note.NoteType)(measureAttributes.beatType == 4 ? 4 : 3) ;
+                    rest.Type = measureAttributes.beatType == 4 ? Note.NoteType.quarter : Note.NoteType.eighth;
                     // This rest is one beat unit long. With division 2 and beatType 8, the
                     // duration is 1.
                     rest.Duration = measureAttributes.division * 4 / measureAttributes.beatType;

@@ -15,7 +15,7 @@ namespace DaldeZo.VelsaTec.MusicKit
         {
             // Action type 2 is a long press; only EXCELLENT or GOOD results start a hold.
             return
-                data.actionType == 2
+                data.actionType == (int)PressTypeEnum.PressDown
                 && (data.Result == HMEvaluationResult.EXCELLENT || data.Result == HMEvaluationResult.GOOD);
         }
     }

@@ -651,7 +651,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 return;
             
             uiNoteBaseCtrl.PlayNoteElementsAnim(info.NoteIndex); 
-            if (activityInfo.activityMode == 2)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Guide)
             {
                 uiNoteBaseCtrl.TestTouchDownBtnClick(info);
             }
@@ -833,7 +833,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
 
             
-            if (activityInfo.activityMode != 1)
+            if (activityInfo.activityMode != (int)ActivityInfo.ActivityModeEnum.Normal)
             {
                 //正常模式则直接播放结束音效  next
                 Singleton<EventCenter>.Instance.Broadcast(EventCenter.EventType.PlayNextMode);
@@ -913,7 +913,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             RhythmTrainerDisplayData displayData = new RhythmTrainerDisplayData();
             // Course 12 uses pack type 1; every other course uses 2.
             var packType =
-                (RhythmTrainerDisplayData.PackType) (activityInfo.courseId == 12 ? 1 : 2);
+                activityInfo.courseId == 12 ? RhythmTrainerDisplayData.PackType.RhythmTrainer : RhythmTrainerDisplayData.PackType.SheedMusicLib;
             // Only the text before the first space of the lesson name is shown.
             var lessonNameParts = activityInfo.section.lesson.lessonName.Split(' ');
             var lesson = lessonNameParts.Length >= 1 ? lessonNameParts[0] : "";
