@@ -1,5 +1,6 @@
 using DaldeZo.VelsaTec.Common.Manager;
 using System.Collections.Generic;
+using System.Diagnostics;
 using UnityEngine;
 
 namespace DaldeZo.VelsaTec.MusicKit
@@ -14,7 +15,7 @@ namespace DaldeZo.VelsaTec.MusicKit
     private bool isRunning;
     private double elapsedDspTime = 0;
     private double startDspTime = 0;
-    private System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+    private Stopwatch stopwatch = new Stopwatch();
 
     /// <summary>
     /// Static flags shared by every caller and checked on each call; with the defaults the
@@ -146,19 +147,19 @@ namespace DaldeZo.VelsaTec.MusicKit
           return (float)(now - last);
         }
 
-        double now_2 = elapsedDspTime + (isRunning ? AudioSettings.dspTime - startDspTime : 0);
-        double last_2 = now_2;
+        double dspNow = elapsedDspTime + (isRunning ? AudioSettings.dspTime - startDspTime : 0);
+        double dspLast = dspNow;
         if (lastTimes.ContainsKey(obj))
         {
-          last_2 = lastTimes[obj];
-          lastTimes[obj] = now_2;
+          dspLast = lastTimes[obj];
+          lastTimes[obj] = dspNow;
         }
         else
         {
-          lastTimes.Add(obj, now_2);
+          lastTimes.Add(obj, dspNow);
         }
 
-        return (float)(now_2 - last_2);
+        return (float)(dspNow - dspLast);
       }
     }
   }

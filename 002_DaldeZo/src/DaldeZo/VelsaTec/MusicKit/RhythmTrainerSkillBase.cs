@@ -205,7 +205,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
 
                 string mode = value[1];
-                if ((int)activityInfo.activityMode == (int)GetModeByString(mode))
+                if (activityInfo.activityMode == (int)GetModeByString(mode))
                 {
                     string audioKey = "Dialog/" + value[0];
                     dialogData.dialogAudio = scoreData.LoadedScore.LoadedGame.AudioResources[audioKey];
@@ -325,12 +325,11 @@ namespace DaldeZo.VelsaTec.MusicKit
                 }
             }
             //序列遍历  打破 key 的限制 防止前面 key 0 索引从4 开始
-            int dex = 0;
+            int measureOrder = 0;
             foreach (KeyValuePair<int, List<HMNoteInfo>> kv in map)
             {
-                var noteInfos = kv.Value[0];
-                dic.Add(dex, kv.Value);
-                dex++;
+                dic.Add(measureOrder, kv.Value);
+                measureOrder++;
             }
 
             maxMeasureCount = dic.Count;
@@ -409,9 +408,9 @@ namespace DaldeZo.VelsaTec.MusicKit
         protected List<HMNoteInfo> GetMeasureNoteList(int measureIndex, int partIndex = 0)
         {
             List<HMNoteInfo> list = null;
-            if (measureNoteDic != null && measureNoteDic.TryGetValue(partIndex, out var dex))
+            if (measureNoteDic != null && measureNoteDic.TryGetValue(partIndex, out var partMeasures))
             {
-                if (dex.TryGetValue(measureIndex, out list))
+                if (partMeasures.TryGetValue(measureIndex, out list))
                 {
                     return list;
                 }
@@ -652,7 +651,7 @@ namespace DaldeZo.VelsaTec.MusicKit
                 return;
             
             uiNoteBaseCtrl.PlayNoteElementsAnim(info.NoteIndex); 
-            if (activityInfo.activityMode == 2)
+            if (activityInfo.activityMode == (int)ActivityInfo.ActivityModeEnum.Guide)
             {
                 uiNoteBaseCtrl.TestTouchDownBtnClick(info);
             }
@@ -834,7 +833,7 @@ namespace DaldeZo.VelsaTec.MusicKit
             }
 
             
-            if (activityInfo.activityMode != 1)
+            if (activityInfo.activityMode != (int)ActivityInfo.ActivityModeEnum.Normal)
             {
                 //正常模式则直接播放结束音效  next
                 Singleton<EventCenter>.Instance.Broadcast(EventCenter.EventType.PlayNextMode);
@@ -914,10 +913,10 @@ namespace DaldeZo.VelsaTec.MusicKit
             RhythmTrainerDisplayData displayData = new RhythmTrainerDisplayData();
             // Course 12 uses pack type 1; every other course uses 2.
             var packType =
-                (RhythmTrainerDisplayData.PackType) (activityInfo.courseId == 12 ? 1 : 2);
+                activityInfo.courseId == 12 ? RhythmTrainerDisplayData.PackType.RhythmTrainer : RhythmTrainerDisplayData.PackType.SheedMusicLib;
             // Only the text before the first space of the lesson name is shown.
-            var _lesson = activityInfo.section.lesson.lessonName.Split(' ');
-            var lesson = _lesson.Length >= 1 ? _lesson[0] : "";
+            var lessonNameParts = activityInfo.section.lesson.lessonName.Split(' ');
+            var lesson = lessonNameParts.Length >= 1 ? lessonNameParts[0] : "";
             var unit = activityInfo.section.lesson.unit.unitName;
             if (doublehandNoteCtrl != null)
             {
