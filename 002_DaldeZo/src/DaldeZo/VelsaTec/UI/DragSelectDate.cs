@@ -432,9 +432,9 @@ namespace DaldeZo.VelsaTec.UI
                     {
                         isGetSlidDir = true;
                         var info_rectTransform = this.listItem[0].RectTransform;
-                        var GetY = info_rectTransform.anchoredPosition.y;
-                        var WantY = this.itemYPoss[0];
-                        if (Mathf.Abs(WantY) - Mathf.Abs(GetY) > this.itemHeight / 2)
+                        var firstRowY = info_rectTransform.anchoredPosition.y;
+                        var topSlotY = this.itemYPoss[0];
+                        if (Mathf.Abs(topSlotY) - Mathf.Abs(firstRowY) > this.itemHeight / 2)
                         {
                             //向下滑动，距离大于了UI半个Item的距离
                             this.isUp = false;
@@ -501,16 +501,16 @@ namespace DaldeZo.VelsaTec.UI
                 // stays the same.
                 if (rectTransform.anchoredPosition.y > HYLimit)
                 {
-                    float temp1 = rectTransform.anchoredPosition.y - HYLimit;
-                    rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, -HYLimit + temp1);
+                    float overflow = rectTransform.anchoredPosition.y - HYLimit;
+                    rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, -HYLimit + overflow);
                     moveObj = item;
                     isMoveUp = false;
                 }
 
                 if (rectTransform.anchoredPosition.y < -HYLimit)
                 {
-                    float temp1 = rectTransform.anchoredPosition.y - (-HYLimit);
-                    rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, HYLimit + temp1);
+                    float overflow = rectTransform.anchoredPosition.y - (-HYLimit);
+                    rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, HYLimit + overflow);
                     moveObj = item;
                     isMoveUp = true;
                 }
@@ -532,13 +532,13 @@ namespace DaldeZo.VelsaTec.UI
                         case DragSelectDateType.Month:
                             // A row wrapped to the top takes the value before the new second row,
                             // and goes back to the last value when that would drop below 0.
-                            int data = listItem[1].Index - 1;
-                            if (data < 0)
+                            int dataIndex = listItem[1].Index - 1;
+                            if (dataIndex < 0)
                             {
-                                data = this.data.Length - 1;
+                                dataIndex = this.data.Length - 1;
                             }
 
-                            moveObj.SetInfo(this.data[data], data);
+                            moveObj.SetInfo(data[dataIndex], dataIndex);
                             break;
                     }
                 }
@@ -555,13 +555,13 @@ namespace DaldeZo.VelsaTec.UI
                         case DragSelectDateType.Month:
                             // A row wrapped to the bottom takes the value after the row above it,
                             // and goes back to 0 past the end.
-                            int data = listItem[listItem.Count - 2].Index + 1;
-                            if (data >= this.data.Length)
+                            int dataIndex = listItem[listItem.Count - 2].Index + 1;
+                            if (dataIndex >= this.data.Length)
                             {
-                                data = 0;
+                                dataIndex = 0;
                             }
 
-                            moveObj.SetInfo(this.data[data], data);
+                            moveObj.SetInfo(data[dataIndex], dataIndex);
                             break;
                     }
                 }

@@ -173,10 +173,10 @@ namespace DaldeZo.VelsaTec.UI
         {
             // LoadImage resizes the texture to the decoded image, so 600x600 is only its starting
             // size.
-            var textureX = new Texture2D(600, 600);
-            textureX.LoadImage(buffer);
+            var texture = new Texture2D(600, 600);
+            texture.LoadImage(buffer);
             // The sprite covers the whole texture, with its pivot at the bottom-left corner.
-            return Sprite.Create(textureX, new Rect(0, 0, textureX.width, textureX.height), Vector2.zero);
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         }
 
 

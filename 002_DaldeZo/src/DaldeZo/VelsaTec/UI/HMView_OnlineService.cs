@@ -120,9 +120,9 @@ namespace DaldeZo.VelsaTec.UI
         {
             // LoadImage resizes the texture to the decoded image, so 600x600 is only its starting
             // size.
-            var textureX = new Texture2D(600, 600);
-            textureX.LoadImage(buffer);
-            return Sprite.Create(textureX, new Rect(0, 0, textureX.width, textureX.height), Vector2.zero);
+            var texture = new Texture2D(600, 600);
+            texture.LoadImage(buffer);
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         }
 
         Coroutine coroutine;

@@ -55,14 +55,14 @@ namespace DaldeZo.VelsaTec.UI
                 {
                     for (int i = 0; i < domain.infos.Count; i++)
                     {
-                        GameObject _info = poolData.GetObject();
-                        _info.transform.SetParent(ItemParent);
-                        _info.transform.localScale = Vector3.one;
+                        GameObject item = poolData.GetObject();
+                        item.transform.SetParent(ItemParent);
+                        item.transform.localScale = Vector3.one;
                         // Reset after reparenting so a pooled row does not keep the scale or
                         // offset of its last use.
-                        _info.transform.localPosition = Vector3.zero;
+                        item.transform.localPosition = Vector3.zero;
 
-                        _info.GetComponent<PurchaseOrderItem>().Init(domain.infos[i]);
+                        item.GetComponent<PurchaseOrderItem>().Init(domain.infos[i]);
 
                     }
 

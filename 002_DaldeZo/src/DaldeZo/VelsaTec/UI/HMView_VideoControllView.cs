@@ -121,22 +121,22 @@ namespace DaldeZo.VelsaTec.UI
 		{
 			if (domain != null && this.domain.videoPlayer != null)
 			{
-				var doubleTime = this.domain.duration * timeSlider.value;
+				var targetTime = this.domain.duration * timeSlider.value;
 				
 				// Records the seek direction so the wait below can tell when the player has
 				// actually reached the new time.
-				var sendPlayerTime_B = doubleTime > this.domain.videoPlayer.time;
-				this.domain.videoPlayer.time = doubleTime;
-				if (sendPlayerTime_B)
+				var isSeekingForward = targetTime > this.domain.videoPlayer.time;
+				this.domain.videoPlayer.time = targetTime;
+				if (isSeekingForward)
 				{
-					while (domain != null && this.domain.videoPlayer != null && this.domain.videoPlayer.time <= doubleTime)
+					while (domain != null && this.domain.videoPlayer != null && this.domain.videoPlayer.time <= targetTime)
 					{
 						await Awaiters.NextFrame;
 					}
 				}
 				else
 				{
-					while (domain != null && this.domain.videoPlayer != null && this.domain.videoPlayer.time > doubleTime)
+					while (domain != null && this.domain.videoPlayer != null && this.domain.videoPlayer.time > targetTime)
 					{
 						await Awaiters.NextFrame;
 					}

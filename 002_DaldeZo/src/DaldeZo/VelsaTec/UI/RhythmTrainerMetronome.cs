@@ -78,11 +78,11 @@ namespace DaldeZo.VelsaTec.UI
                 {
                     // eulerAngles reports z in 0..360, so a value above 180 is folded to a
                     // negative angle; for example 350 becomes -10, which counts as the min side.
-                    var temp = line.eulerAngles;
-                    var temp2 = temp.z > 180 ? temp.z - 360 : temp.z;
+                    var euler = line.eulerAngles;
+                    var zAngle = euler.z > 180 ? euler.z - 360 : euler.z;
                     // Restarting while running keeps the swing going away from the side the needle
                     // is on, so a tempo change does not jump it across.
-                    if (temp2 > 0)
+                    if (zAngle > 0)
                     {
                         begin = maxRotation;
                         end = minRotation;
@@ -175,8 +175,8 @@ namespace DaldeZo.VelsaTec.UI
             var popHeight = PopBgRt.rect.height;
             // Maps bubble heights 80..393 onto y offsets 0..88 above 323.6; for example height
             // 236.5 gives 44 and y 367.6. Heights outside that range extrapolate past both ends.
-            var tempY = (popHeight - 80) / (393 - 80) * 88;
-            var yValue = tempY + 323.6f;
+            var yOffset = (popHeight - 80) / (393 - 80) * 88;
+            var yValue = yOffset + 323.6f;
             PopBgRt.anchoredPosition = new Vector2(PopBgRt.anchoredPosition.x, yValue);
             // The icon layer copies the bubble's position and size so the icon stays lined up with
             // the background.
