@@ -59,9 +59,8 @@ namespace DaldeZo.VelsaTec.UI
         /// <param name="indexAct">传入的回调，告知点击的数据以及index</param>
         public void Init(SectionInfo info, int index, Action<int, LevelStatusEnum> indexAct)
         {
-            var resManager = DataManager.Instance;
             indexText.text = (index + 1).ToString();
-            ItemEnum = resManager.GetSectionStatus(info.sectionId);
+            ItemEnum = DataManager.Instance.GetSectionStatus(info.sectionId);
             clickBtn.enabled = true;
             // The lambda reads the field when clicked, so it reports the status current at that
             // moment; the listener is removed in OnDisable.

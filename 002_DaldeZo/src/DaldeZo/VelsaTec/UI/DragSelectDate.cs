@@ -394,7 +394,7 @@ namespace DaldeZo.VelsaTec.UI
                 if (Mathf.Abs(this.pointUpYOffset) >= autoStopValue)
                 {
                     this.isInertiaForce = true;
-                    var old = this.pointUpYOffset;
+                    var yOffset = this.pointUpYOffset;
                     if (this.pointUpYOffset > 0)
                     {
                         this.pointUpYOffset -= this.moveSpeed * Time.deltaTime;
@@ -403,8 +403,6 @@ namespace DaldeZo.VelsaTec.UI
                     {
                         this.pointUpYOffset += this.moveSpeed * Time.deltaTime;
                     }
-
-                    var yOffset = old;
 
                     if (Mathf.Abs(yOffset) > maxYOffsetPos)
                     {

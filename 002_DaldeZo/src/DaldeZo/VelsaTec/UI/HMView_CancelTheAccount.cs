@@ -103,7 +103,7 @@ namespace DaldeZo.VelsaTec.UI
         }
         void YesBtnClick()
         {
-            NetManager.Instance.Post<UserInfo, UserInfo>("user/cancel", new NetReq<UserInfo>(null as UserInfo), OnCancel, null);
+            NetManager.Instance.Post<UserInfo, UserInfo>("user/cancel", new NetReq<UserInfo>(null), OnCancel, null);
         }
 
         void OnCancel(NetRet<UserInfo> result)

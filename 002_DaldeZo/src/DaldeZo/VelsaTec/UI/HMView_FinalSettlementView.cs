@@ -118,8 +118,7 @@ namespace DaldeZo.VelsaTec.UI {
 
 
             if (settlementInfo != null && settlementInfo.ActivityInfo != null) {
-                var activity = settlementInfo.ActivityInfo;
-                Singleton<HMGameManager>.Instance.ExitActivity(activity);
+                Singleton<HMGameManager>.Instance.ExitActivity(settlementInfo.ActivityInfo);
             }
         }
 
@@ -253,8 +252,7 @@ namespace DaldeZo.VelsaTec.UI {
             if (rankTexts.Length != 0) {
                 descText = rankTexts[settlementInfo.rank - 1];
             }
-            GameObject textGo = descText.gameObject;
-            setActiveFeedback.TargetGameObject = textGo;
+            setActiveFeedback.TargetGameObject = descText.gameObject;
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace DaldeZo.VelsaTec.UI
         protected override void OnShow(object data)
         {
             NetManager.Instance.Post<UserInfo, UserInfo>("user/get",
-                new NetReq<UserInfo>((UserInfo)null), GetUserCallBack, null);
+                new NetReq<UserInfo>(null), GetUserCallBack, null);
 
             // Hidden and shown again so the bar is on top of this view, with the agreement check
             // off so no second login runs.

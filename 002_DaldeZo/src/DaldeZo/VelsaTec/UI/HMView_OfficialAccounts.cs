@@ -63,7 +63,6 @@ namespace DaldeZo.VelsaTec.UI
         protected override void OnShow(object data)
         {
             Extension.NotchUISafeAreaSize(SafeAreaRoot);
-            string imagePath = Application.persistentDataPath + textureName;
             // The text is cleared until the request returns, so an old account name is not shown.
             OfficialAccountText.text = "";
             NetManager.Instance.Post<OfficialAccountInfo>("official_account/get", GetQRCode);
@@ -146,8 +145,7 @@ namespace DaldeZo.VelsaTec.UI
             }
             else if (request.isDone)
             {
-                Sprite sp = CreateSprite(request.downloadHandler.data);
-                QRCode.sprite = sp;
+                QRCode.sprite = CreateSprite(request.downloadHandler.data);
             }
         }
         byte[] Read()

@@ -34,7 +34,6 @@ namespace DaldeZo.VelsaTec.UI
 
             // The request is sent on every show, so the QR code is fetched again each time.
             Extension.NotchUISafeAreaSize(SafeAreaRoot);
-            string imagePath = Application.persistentDataPath + textureName;
             NetManager.Instance.Post<CustomerServiceInfo>("customer_service/get", GetQRCode);
 
         }
@@ -93,8 +92,7 @@ namespace DaldeZo.VelsaTec.UI
             else if (request.isDone)
             {
 
-                Sprite sp = CreateSprite(request.downloadHandler.data);
-                QRCode.sprite = sp;
+                QRCode.sprite = CreateSprite(request.downloadHandler.data);
 
             }
         }
