@@ -22,13 +22,13 @@ namespace DaldeZo.VelsaTec.UI {
         public AudioClip[] starVoidceClips;
         private TeltavikAudioSource[] starAudioSources;
         private TeltavikAudioSource starVoiceAudioSource;
-        public MoreMountains.Feedbacks.MMFeedbackSpineMix spineMix;
+        public MMFeedbackSpineMix spineMix;
 
         public TextMeshProUGUI descText;
         public TextMeshProUGUI okBtnDesc;
         public List<string> spineAnimationName;
         public MMFeedbacks feedbacks;
-        private MoreMountains.Feedbacks.MMFeedbackSetActive setActiveFeedback;
+        private MMFeedbackSetActive setActiveFeedback;
         public TextMeshProUGUI[] rankTexts;
         public GameObject[] rankBG;
         public AudioClip[] rankAudios;
@@ -140,7 +140,7 @@ namespace DaldeZo.VelsaTec.UI {
         }
 
         protected override void OnAwake(object data) {
-            setActiveFeedback = feedbacks.GetComponent<MoreMountains.Feedbacks.MMFeedbackSetActive>();
+            setActiveFeedback = feedbacks.GetComponent<MMFeedbackSetActive>();
 
             // One audio source per star clip; the audio index hooked in ShowFinalSettlement
             // selects from these.

@@ -20,7 +20,7 @@ namespace DaldeZo.VelsaTec.UI
             "Assets/Resource/RuntimeRes/Common/Prefabs/HMView/HMView_GameSelectView/GameSelectItem.prefab";
 
 
-        private DaldeZo.VelsaTec.Common.Manager.ObjectPoolData gameItemPool;
+        private ObjectPoolData gameItemPool;
 
         [TransformPath("Panels/Scroll View/Viewport/Content")]
         private Transform content;

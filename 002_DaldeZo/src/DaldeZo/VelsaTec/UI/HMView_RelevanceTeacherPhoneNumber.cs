@@ -1,4 +1,5 @@
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Model;
 using LightKit.UI;
 using TMPro;
 using UnityEngine;
@@ -26,7 +27,7 @@ namespace DaldeZo.VelsaTec.UI
             this.SafeAreaRoot.NotchUISafeAreaSize();
             // Needs UserInfo and curStudentInfo to be set before this view opens; it reads them
             // with no null check.
-            Model.StudentInfo info = Singleton<DataManager>.Instance.UserInfo.curStudentInfo;
+            StudentInfo info = Singleton<DataManager>.Instance.UserInfo.curStudentInfo;
             NameText.text = info.teacherNickname;
             IDText.text = info.teacherNo;
         }

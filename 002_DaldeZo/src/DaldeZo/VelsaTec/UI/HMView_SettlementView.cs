@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Common.Manager;
 using DG.Tweening;
+using VEngine;
 
 namespace DaldeZo.VelsaTec.UI
 {
@@ -26,7 +27,7 @@ namespace DaldeZo.VelsaTec.UI
         private SettlementFlyStar star;
         private GameObject flyStarGo;
         private string flyStarPath = "Assets/Resource/RuntimeRes/Common/Prefabs/HMView/SettlementView/HMR_FX_FlyingStar.prefab";
-        private VEngine.Asset flyStarAsset;
+        private Asset flyStarAsset;
         
         /// <summary>
         /// The argument is the new total. Only the difference from the current total is animated;

@@ -1,5 +1,6 @@
 using LightKit.UI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DaldeZo.VelsaTec.Common.Manager;
@@ -61,6 +62,6 @@ namespace DaldeZo.VelsaTec.UI{
         public bool isLoca;
         public bool immediately;
         public string closeText;
-        public UnityEngine.Events.UnityAction closeBtnCallBack=null;
+        public UnityAction closeBtnCallBack=null;
     }
 }

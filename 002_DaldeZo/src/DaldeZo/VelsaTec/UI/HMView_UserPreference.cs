@@ -15,8 +15,8 @@ namespace DaldeZo.VelsaTec.UI
 	[ViewPath("Assets/Resource/RuntimeRes/Common/Prefabs/HMView/HMView_UserPreference/HMView_UserPreference.prefab")]
 	public class HMView_UserPreference : ViewBase
 	{
-		public UnityEngine.UI.Button BackBtn;
-		public UnityEngine.UI.Button OkBtn;
+		public Button BackBtn;
+		public Button OkBtn;
 		
 		
 		#region Data
