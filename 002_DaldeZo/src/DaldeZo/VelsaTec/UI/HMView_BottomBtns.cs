@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Logs;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;
@@ -186,7 +187,7 @@ namespace DaldeZo.VelsaTec.UI
             UserInfo info = DataManager.Instance.UserInfo;
             NetReq<LoginInfo> req = new NetReq<LoginInfo>(new LoginInfo()
             {
-                loginType = 4, //token登录
+                loginType = (int)LoginInfo.LoginTypeEnum.TOKEN,
                 code = info.token,
                 userId = info.userId
             });
@@ -232,11 +233,11 @@ namespace DaldeZo.VelsaTec.UI
         {
             RecommendScene param = new RecommendScene()
             {
-                scene = 8001
+                scene = (int)RecommendSceneEnum.APP_HOME_BUTTON
             };
             NetManager.Instance.Post<RecommendScene, List<RecommendInfo>>("recommend/gets_by_scene", new NetReq<RecommendScene>(param), GetRecommendListByScene_APP_HOME_BUTTON, null);
             NetManager.Instance.Post<NetManager.EmptyBody, MetronomePreferenceInfo>("metronome/get_preference", new NetReq<NetManager.EmptyBody>(), GetMetronomePreferenceCallBack, null);
-            NetManager.Instance.CourseGet.GetInfo(15, OnGetCourseInfo, OnGetCourseLevelStatus);
+            NetManager.Instance.CourseGet.GetInfo(AppConfig.MetronomeGames, OnGetCourseInfo, OnGetCourseLevelStatus);
         }
     
         
@@ -248,7 +249,7 @@ namespace DaldeZo.VelsaTec.UI
             Log.Print("游客登录");
             NetManager.Instance.Post<LoginInfo, UserInfo>("user/login", new NetReq<LoginInfo>(new LoginInfo()
             {
-                loginType = 5, //游客登录
+                loginType = (int)LoginInfo.LoginTypeEnum.SKIP_LOGIN,
             }), (NetRet<UserInfo> ret) =>
             {
                 OnLogin(ret);

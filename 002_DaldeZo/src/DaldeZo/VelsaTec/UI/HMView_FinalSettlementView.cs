@@ -7,6 +7,7 @@ using UnityEngine.Playables;
 using MoreMountains.Feedbacks;
 using TMPro;
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.MusicKit;
@@ -185,7 +186,7 @@ namespace DaldeZo.VelsaTec.UI {
             // 获取推荐位置信息
             Singleton<NetManager>.Instance.Post<RecommendScene, List<RecommendInfo>>("recommend/gets_by_scene", new NetReq<RecommendScene>(new RecommendScene()
             {
-                scene = 8002
+                scene = (int)RecommendSceneEnum.APP_FINAL_SETTLEMENT
             }), GetRecommendListByScene_APP_FINAL_SETTLEMENT, null);
 
             // The wait gives the recommend request time to come back. If it has not returned,
@@ -209,7 +210,7 @@ namespace DaldeZo.VelsaTec.UI {
                 hMView_VelsaTecADPanelDomain.FormViewType = this.GetType().Name;
                 hMView_VelsaTecADPanelDomain.Scene = RecommendSceneEnum.APP_FINAL_SETTLEMENT;
 
-                hMView_VelsaTecADPanelDomain.CourseId = 15;
+                hMView_VelsaTecADPanelDomain.CourseId = AppConfig.MetronomeGames;
                 hMView_VelsaTecADPanelDomain.ActivityId = activityId;
 
                 UIManager.Show<HMView_VelsaTecADPanel, TimelineUILayer>(hMView_VelsaTecADPanelDomain);

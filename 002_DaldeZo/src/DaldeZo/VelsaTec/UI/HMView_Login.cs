@@ -88,7 +88,7 @@ namespace DaldeZo.VelsaTec.UI
             if (tempLoginInfo == null) tempLoginInfo = new LoginInfo();
             // Login type 3 is the phone-plus-SMS-code login used by this screen; the guest path
             // sends 5 instead.
-            tempLoginInfo.loginType = 3;
+            tempLoginInfo.loginType = (int)LoginInfo.LoginTypeEnum.PHONE;
             tempLoginInfo.phone     = phoneNumberInput.text;
             tempLoginInfo.code      = phoneCodeInput.text;
         }
@@ -324,7 +324,7 @@ namespace DaldeZo.VelsaTec.UI
             safeAreaRoot.NotchUISafeAreaSize();
             lvd = data as LoginViewData;
 
-            VersionCodeTex.text = "V " + Application.version + ".26";
+            VersionCodeTex.text = "V " + Application.version + "." + AppConfig.BuildNumber;
             if (AppConfig.CheckIsDev())
             {
                 VersionCodeTex.text += " (DEV)";
@@ -361,7 +361,7 @@ namespace DaldeZo.VelsaTec.UI
                 // sent as this user, so it must be assigned first.
                 DataManager.Instance.UserInfo = ret.data;
                 // User type 1 goes straight to the content check without any student step.
-                if (ret.data.userType == 1)
+                if (ret.data.userType == (int)UserInfo.UserTypeEnum.GUEST)
                 {
                     CheckDownloadSize(LoginSucces);
                 }
@@ -403,8 +403,8 @@ namespace DaldeZo.VelsaTec.UI
             {
                 // Login modes 2 and 3 report the failure as a wrong or expired code; other modes
                 // show a generic retry message.
-                if (DataManager.Instance.DeviceInfo.loginMode == 2 ||
-                    DataManager.Instance.DeviceInfo.loginMode == 3)
+                if (DataManager.Instance.DeviceInfo.loginMode == (int)LoginInfo.LoginTypeEnum.WECHAT_SCAN ||
+                    DataManager.Instance.DeviceInfo.loginMode == (int)LoginInfo.LoginTypeEnum.PHONE)
                 {
                     HMview_MessageBoxPanel.ShowNoMessage("验证码错误或已失效");
                 }
@@ -519,7 +519,7 @@ namespace DaldeZo.VelsaTec.UI
 
             UIManager.Show<HMView_UIMask>();
             NetManager.Instance.Post<LoginInfo, UserInfo>("user/login",
-                new NetReq<LoginInfo>(new LoginInfo() { loginType = 5 }),
+                new NetReq<LoginInfo>(new LoginInfo() { loginType = (int)LoginInfo.LoginTypeEnum.SKIP_LOGIN }),
                 (NetRet<UserInfo> ret) =>
                 {
                     UIManager.Hide<HMView_UIMask>();

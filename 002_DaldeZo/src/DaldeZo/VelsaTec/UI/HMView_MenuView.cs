@@ -145,7 +145,7 @@ namespace DaldeZo.VelsaTec.UI
             UIManager.Hide<HMView_SettlementView>();
             UIManager.ShowLayer<DefaultLayer>();
             // Section type 3 uses the free-mode game view, which must be hidden on exit.
-            if (fromSectionInfo != null  && fromSectionInfo.sectionType == 3)
+            if (fromSectionInfo != null  && fromSectionInfo.sectionType == (int)SectionInfo.SectionTypeEnum.GameSuite)
             {
                 UIManager.Hide<HMView_FreeModeGameView>();
             }

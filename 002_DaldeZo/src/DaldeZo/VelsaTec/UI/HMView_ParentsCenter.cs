@@ -66,7 +66,7 @@ namespace DaldeZo.VelsaTec.UI
             {
                 // A userType of 0 or 1 counts as not logged in; anything above counts as logged
                 // in.
-                if (userInfo.userType <= 1)
+                if (userInfo.userType <= (int)UserInfo.UserTypeEnum.GUEST)
                 {
                     isLogin = false;
                 }
@@ -101,7 +101,7 @@ namespace DaldeZo.VelsaTec.UI
                 
             }
 
-            this.VersionNumber.text = $"V {Application.version}.26";
+            this.VersionNumber.text = $"V {Application.version}.{AppConfig.BuildNumber}";
             if (AppConfig.CheckIsDev())
             {
                 VersionNumber.text += " (DEV)";

@@ -1,4 +1,5 @@
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;
 using LightKit.UI;
@@ -66,8 +67,7 @@ namespace DaldeZo.VelsaTec.UI
         void BtnFreeModeClick()
         {
             // Course id sent for free mode.
-            int gameInfo = 15;
-            Singleton<NetManager>.Instance.CourseGet.GetInfo(gameInfo, this.OnGetCourseInfo, this.OnGetCourseLevelStatus);
+            Singleton<NetManager>.Instance.CourseGet.GetInfo(AppConfig.MetronomeGames, this.OnGetCourseInfo, this.OnGetCourseLevelStatus);
 
         }
 

@@ -38,7 +38,7 @@ namespace DaldeZo.VelsaTec.UI
             this.SafeAreaRoot.NotchUISafeAreaSize();
 
             // Same ".26" version suffix as the parents' area, without the dev marker.
-            this.VersionNumber.text = $"V {Application.version}.26";
+            this.VersionNumber.text = $"V {Application.version}.{AppConfig.BuildNumber}";
         }
 
         void BackBtnClick()
