@@ -7,6 +7,7 @@ using UnityEngine.Playables;
 using MoreMountains.Feedbacks;
 using TMPro;
 using DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Constant;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Audio;
 using DaldeZo.VelsaTec.MusicKit;
@@ -22,13 +23,13 @@ namespace DaldeZo.VelsaTec.UI {
         public AudioClip[] starVoidceClips;
         private TeltavikAudioSource[] starAudioSources;
         private TeltavikAudioSource starVoiceAudioSource;
-        public MoreMountains.Feedbacks.MMFeedbackSpineMix spineMix;
+        public MMFeedbackSpineMix spineMix;
 
         public TextMeshProUGUI descText;
         public TextMeshProUGUI okBtnDesc;
         public List<string> spineAnimationName;
         public MMFeedbacks feedbacks;
-        private MoreMountains.Feedbacks.MMFeedbackSetActive setActiveFeedback;
+        private MMFeedbackSetActive setActiveFeedback;
         public TextMeshProUGUI[] rankTexts;
         public GameObject[] rankBG;
         public AudioClip[] rankAudios;
@@ -118,8 +119,7 @@ namespace DaldeZo.VelsaTec.UI {
 
 
             if (settlementInfo != null && settlementInfo.ActivityInfo != null) {
-                var activity = settlementInfo.ActivityInfo;
-                Singleton<HMGameManager>.Instance.ExitActivity(activity);
+                Singleton<HMGameManager>.Instance.ExitActivity(settlementInfo.ActivityInfo);
             }
         }
 
@@ -141,7 +141,7 @@ namespace DaldeZo.VelsaTec.UI {
         }
 
         protected override void OnAwake(object data) {
-            setActiveFeedback = feedbacks.GetComponent<MoreMountains.Feedbacks.MMFeedbackSetActive>();
+            setActiveFeedback = feedbacks.GetComponent<MMFeedbackSetActive>();
 
             // One audio source per star clip; the audio index hooked in ShowFinalSettlement
             // selects from these.
@@ -186,7 +186,7 @@ namespace DaldeZo.VelsaTec.UI {
             // 获取推荐位置信息
             Singleton<NetManager>.Instance.Post<RecommendScene, List<RecommendInfo>>("recommend/gets_by_scene", new NetReq<RecommendScene>(new RecommendScene()
             {
-                scene = 8002
+                scene = (int)RecommendSceneEnum.APP_FINAL_SETTLEMENT
             }), GetRecommendListByScene_APP_FINAL_SETTLEMENT, null);
 
             // The wait gives the recommend request time to come back. If it has not returned,
@@ -210,7 +210,7 @@ namespace DaldeZo.VelsaTec.UI {
                 hMView_VelsaTecADPanelDomain.FormViewType = this.GetType().Name;
                 hMView_VelsaTecADPanelDomain.Scene = RecommendSceneEnum.APP_FINAL_SETTLEMENT;
 
-                hMView_VelsaTecADPanelDomain.CourseId = 15;
+                hMView_VelsaTecADPanelDomain.CourseId = AppConfig.MetronomeGames;
                 hMView_VelsaTecADPanelDomain.ActivityId = activityId;
 
                 UIManager.Show<HMView_VelsaTecADPanel, TimelineUILayer>(hMView_VelsaTecADPanelDomain);
@@ -253,8 +253,7 @@ namespace DaldeZo.VelsaTec.UI {
             if (rankTexts.Length != 0) {
                 descText = rankTexts[settlementInfo.rank - 1];
             }
-            GameObject textGo = descText.gameObject;
-            setActiveFeedback.TargetGameObject = textGo;
+            setActiveFeedback.TargetGameObject = descText.gameObject;
         }
 
         /// <summary>

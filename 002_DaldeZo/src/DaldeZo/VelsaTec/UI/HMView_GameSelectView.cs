@@ -20,7 +20,7 @@ namespace DaldeZo.VelsaTec.UI
             "Assets/Resource/RuntimeRes/Common/Prefabs/HMView/HMView_GameSelectView/GameSelectItem.prefab";
 
 
-        private DaldeZo.VelsaTec.Common.Manager.ObjectPoolData gameItemPool;
+        private ObjectPoolData gameItemPool;
 
         [TransformPath("Panels/Scroll View/Viewport/Content")]
         private Transform content;
@@ -47,7 +47,7 @@ namespace DaldeZo.VelsaTec.UI
         protected override void OnShow(object data)
         {
             NetManager.Instance.Post<UserInfo, UserInfo>("user/get",
-                new NetReq<UserInfo>((UserInfo)null), GetUserCallBack, null);
+                new NetReq<UserInfo>(null), GetUserCallBack, null);
 
             // Hidden and shown again so the bar is on top of this view, with the agreement check
             // off so no second login runs.

@@ -63,7 +63,6 @@ namespace DaldeZo.VelsaTec.UI
         protected override void OnShow(object data)
         {
             Extension.NotchUISafeAreaSize(SafeAreaRoot);
-            string imagePath = Application.persistentDataPath + textureName;
             // The text is cleared until the request returns, so an old account name is not shown.
             OfficialAccountText.text = "";
             NetManager.Instance.Post<OfficialAccountInfo>("official_account/get", GetQRCode);
@@ -146,8 +145,7 @@ namespace DaldeZo.VelsaTec.UI
             }
             else if (request.isDone)
             {
-                Sprite sp = CreateSprite(request.downloadHandler.data);
-                QRCode.sprite = sp;
+                QRCode.sprite = CreateSprite(request.downloadHandler.data);
             }
         }
         byte[] Read()
@@ -173,10 +171,10 @@ namespace DaldeZo.VelsaTec.UI
         {
             // LoadImage resizes the texture to the decoded image, so 600x600 is only its starting
             // size.
-            var textureX = new Texture2D(600, 600);
-            textureX.LoadImage(buffer);
+            var texture = new Texture2D(600, 600);
+            texture.LoadImage(buffer);
             // The sprite covers the whole texture, with its pivot at the bottom-left corner.
-            return Sprite.Create(textureX, new Rect(0, 0, textureX.width, textureX.height), Vector2.zero);
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         }
 
 

@@ -34,7 +34,6 @@ namespace DaldeZo.VelsaTec.UI
 
             // The request is sent on every show, so the QR code is fetched again each time.
             Extension.NotchUISafeAreaSize(SafeAreaRoot);
-            string imagePath = Application.persistentDataPath + textureName;
             NetManager.Instance.Post<CustomerServiceInfo>("customer_service/get", GetQRCode);
 
         }
@@ -93,8 +92,7 @@ namespace DaldeZo.VelsaTec.UI
             else if (request.isDone)
             {
 
-                Sprite sp = CreateSprite(request.downloadHandler.data);
-                QRCode.sprite = sp;
+                QRCode.sprite = CreateSprite(request.downloadHandler.data);
 
             }
         }
@@ -120,9 +118,9 @@ namespace DaldeZo.VelsaTec.UI
         {
             // LoadImage resizes the texture to the decoded image, so 600x600 is only its starting
             // size.
-            var textureX = new Texture2D(600, 600);
-            textureX.LoadImage(buffer);
-            return Sprite.Create(textureX, new Rect(0, 0, textureX.width, textureX.height), Vector2.zero);
+            var texture = new Texture2D(600, 600);
+            texture.LoadImage(buffer);
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         }
 
         Coroutine coroutine;
