@@ -52,8 +52,8 @@ namespace DaldeZo.VelsaTec
             for (int i = 0; i < beatList.Count; i++)
             {
                 Transform tran = poolData.GetObject().transform;
-                tran.transform.SetParent(Content);
-                tran.transform.localScale = Vector3.one;
+                tran.SetParent(Content);
+                tran.localScale = Vector3.one;
                 Toggle toggle = tran.GetComponent<Toggle>();
                 // Last sibling plus name i keeps the on-screen order and the object name equal to
                 // the index in beatList.

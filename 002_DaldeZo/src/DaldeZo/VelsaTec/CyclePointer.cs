@@ -29,8 +29,7 @@ namespace DaldeZo.VelsaTec
             float eulerZ = (Bpm - mMinValue) / onePosMoveOffset;
             // Inverted so higher tempo turns the handle the other way from Unity's positive z.
             eulerZ = 360 - eulerZ;
-            Quaternion t = Quaternion.AngleAxis(eulerZ, Vector3.forward);
-            Handle.rotation = t;
+            Handle.rotation = Quaternion.AngleAxis(eulerZ, Vector3.forward);
         }
 
         public void OnDrag(PointerEventData eventData)

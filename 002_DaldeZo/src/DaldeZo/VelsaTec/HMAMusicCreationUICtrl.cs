@@ -268,21 +268,19 @@ namespace DaldeZo.VelsaTec
                     {
                         btnGo = Instantiate(RInstrumentItemPrefab, RInstrumentBg);
                     }
-                    btnGo.gameObject.SetActive(true);
+                    btnGo.SetActive(true);
                     btnGo.name = $"Item{i}";
                     btnGo.transform.Find("Icon").GetComponent<Image>().sprite = info.Icons[i];
                     Button btn = btnGo.GetComponent<Button>();
                     // Clears old listeners so a reused button does not fire an earlier selection
                     // as well.
                     btn.RemoveAllListeners();
-                    InsturmentType tempType = insturmentType;
-                    InsturmentInfo tempInfo1 = info;
                     // Copies the loop variable so each closure captures its own index.
                     int index = i;
-                    btn.AddListener(() => RInstrumentItemBtnClick(tempType, tempInfo1, index));
+                    btn.AddListener(() => RInstrumentItemBtnClick(insturmentType, info, index));
                     if (i == 0)
                     {
-                        tempInfo = tempInfo1;
+                        tempInfo = info;
                     }
                 }
                 // 初始化为第一个

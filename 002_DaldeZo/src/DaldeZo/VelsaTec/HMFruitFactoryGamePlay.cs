@@ -170,7 +170,7 @@ namespace DaldeZo.VelsaTec{
             excellentCount = 0;
             goodCount = 0;
             missCount = 0;
-            HandWithGlass.transform.localPosition = new Vector3(handInitPosx, HandWithGlass.transform.localPosition.y, HandWithGlass.transform.localPosition.z);
+            HandWithGlass.localPosition = new Vector3(handInitPosx, HandWithGlass.localPosition.y, HandWithGlass.localPosition.z);
             ChatHeart.transform.localPosition = new Vector3(handInitPosx, ChatHeart.transform.localPosition.y, ChatHeart.transform.localPosition.z);
             ChatGlass.transform.localPosition = ChatHeart.transform.localPosition;
 
@@ -246,7 +246,7 @@ namespace DaldeZo.VelsaTec{
             }else if(eventType.NoteInfo.HasAction(Juice)){
                 fruitMachineAudioSource.Play();
                 playState = PlayState.PipelineAnim;
-                var trackEntry = FruitMachinePipeline.AnimationState.SetAnimation(0, "PipelineSucking", false);
+                FruitMachinePipeline.AnimationState.SetAnimation(0, "PipelineSucking", false);
                 // Scales the suck animation to span the whole bar. Example: a 2 s clip over a 4 s
                 // bar plays at timeScale 0.5.
                 var spineAniamtionDurationTime = FruitMachinePipeline.AnimationState.Data.SkeletonData.FindAnimation("PipelineSucking").Duration;
@@ -318,10 +318,10 @@ namespace DaldeZo.VelsaTec{
             // The pour must finish before the hand moves, since MachineGlass is hidden once the
             // hand reaches it.
             yield return StartCoroutine(PourJuice(-1));
-            HandWithGlass.transform.DOLocalMoveX(handTargetPosx,1).OnComplete(()=>{
+            HandWithGlass.DOLocalMoveX(handTargetPosx,1).OnComplete(()=>{
                 MachineGlass.gameObject.SetActive(false);
                 InHandGlass.gameObject.SetActive(true);
-                HandWithGlass.transform.DOLocalMoveX(handInitPosx,1);
+                HandWithGlass.DOLocalMoveX(handInitPosx,1);
             });
             yield return new WaitForSeconds(1);
             var chatGlassMoveTime = 0.7f;
@@ -364,10 +364,10 @@ namespace DaldeZo.VelsaTec{
             // MachineGlass.
             InHandGlass.gameObject.SetActive(true);
             MachineGlassFruitJuice.SetProgress(-1);
-            HandWithGlass.transform.DOLocalMoveX(handTargetPosx,1).OnComplete(()=>{
+            HandWithGlass.DOLocalMoveX(handTargetPosx,1).OnComplete(()=>{
                 MachineGlass.gameObject.SetActive(true);
                 InHandGlass.gameObject.SetActive(false);
-                HandWithGlass.transform.DOLocalMoveX(handInitPosx,1);
+                HandWithGlass.DOLocalMoveX(handInitPosx,1);
             });
 
             // Two seconds cover the 1 s move out and the 1 s move back.

@@ -62,11 +62,11 @@ namespace DaldeZo.VelsaTec
 
             var targetValues = CaculateTargetValue(progress);
 
-            var tween1 = transform.DOScaleY(transform.localScale.y + targetValues[0], Duration).OnComplete(() =>
+            transform.DOScaleY(transform.localScale.y + targetValues[0], Duration).OnComplete(() =>
             {
                 isPlaying = false;
             });
-            var tween2 = transform.DOLocalMoveY(transform.localPosition.y + targetValues[1], Duration);
+            transform.DOLocalMoveY(transform.localPosition.y + targetValues[1], Duration);
         }
         
         /// <summary>

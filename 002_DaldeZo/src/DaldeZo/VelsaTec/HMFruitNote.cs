@@ -126,11 +126,10 @@ public class HMFruitNote : HMNote
             return;
         }
         var hitDuration = HitEffectTime == HitEffectTimeType.ReachTime ? totalReachTime : noteInfo.NoteDurationTime;
-        var trackEntry = FruitMachinePipeline.AnimationState.SetAnimation(1, "BigMouthSuck", false);
+        FruitMachinePipeline.AnimationState.SetAnimation(1, "BigMouthSuck", false);
         var spineAniamtionDurationTime = FruitMachinePipeline.AnimationState.Data.SkeletonData.FindAnimation("BigMouthSuck").Duration;
-        var noteInfoDuration = hitDuration;
         // Fits the suck animation to the hit duration, as the pipeline does for a bar.
-        var scale = spineAniamtionDurationTime / noteInfoDuration;
+        var scale = spineAniamtionDurationTime / hitDuration;
         FruitMachinePipeline.timeScale = scale;
         // Eighth notes run the suck animation but spawn no fruit effect.
         if(noteEnum == HMNoteType.Eighth || noteEnum == HMNoteType.EighthBeam){

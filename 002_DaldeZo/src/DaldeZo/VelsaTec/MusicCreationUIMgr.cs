@@ -78,8 +78,7 @@ namespace DaldeZo.VelsaTec
             List<string> list = new List<string>();
             foreach (MusicCreationUIIcon musicCreationUIIcon in dragEndIcon)
             {
-                string info = musicCreationUIIcon.GetInfo();
-                list.Add(info);
+                list.Add(musicCreationUIIcon.GetInfo());
             }
 
             return list.ToArray(); 

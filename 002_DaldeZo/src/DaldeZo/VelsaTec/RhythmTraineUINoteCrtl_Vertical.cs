@@ -376,8 +376,7 @@ namespace DaldeZo.VelsaTec
         private float CalculateBeatProgressPos(float f)
         {
             f += pointAndNotePointOffset;
-            float pos = BeatTriangleParent.rect.width * f;
-            return pos;
+            return BeatTriangleParent.rect.width * f;
         }
 
         /// <summary>

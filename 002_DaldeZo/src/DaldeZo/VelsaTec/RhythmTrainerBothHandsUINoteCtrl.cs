@@ -211,7 +211,6 @@ namespace DaldeZo.VelsaTec
                 elapsedSeconds = Singleton<HMTimer>.Instance.ElapsedSeconds;
             }
 
-            var elapsed = Singleton<HMTimer>.Instance.ElapsedSeconds;
             if (hand == Hand.None || list == null || list.Count == 0)
             {
                 return;

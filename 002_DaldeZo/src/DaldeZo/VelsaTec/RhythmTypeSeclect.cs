@@ -89,8 +89,8 @@ namespace DaldeZo.VelsaTec
             {
                 var go = poolData.GetObject();
                 var rectTransformGo = go.transform;
-                rectTransformGo.transform.SetParent(Content);
-                rectTransformGo.transform.localScale = Vector3.one;
+                rectTransformGo.SetParent(Content);
+                rectTransformGo.localScale = Vector3.one;
                 rectTransformGo.name = i.ToString();
                 rectTransformGo.SetAsLastSibling();
                 var toggle = rectTransformGo.GetComponent<Toggle>();
