@@ -25,7 +25,7 @@ namespace DaldeZo.VelsaTec
         public Color TxtOffColor;
 
         private bool isOn;
-        private System.Action mBtnClickCb;
+        private Action mBtnClickCb;
         private DataManager dm;
 
         public bool IsOn
@@ -52,7 +52,7 @@ namespace DaldeZo.VelsaTec
             }
         }
 
-        public void Init(System.Action btnClickCb)
+        public void Init(Action btnClickCb)
         {
             dm = Singleton<DataManager>.Instance;
             // Adds without clearing, so a second Init without Release doubles the handler and one

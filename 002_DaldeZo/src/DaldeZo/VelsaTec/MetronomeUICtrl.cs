@@ -9,11 +9,12 @@ using Spine.Unity;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.Net;
 using DaldeZo.VelsaTec.Toast;
+using LightKit;
 using LightKit.UI;
 using DaldeZo.VelsaTec.UI;
 namespace DaldeZo.VelsaTec
 {
-    public class MetronomeUICtrl : UnityEngine.MonoBehaviour
+    public class MetronomeUICtrl : MonoBehaviour
     {
         /// <summary>
         /// Pages run from 0 to 3. Page 2 and above need login, and page 3 also needs saved
@@ -51,7 +52,7 @@ namespace DaldeZo.VelsaTec
             // 打点
             activityInfo.activityId = 1601010101;
             activityInfo.activityMode = 1;
-            openTime = LightKit.TimeHelper.GetCurUnixTimeMS();
+            openTime = TimeHelper.GetCurUnixTimeMS();
             // A value of -1 means no page has been shown yet, so the first tracking event carries
             // no duration.
             LastThemeIndex = -1;
@@ -72,13 +73,13 @@ namespace DaldeZo.VelsaTec
                 // Closes the current page's timing when the app goes to background. openTime is
                 // reset on both pause and resume, so time in background is not counted toward any
                 // page.
-                string durationParam = string.Format("&pageDuration{0}={1}", ThemeIndex, LightKit.TimeHelper.GetCurUnixTimeMS() - openTime);
+                string durationParam = string.Format("&pageDuration{0}={1}", ThemeIndex, TimeHelper.GetCurUnixTimeMS() - openTime);
                 SendTrackEvent("Metronome_Theme", string.Format("index={0}&paused=1{1}", ThemeIndex, durationParam));
-                openTime = LightKit.TimeHelper.GetCurUnixTimeMS();
+                openTime = TimeHelper.GetCurUnixTimeMS();
             }
             else
             {
-                openTime = LightKit.TimeHelper.GetCurUnixTimeMS();
+                openTime = TimeHelper.GetCurUnixTimeMS();
                 // Coming back from background resumes logging only if the metronome itself is not
                 // paused.
                 if (!IsPause)
@@ -88,7 +89,7 @@ namespace DaldeZo.VelsaTec
         private string moveAnimName = "Move";
         private string notMoveAnimName = "Idle";
 
-        [UnityEngine.Header("需要晃动的Spine")]
+        [Header("需要晃动的Spine")]
         public SkeletonGraphic[] firstSwaySpines;
         public float firstDelayTime = 8;
         public SkeletonGraphic[] secondSwaySpines;
@@ -100,7 +101,7 @@ namespace DaldeZo.VelsaTec
         public PageView PageView;
         public RectTransform CanvasRt;
         public RectTransform PageContent;
-        [UnityEngine.Header("0 pink  1 blue  3Christmas ")]
+        [Header("0 pink  1 blue  3Christmas ")]
         public RectTransform[] ThemeRects;
         private int ThemeIndex;
         private int LastThemeIndex;
@@ -126,7 +127,7 @@ namespace DaldeZo.VelsaTec
         public Button ChangeMetronomeAudioBtn;
         public Image ChangeMetronomeAudioBtnIcon;
 
-        [UnityEngine.Header("Pointer")]
+        [Header("Pointer")]
         public MetronomeDragPointerBase[] MetronomeDragPointers;
 
         public Button PauseBtn;
@@ -478,9 +479,9 @@ namespace DaldeZo.VelsaTec
             // reports no duration. After that, the time spent on the previous page is sent, e.g.
             // "index=2&lastIndex=1&pageDuration1=4500" for 4.5 s on page 1. openTime is then reset
             // so the next page is timed from now.
-            string durationParam = LastThemeIndex < 0 ? "" : string.Format("&pageDuration{0}={1}", LastThemeIndex, LightKit.TimeHelper.GetCurUnixTimeMS() - openTime);
+            string durationParam = LastThemeIndex < 0 ? "" : string.Format("&pageDuration{0}={1}", LastThemeIndex, TimeHelper.GetCurUnixTimeMS() - openTime);
             SendTrackEvent("Metronome_Theme", string.Format("index={0}&lastIndex={1}{2}", index, LastThemeIndex, durationParam));
-            openTime = LightKit.TimeHelper.GetCurUnixTimeMS();
+            openTime = TimeHelper.GetCurUnixTimeMS();
             LastThemeIndex = index;
         }
         /// <summary>
@@ -610,7 +611,7 @@ namespace DaldeZo.VelsaTec
             }
         }
 
-        [UnityEngine.Header("YoYoSway")]
+        [Header("YoYoSway")]
         public MetronomeStrongCutWeakSpine MetronomeStrongCutWeakSpine;
         public YoYoSwayBase[] MetronomeSways;
         public MetrnomeCycleBtnChangeColor MetrnomeCycleBtnChangeColor;
@@ -667,7 +668,7 @@ namespace DaldeZo.VelsaTec
         TrackEventInfo trackEventInfo = new TrackEventInfo();
         private void SendTrackEvent(string target, string detail)
         {
-            trackEventInfo.time = LightKit.TimeHelper.GetCurUnixTimeMS();
+            trackEventInfo.time = TimeHelper.GetCurUnixTimeMS();
             trackEventInfo.type = "show";
             trackEventInfo.target = target;
             trackEventInfo.detail = detail;

@@ -1,4 +1,6 @@
 using DG.Tweening;
+using DG.Tweening.Core;
+using DG.Tweening.Plugins.Options;
 using DaldeZo.VelsaTec.Common.Manager;
 using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
@@ -9,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using VEngine;
 
 namespace DaldeZo.VelsaTec
 {
@@ -225,7 +228,7 @@ namespace DaldeZo.VelsaTec
                     break;
             }
         }
-        public virtual void SetTheme(RhythmSkillTypeEnum rhythmSkillTypeEnum, VEngine.Asset asset)
+        public virtual void SetTheme(RhythmSkillTypeEnum rhythmSkillTypeEnum, Asset asset)
         {
 
         }
@@ -240,7 +243,7 @@ namespace DaldeZo.VelsaTec
 
         }
 
-        DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions> tc;
+        TweenerCore<float, float, FloatOptions> tc;
         float curLongPressValue;
         /// <summary>
         /// Any running press tween is killed first so that only one tween drives curLongPressValue;
@@ -598,7 +601,7 @@ namespace DaldeZo.VelsaTec
             return totalTime;
         }
 
-        public override void SetTheme(RhythmSkillTypeEnum rhythmSkillTypeEnum, VEngine.Asset asset)
+        public override void SetTheme(RhythmSkillTypeEnum rhythmSkillTypeEnum, Asset asset)
         {
             if (asset != null)
             {

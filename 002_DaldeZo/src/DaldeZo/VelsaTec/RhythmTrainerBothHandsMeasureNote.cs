@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Common;
-using Manager = DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Common.Manager;
 using UnityEngine;
 using UnityEngine.Rendering;
 using DaldeZo.VelsaTec.MusicKit;
@@ -53,7 +53,7 @@ namespace DaldeZo.VelsaTec
             mRectTransform = transform as RectTransform;
 
             moveTime = 0;
-            initTime = Manager.Singleton<HMTimer>.Instance.ElapsedSeconds;
+            initTime = Singleton<HMTimer>.Instance.ElapsedSeconds;
             initXPos =  mRectTransform.anchoredPosition.x;
             length = mRectTransform.rect.width;
             endTime = initTime + noteInfo.GetMeasureTime();
@@ -75,7 +75,7 @@ namespace DaldeZo.VelsaTec
                 if (listGo != null)
                 {
                     // The notes go back to the pool before Destroy, so they outlive this holder.
-                    Manager.Singleton<RhythmicPatternsManager>.Instance.RecycleNote(listGo);
+                    Singleton<RhythmicPatternsManager>.Instance.RecycleNote(listGo);
                 }
                 GameObject.Destroy(gameObject);
                 return true;
@@ -91,7 +91,7 @@ namespace DaldeZo.VelsaTec
             if(eventType.NoteInfo.BeatIndexInMeasure == 0 && measureIndex == eventType.NoteInfo.MeasureIndex)
             {
                 //先忽略准备时间
-                var speedTime = Manager.Singleton<HMTimer>.Instance.ElapsedSeconds;
+                var speedTime = Singleton<HMTimer>.Instance.ElapsedSeconds;
                 var f = speedTime - initTime;
             }
         }

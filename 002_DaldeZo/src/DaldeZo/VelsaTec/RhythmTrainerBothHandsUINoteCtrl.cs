@@ -11,6 +11,8 @@ using TMPro;
 using Spine.Unity;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.Model;
+using DaldeZo.VelsaTec.UI;
+using VEngine;
 
 
 namespace DaldeZo.VelsaTec
@@ -29,7 +31,7 @@ namespace DaldeZo.VelsaTec
         public RectTransform ItemMoveParent_L;
         private RectTransform itemSpawnParent_L;
         private HorizontalLayoutGroup horizontalLayoutGroup_L;
-        public UI.TouchDownBtn TouchDownBtn_L;
+        public TouchDownBtn TouchDownBtn_L;
         /// <summary>
         /// 顶部点击区域
         /// </summary>
@@ -43,7 +45,7 @@ namespace DaldeZo.VelsaTec
         public RectTransform ItemMoveParent_R;
         private RectTransform itemSpawnParent_R;
         private HorizontalLayoutGroup horizontalLayoutGroup_R;
-        public UI.TouchDownBtn TouchDownBtn_R;
+        public TouchDownBtn TouchDownBtn_R;
         public RectTransform TouchDownBtnRt_R;
         public SkeletonGraphic DrumSpineAnim_R;
         public SkeletonGraphic[] ResultSpine_R;
@@ -513,7 +515,7 @@ namespace DaldeZo.VelsaTec
         /// The custom background is used only when the asset holds a Sprite. In every other case
         /// the default background is used.
         /// </summary>
-        public void SetTheme(RhythmSkillTypeEnum rhythmSkillTypeEnum, VEngine.Asset asset)
+        public void SetTheme(RhythmSkillTypeEnum rhythmSkillTypeEnum, Asset asset)
         {
             if (asset != null)
             {

@@ -4,6 +4,7 @@ using DaldeZo.VelsaTec.Model;
 using DaldeZo.VelsaTec.MusicKit;
 using DaldeZo.VelsaTec.UI;
 using LightKit.UI;
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -175,7 +176,7 @@ namespace DaldeZo.VelsaTec.Timeline
                         foreach (var clip in track.GetClips()) {
                             if (clip.asset is HMAScriptPlayableAsset hmaAsset) {
                                 // 访问或修改 HMAPlayableAsset 的属性
-                                hmaAsset.gameEnum = (HMGameEnum)System.Enum.Parse(typeof(HMGameEnum), name);
+                                hmaAsset.gameEnum = (HMGameEnum)Enum.Parse(typeof(HMGameEnum), name);
                                 Debug.LogError(hmaAsset.gameEnum.FastEnumToString());
                             }
                         }

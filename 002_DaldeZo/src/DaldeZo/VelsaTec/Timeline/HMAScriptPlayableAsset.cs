@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DaldeZo.VelsaTec.MusicKit;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine;
@@ -24,7 +25,7 @@ namespace DaldeZo.VelsaTec.Timeline
         /// up only when the graph is rebuilt.
         /// </summary>
         [SerializeField] [NotKeyable]
-        public DaldeZo.VelsaTec.MusicKit.HMGameEnum gameEnum;
+        public HMGameEnum gameEnum;
         [SerializeField] [NotKeyable]
         public ExposedReference<Transform> hmaTransform;
         [SerializeField] [NotKeyable]
