@@ -91,7 +91,7 @@ namespace DaldeZo.VelsaTec
                     if (!isFirstReady)
                     {
                         scorePlayer.UpdateScore(fullScore);
-                        HMGameEvent.Trigger("BGMAlolowStart");
+                        HMGameEvent.Trigger(HMAMusicCreationUICtrl.BGMAlolowStart);
                         isFirstReady = true;
                     }
                     else
@@ -106,7 +106,7 @@ namespace DaldeZo.VelsaTec
                 }
             }
             // Restarts with backing music; fullScore exists only once every cell has been filled.
-            if (eventType.EventName == "BGMStart")
+            if (eventType.EventName == HMAMusicCreationUICtrl.BGMStart)
             {
                 scorePlayer.Stop();
                 scorePlayer.Play(fullScore,scoreMusic);

@@ -43,8 +43,7 @@ namespace DaldeZo.VelsaTec
                         timeUntilNextSpawn = spawnNoteInfo.ReachTime;
                     }
                 }
-                // Literal must match HMFruitFactoryGamePlay.Example.
-                if(spawnNoteInfo.HasAction("视频播放"))
+                if(spawnNoteInfo.HasAction(HMFruitFactoryGamePlay.Example))
                 {
                     state = HMFruitFactoryGamePlay.PlayState.Example;
                     ColiderButton.IsEnable = false;

@@ -51,7 +51,7 @@ namespace DaldeZo.VelsaTec
         {
             // 打点
             activityInfo.activityId = 1601010101;
-            activityInfo.activityMode = 1;
+            activityInfo.activityMode = (int)ActivityInfo.ActivityModeEnum.Normal;
             openTime = TimeHelper.GetCurUnixTimeMS();
             // A value of -1 means no page has been shown yet, so the first tracking event carries
             // no duration.
