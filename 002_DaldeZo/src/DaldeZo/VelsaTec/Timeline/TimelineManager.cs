@@ -219,20 +219,20 @@ namespace DaldeZo.VelsaTec.Timeline
 
         private void RegistEvent()
         {
-            EventCenter.Instance.AddListener(EventCenter.EventType.Pause, new EventCenter.CallBack(PauseCurrentTimeline));
-            EventCenter.Instance.AddListener(EventCenter.EventType.Resume, new EventCenter.CallBack(ResumeCurrentTimeline));
-            EventCenter.Instance.AddListener(EventCenter.EventType.ReStart, new EventCenter.CallBack(RewindTimeline));
-            EventCenter.Instance.AddListener(EventCenter.EventType.Exit, new EventCenter.CallBack(CloseCurrentTimeLine));
+            EventCenter.Instance.AddListener(EventCenter.EventType.Pause, PauseCurrentTimeline);
+            EventCenter.Instance.AddListener(EventCenter.EventType.Resume, ResumeCurrentTimeline);
+            EventCenter.Instance.AddListener(EventCenter.EventType.ReStart, RewindTimeline);
+            EventCenter.Instance.AddListener(EventCenter.EventType.Exit, CloseCurrentTimeLine);
         }
 
         private void UnRegistEvent()
         {
             // New delegate objects still remove the listeners, because delegates compare equal by
             // target and method.
-            EventCenter.Instance.RemoveListener(EventCenter.EventType.Pause, new EventCenter.CallBack(PauseCurrentTimeline));
-            EventCenter.Instance.RemoveListener(EventCenter.EventType.Resume, new EventCenter.CallBack(ResumeCurrentTimeline));
-            EventCenter.Instance.RemoveListener(EventCenter.EventType.ReStart, new EventCenter.CallBack(RewindTimeline));
-            EventCenter.Instance.RemoveListener(EventCenter.EventType.Exit, new EventCenter.CallBack(CloseCurrentTimeLine));
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.Pause, PauseCurrentTimeline);
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.Resume, ResumeCurrentTimeline);
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.ReStart, RewindTimeline);
+            EventCenter.Instance.RemoveListener(EventCenter.EventType.Exit, CloseCurrentTimeLine);
         }
 
         //1.通过currenttimeline播放下一个（以前玩法）
