@@ -409,8 +409,7 @@ namespace DaldeZo.VelsaTec
             }
         }
         /// <summary>
-        /// Static and never assigned here, so only its default value is filled and triggered. If
-        /// HMSettlementEvent is a class, that value is null.
+        /// Static and never assigned here, so only its default value is filled and triggered.
         /// </summary>
         private static HMSettlementEvent settlementEvent;
 

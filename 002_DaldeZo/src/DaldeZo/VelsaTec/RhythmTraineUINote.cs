@@ -50,8 +50,6 @@ namespace DaldeZo.VelsaTec
                 var nodeWidth = (Notes.GetChild(0) as RectTransform).rect.width / 2;
                 for (int i = 0; i < infos.Count; i++)
                 {
-                    // If both values are integers, this division truncates. For example, 3/4 gives
-                    // 0.
                     var pos = infos[i].BeatIndexInMeasure / infos[i].MeasureAttributes.beats;
                     // Example: a length of 800, a position of 0.5 and firstnotePos 100 give 300,
                     // plus half the node width.
