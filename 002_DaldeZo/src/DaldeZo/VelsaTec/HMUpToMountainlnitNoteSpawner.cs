@@ -24,8 +24,8 @@ namespace DaldeZo.VelsaTec
             {
                 HMNoteInfo noteInfo = this.noteList[this.reachNoteIndex];
                 //当隔音的时候不变化
-                float noteLength = noteInfo.NoteDurationTime * Ratio;
-                float startTime = this.nextReachTime - noteLength;
+                float windowLength = noteInfo.NoteDurationTime * Ratio;
+                float startTime = this.nextReachTime - windowLength;
                 if (startTime <= this.currentTime)
                 {                
                     // Recorded before the rest check, so a rest uses up its window without playing
@@ -35,7 +35,7 @@ namespace DaldeZo.VelsaTec
                         return;
                     // Feedbacks run for the rest of the window. Detected 0.1 s into a 0.4 s
                     // window, they last 0.3 s.
-                    float time = noteLength - (this.currentTime - startTime);
+                    float time = windowLength - (this.currentTime - startTime);
                     for (int i = 0; i < MMFeedbacks.Feedbacks.Count; i++)
                     {
                         MMFeedbacks.Feedbacks[i].FeedbackDuration = time;

@@ -21,24 +21,24 @@ namespace DaldeZo.VelsaTec
             Line.DOKill();
             minRotation = new Vector3(0, 0, min);
             maxRotation = new Vector3(0, 0, max);
-            Vector3 a = maxRotation;
-            Vector3 b = minRotation;
+            Vector3 begin;
+            Vector3 end;
             var line = Line.eulerAngles;
             // Unity reports z in 0..360, so values above 180 are mapped to negative to find the
             // current side. The swing snaps to that side's extreme and heads to the other.
             if ((line.z > 180 ? line.z - 360 : line.z) > 0)
             {
-                a = maxRotation;
-                b = minRotation;
+                begin = maxRotation;
+                end = minRotation;
             }
             else
             {
-                a = minRotation;
-                b = maxRotation;
+                begin = minRotation;
+                end = maxRotation;
             }
             // 60 / bpm, so 120 bpm gives 0.5 s per pass.
             float interval = GetBeatUnitDurationTime(bpm);
-            StartSwing(a, b, interval);
+            StartSwing(begin, end, interval);
         }
 
         public override void Stop()

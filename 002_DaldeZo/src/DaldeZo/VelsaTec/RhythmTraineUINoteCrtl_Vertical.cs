@@ -425,28 +425,28 @@ namespace DaldeZo.VelsaTec
             {
                 return;
             }
-            float sizeMul = 0f;
-            float per = 0f;
+            float blockShare = 0f;
+            float blockProgress = 0f;
             int index = 0;
             for (int i = 0; i < totalCount; i++)
             {
-                float tmp = 0f;
+                float runningShare = 0f;
                 for (int j = 0; j <= i; j++)
                 {
-                    tmp += item.rhythmTraineUINoteProgress[j];
+                    runningShare += item.rhythmTraineUINoteProgress[j];
                 }
-                if (f <= tmp || i == totalCount - 1)
+                if (f <= runningShare || i == totalCount - 1)
                 {
-                    sizeMul = item.rhythmTraineUINoteProgress[i];
-                    per = tmp - f;
+                    blockShare = item.rhythmTraineUINoteProgress[i];
+                    blockProgress = runningShare - f;
                     index = i;
                     break;
                 }
             }
-            per = sizeMul - per;
-            per /= sizeMul;
-            per /= LongPressRatio;
-            item.rhythmTraineUINotes[index].SetLongPressProgress(per);
+            blockProgress = blockShare - blockProgress;
+            blockProgress /= blockShare;
+            blockProgress /= LongPressRatio;
+            item.rhythmTraineUINotes[index].SetLongPressProgress(blockProgress);
         }
     }
 }

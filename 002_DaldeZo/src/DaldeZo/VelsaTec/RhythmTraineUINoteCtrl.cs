@@ -376,19 +376,19 @@ namespace DaldeZo.VelsaTec
             // The measure time is taken from the first note, and it is the divisor for every
             // prefab's width.
             var totalNoteTime = list[0].GetMeasureTime();
-            int v = 0;
+            int noteIndex = 0;
             float totalWidth = 0;
             for (int i = 0; i < noteGoList.Count; i++)
             {
                 var noteItem = noteGoList[i].GetComponent<RhythmTraineUINote>();
-                var count = v + noteItem.Notes.childCount;
-                var li = new List<HMNoteInfo>();
-                for (int j = v; j < count; j++)
+                var count = noteIndex + noteItem.Notes.childCount;
+                var noteChilds = new List<HMNoteInfo>();
+                for (int j = noteIndex; j < count; j++)
                 {
-                    li.Add(list[j]);
+                    noteChilds.Add(list[j]);
                 }
-                v += noteItem.Notes.childCount;
-                var itemTotalTime = GetPrefabGoTime(li);
+                noteIndex += noteItem.Notes.childCount;
+                var itemTotalTime = GetPrefabGoTime(noteChilds);
 
                 var scale = itemTotalTime / totalNoteTime;
                 var noteItemT = noteGoList[i].transform as RectTransform;
@@ -403,7 +403,7 @@ namespace DaldeZo.VelsaTec
                 distance += noteWidth / 2;
                 noteItemT.anchoredPosition = new Vector2(distance, 0);
                 noteWidthList.Add(noteWidth);
-                noteItem.SetFit(li, ItemParent.rect.width, totalWidth);
+                noteItem.SetFit(noteChilds, ItemParent.rect.width, totalWidth);
                 rhythmTraineUINotes.Add(noteItem);
 
                 // Each prefab's fraction of the parent width is stored here; SetLongPressProgress
@@ -637,9 +637,9 @@ namespace DaldeZo.VelsaTec
             {
                 return;
             }
-            float totalNoteWidth = 0;
+            float blockShare = 0;
             int targetindex = 0;
-            float start = 0;
+            float blockProgress = 0;
             for (int i = 0; i < count; i++)
             {
                 float total = 0;
@@ -650,18 +650,18 @@ namespace DaldeZo.VelsaTec
 
                 if (f <= total || i == count - 1)
                 {
-                    totalNoteWidth = rhythmTraineUINoteProgress[i];
-                    start = total - f;
+                    blockShare = rhythmTraineUINoteProgress[i];
+                    blockProgress = total - f;
                     targetindex = i;
                     break;
                 }
             }
 
             // If f is beyond the total, the last prefab is taken and comes out full.
-            start = totalNoteWidth - start;
-            start /= totalNoteWidth;
-            start /= LongPressRatio;
-            rhythmTraineUINotes[targetindex].SetLongPressProgress(start);
+            blockProgress = blockShare - blockProgress;
+            blockProgress /= blockShare;
+            blockProgress /= LongPressRatio;
+            rhythmTraineUINotes[targetindex].SetLongPressProgress(blockProgress);
         }
     }
 }

@@ -107,8 +107,8 @@ namespace DaldeZo.VelsaTec
                 if (rhythmTraineUINotes == null || rhythmTraineUINotes.Count <= 0) return;
                 //计算出当前所在的UINote
                 int count = rhythmTraineUINotes.Count;
-                float rhythmTraineUINoteProgress_ = 0;
-                float temp = 0;
+                float blockShare = 0;
+                float blockProgress = 0;
                 int noteIndex = 0;
                 int i = 0;
                 // Finds the first note whose cumulative share reaches f; e.g. shares [2,3,4] and
@@ -124,21 +124,21 @@ namespace DaldeZo.VelsaTec
                     //比如：当前值是2.8 进度依次为：2，5，9
                     if (f <= totalVal)
                     {
-                        rhythmTraineUINoteProgress_ = rhythmTraineUINoteProgress[i];
-                        temp = totalVal - f;
+                        blockShare = rhythmTraineUINoteProgress[i];
+                        blockProgress = totalVal - f;
                         noteIndex = i;
                         break;
                     }
                 }
                 //计算出在当前位置的百分比 
-                temp = rhythmTraineUINoteProgress_ - temp;
-                temp /= rhythmTraineUINoteProgress_;
+                blockProgress = blockShare - blockProgress;
+                blockProgress /= blockShare;
 
                 //长按进度因为要等到时间结束才会有动画效果
                 //这里处理一下，让长按条提前动起来
-                temp /= 0.95f;
+                blockProgress /= 0.95f;
 
-                rhythmTraineUINotes[noteIndex].SetLongPressProgress(temp);
+                rhythmTraineUINotes[noteIndex].SetLongPressProgress(blockProgress);
             }
             else
             {

@@ -206,7 +206,7 @@ namespace DaldeZo.VelsaTec
         /// </summary>
         public void ShowNotes(List<GameObject> noteGos, List<HMNoteInfo> list, Hand hand)
         {
-            RhythmTrainerBothHandsMeasureNote rtbhmn;
+            RhythmTrainerBothHandsMeasureNote measureNote;
             if (isFirstShowNote)
             {
                 isFirstShowNote = false;
@@ -243,10 +243,10 @@ namespace DaldeZo.VelsaTec
             if (noteGos == null || noteGos.Count <= 0 || list == null || list.Count == 0)
             {
                 note = list[0];
-                rtbhmn = rt.gameObject.AddComponent<RhythmTrainerBothHandsMeasureNote>();
+                measureNote = rt.gameObject.AddComponent<RhythmTrainerBothHandsMeasureNote>();
                 float speed = GetSpeed(rt, note.GetMeasureTime());
-                rtbhmn.Init(speed, noteGos, Direction, RecyclePos, note.MeasureIndex, note, hand, null, null);
-                dictionary.Add(note.MeasureIndex, rtbhmn);
+                measureNote.Init(speed, noteGos, Direction, RecyclePos, note.MeasureIndex, note, hand, null, null);
+                dictionary.Add(note.MeasureIndex, measureNote);
             }
             else
             {
@@ -257,10 +257,10 @@ namespace DaldeZo.VelsaTec
                     noteGos[i].transform.localScale = Vector3.one;
                     noteGos[i].transform.localPosition = new Vector3(noteGos[i].transform.localPosition.x, noteGos[i].transform.localPosition.y, 0);
                 }
-                var list1 = new List<float>();
+                var widthList = new List<float>();
                 float measureTime = list[0].GetMeasureTime();
                 int start = 0;
-                float endTimePoint = 0;
+                float totalWidth = 0;
                 var rhythmTraineUINoteList = new List<RhythmTraineUINote>();
                 var fitWidthPercentList = new List<float>();
                 // Each note prefab gets a width equal to its share of the measure time. For
@@ -278,34 +278,34 @@ namespace DaldeZo.VelsaTec
                         noteList.Add(list[j]);
                     }
                     start += goRhythmTraineUINote.Notes.childCount;
-                    var time = GetPrefabGoTime(noteList) / measureTime;
-                    var rightRectTransform = goRhythmTraineUINote.transform as RectTransform;
-                    float width = rt.rect.width * time;
-                    rightRectTransform.sizeDelta = new Vector2(width, rightRectTransform.sizeDelta.y);
+                    var widthShare = GetPrefabGoTime(noteList) / measureTime;
+                    var noteRt = goRhythmTraineUINote.transform as RectTransform;
+                    float width = rt.rect.width * widthShare;
+                    noteRt.sizeDelta = new Vector2(width, noteRt.sizeDelta.y);
                     // The anchor is the sum of the earlier prefab widths plus half of this one.
                     // With widths 200 and 300, the second prefab is centred at 200 + 150 = 350.
                     float dis = 0;
-                    for (int j = 0; j < list1.Count; j++)
+                    for (int j = 0; j < widthList.Count; j++)
                     {
-                        dis += list1[j];
+                        dis += widthList[j];
                     }
                     dis += width / 2;
-                    rightRectTransform.anchoredPosition = new Vector2(dis, 0);
-                    list1.Add(width);
-                    goRhythmTraineUINote.SetFit(noteList, rt.rect.width, endTimePoint);
+                    noteRt.anchoredPosition = new Vector2(dis, 0);
+                    widthList.Add(width);
+                    goRhythmTraineUINote.SetFit(noteList, rt.rect.width, totalWidth);
                     rhythmTraineUINoteList.Add(goRhythmTraineUINote);
-                    float endWidthPercent = rightRectTransform.rect.width / rt.rect.width;
+                    float endWidthPercent = noteRt.rect.width / rt.rect.width;
                     fitWidthPercentList.Add(endWidthPercent);
-                    // endTimePoint adds up the widths laid out so far and gives the next prefab's
+                    // totalWidth adds up the widths laid out so far and gives the next prefab's
                     // starting offset inside the measure.
-                    endTimePoint += rightRectTransform.rect.width;
+                    totalWidth += noteRt.rect.width;
                 }
 
                 note = list[0];
-                rtbhmn = rt.gameObject.AddComponent<RhythmTrainerBothHandsMeasureNote>();
+                measureNote = rt.gameObject.AddComponent<RhythmTrainerBothHandsMeasureNote>();
                 float speed = GetSpeed(rt, note.GetMeasureTime());
-                rtbhmn.Init(speed, noteGos, Direction, RecyclePos, note.MeasureIndex, note, hand, rhythmTraineUINoteList, fitWidthPercentList);
-                dictionary.Add(note.MeasureIndex, rtbhmn);
+                measureNote.Init(speed, noteGos, Direction, RecyclePos, note.MeasureIndex, note, hand, rhythmTraineUINoteList, fitWidthPercentList);
+                dictionary.Add(note.MeasureIndex, measureNote);
             }
 
             // The travel time to the lane start is the measure time scaled by how many measure
@@ -326,13 +326,13 @@ namespace DaldeZo.VelsaTec
                     break;
             }
 
-            rtbhmn.transform.DOMoveX(ItemMoveParent_R.position.x, totalSecond)
+            measureNote.transform.DOMoveX(ItemMoveParent_R.position.x, totalSecond)
                 .SetEase(Ease.Linear).OnComplete(() =>
                 {
-                    rtbhmn.transform.DOLocalMoveX(-ItemMoveParent_R.rect.width, note.GetMeasureTime())
+                    measureNote.transform.DOLocalMoveX(-ItemMoveParent_R.rect.width, note.GetMeasureTime())
                           .SetEase(Ease.Linear).onComplete = () =>
                           {
-                              rtbhmn.IsAllowRecycle = true;
+                              measureNote.IsAllowRecycle = true;
                           };
                 });
         }

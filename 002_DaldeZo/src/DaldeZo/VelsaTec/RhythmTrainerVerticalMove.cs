@@ -101,7 +101,7 @@ namespace DaldeZo.VelsaTec
         /// <param name="move">位移距离</param>
         private void MoveObj(float move)
         {
-            RhythmTrainerVerticalRowNote list = null;
+            RhythmTrainerVerticalRowNote wrappedRow = null;
             bool isTop = false;
             //移动
             foreach (var item in listItem)
@@ -113,31 +113,31 @@ namespace DaldeZo.VelsaTec
                 {
                     // Wraps with the overshoot kept. For example, with HYLimit = 300 and y = 305,
                     // the row moves to -295.
-                    float dt = rt.anchoredPosition.y - HYLimit;
-                    rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, -HYLimit + dt);
-                    list = item;
+                    float overshoot = rt.anchoredPosition.y - HYLimit;
+                    rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, -HYLimit + overshoot);
+                    wrappedRow = item;
                     isTop = false;
                 }
                 //超出最下面
                 if (rt.anchoredPosition.y < -HYLimit)
                 {
-                    float dt = rt.anchoredPosition.y - -HYLimit;
-                    rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, HYLimit + dt);
-                    list = item;
+                    float overshoot = rt.anchoredPosition.y - -HYLimit;
+                    rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, HYLimit + overshoot);
+                    wrappedRow = item;
                     isTop = true;
                 }
             }
 
-            if (list != null)
+            if (wrappedRow != null)
             {
                 if (isTop)
                 {
                     // A row that fell below the bottom is moved to the front and takes slot 1, the
                     // top row's; row i takes slot i + 1. Both the list order and the sibling order
                     // are changed to match.
-                    listItem.Remove(list);
-                    listItem.Insert(0, list);
-                    list.transform.SetAsFirstSibling();
+                    listItem.Remove(wrappedRow);
+                    listItem.Insert(0, wrappedRow);
+                    wrappedRow.transform.SetAsFirstSibling();
                     for (int i = 0; i < listItem.Count; i++)
                     {
                         listItem[i].RectTransform.anchoredPosition = new Vector2(
@@ -148,9 +148,9 @@ namespace DaldeZo.VelsaTec
                 {
                     // A row that wrapped from the top goes to the end of the list. Every row then
                     // shifts down one slot index, so row j takes slot j + 1.
-                    listItem.Remove(list);
-                    listItem.Add(list);
-                    list.transform.SetAsLastSibling();
+                    listItem.Remove(wrappedRow);
+                    listItem.Add(wrappedRow);
+                    wrappedRow.transform.SetAsLastSibling();
                     for (int i = 1; i < itemYPoss.Count; i++)
                     {
                         int j = i - 1;

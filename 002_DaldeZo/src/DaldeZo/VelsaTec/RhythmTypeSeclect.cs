@@ -62,9 +62,9 @@ namespace DaldeZo.VelsaTec
             {
                 // The index carries across the rebuild. It must still be within the new asset
                 // list, or the toggle and sprite lookups go out of range.
-                var temp = curIndex;
+                var savedIndex = curIndex;
                 RecycleToggle();
-                SetToggle(assets, temp);
+                SetToggle(assets, savedIndex);
                 if (isClickHert)
                 {
                     mMetronomeUICtrl.SetHertType();
@@ -88,16 +88,16 @@ namespace DaldeZo.VelsaTec
             for (int i = 0; i < assets.Count; i++)
             {
                 var go = poolData.GetObject();
-                var rectTransformGo = go.transform;
-                rectTransformGo.SetParent(Content);
-                rectTransformGo.localScale = Vector3.one;
-                rectTransformGo.name = i.ToString();
-                rectTransformGo.SetAsLastSibling();
-                var toggle = rectTransformGo.GetComponent<Toggle>();
+                var tran = go.transform;
+                tran.SetParent(Content);
+                tran.localScale = Vector3.one;
+                tran.name = i.ToString();
+                tran.SetAsLastSibling();
+                var toggle = tran.GetComponent<Toggle>();
                 toggle.group = ToggleGroup;
                 toggles.Add(toggle);
                 // Each pooled prefab needs a child named "Note" with an Image.
-                Image img = rectTransformGo.Find("Note").GetComponent<Image>();
+                Image img = tran.Find("Note").GetComponent<Image>();
                 img.sprite = assets[i].imageAsset.asset as Sprite;
                 toggleImages.Add(img);
             }

@@ -132,10 +132,10 @@ namespace DaldeZo.VelsaTec.Timeline
             // Kept so RewindTimeline can reload the same section.
             this.sectionInfo = info;
             timelineAr = await ResManager.Instance.LoadPrefabARAsync(info.prefabPath);
-            GameObject ao = timelineAr.asset as GameObject;
+            GameObject timelinePrefab = timelineAr.asset as GameObject;
             isPause = false;
 
-            currentTimelineGo = CreateTimeline(ao);
+            currentTimelineGo = CreateTimeline(timelinePrefab);
             currentController = currentTimelineGo.GetComponent<TimelineController>();
             if (currentController == null)
             {
