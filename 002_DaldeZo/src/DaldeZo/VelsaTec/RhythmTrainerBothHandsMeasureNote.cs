@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Common;
-using Manager = DaldeZo.VelsaTec.Common.Manager;
+using DaldeZo.VelsaTec.Common.Manager;
 using UnityEngine;
 using UnityEngine.Rendering;
 using DaldeZo.VelsaTec.MusicKit;
@@ -53,7 +53,7 @@ namespace DaldeZo.VelsaTec
             mRectTransform = transform as RectTransform;
 
             moveTime = 0;
-            initTime = Manager.Singleton<HMTimer>.Instance.ElapsedSeconds;
+            initTime = Singleton<HMTimer>.Instance.ElapsedSeconds;
             initXPos =  mRectTransform.anchoredPosition.x;
             length = mRectTransform.rect.width;
             endTime = initTime + noteInfo.GetMeasureTime();
@@ -75,7 +75,7 @@ namespace DaldeZo.VelsaTec
                 if (listGo != null)
                 {
                     // The notes go back to the pool before Destroy, so they outlive this holder.
-                    Manager.Singleton<RhythmicPatternsManager>.Instance.RecycleNote(listGo);
+                    Singleton<RhythmicPatternsManager>.Instance.RecycleNote(listGo);
                 }
                 GameObject.Destroy(gameObject);
                 return true;
@@ -91,7 +91,7 @@ namespace DaldeZo.VelsaTec
             if(eventType.NoteInfo.BeatIndexInMeasure == 0 && measureIndex == eventType.NoteInfo.MeasureIndex)
             {
                 //先忽略准备时间
-                var speedTime = Manager.Singleton<HMTimer>.Instance.ElapsedSeconds;
+                var speedTime = Singleton<HMTimer>.Instance.ElapsedSeconds;
                 var f = speedTime - initTime;
             }
         }
@@ -107,8 +107,8 @@ namespace DaldeZo.VelsaTec
                 if (rhythmTraineUINotes == null || rhythmTraineUINotes.Count <= 0) return;
                 //计算出当前所在的UINote
                 int count = rhythmTraineUINotes.Count;
-                float rhythmTraineUINoteProgress_ = 0;
-                float temp = 0;
+                float blockShare = 0;
+                float blockProgress = 0;
                 int noteIndex = 0;
                 int i = 0;
                 // Finds the first note whose cumulative share reaches f; e.g. shares [2,3,4] and
@@ -124,21 +124,21 @@ namespace DaldeZo.VelsaTec
                     //比如：当前值是2.8 进度依次为：2，5，9
                     if (f <= totalVal)
                     {
-                        rhythmTraineUINoteProgress_ = rhythmTraineUINoteProgress[i];
-                        temp = totalVal - f;
+                        blockShare = rhythmTraineUINoteProgress[i];
+                        blockProgress = totalVal - f;
                         noteIndex = i;
                         break;
                     }
                 }
                 //计算出在当前位置的百分比 
-                temp = rhythmTraineUINoteProgress_ - temp;
-                temp /= rhythmTraineUINoteProgress_;
+                blockProgress = blockShare - blockProgress;
+                blockProgress /= blockShare;
 
                 //长按进度因为要等到时间结束才会有动画效果
                 //这里处理一下，让长按条提前动起来
-                temp /= 0.95f;
+                blockProgress /= 0.95f;
 
-                rhythmTraineUINotes[noteIndex].SetLongPressProgress(temp);
+                rhythmTraineUINotes[noteIndex].SetLongPressProgress(blockProgress);
             }
             else
             {
