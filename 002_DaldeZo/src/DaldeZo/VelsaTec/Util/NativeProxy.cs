@@ -20,14 +20,14 @@ namespace DaldeZo.VelsaTec.Util
             {
                 // Only the first two fields are used; text after a second ';' is dropped.
                 var data = message.Split(';');
-                if (Enum.TryParse<EventCenter.EventType>(data[0], out var eventenums))
+                if (Enum.TryParse<EventCenter.EventType>(data[0], out var eventType))
                 {
                     string content = null;
                     if (data.Length > 1)
                     {
                         content = data[1];
                     }
-                    Singleton<EventCenter>.Instance.Broadcast(eventenums, content);
+                    Singleton<EventCenter>.Instance.Broadcast(eventType, content);
                 }
                 else
                 {

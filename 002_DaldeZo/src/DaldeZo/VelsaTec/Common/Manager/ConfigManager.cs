@@ -84,10 +84,10 @@ namespace DaldeZo.VelsaTec.Common.Manager
             if (beatTempoDic == null)
             {
                 beatTempoDic = new Dictionary<int, List<int>>();
-                List<MetronomeData> tempo = Config.MetronomeData;
-                for (int i = 0, count = tempo.Count; i < count; i++)
+                List<MetronomeData> rows = Config.MetronomeData;
+                for (int i = 0, count = rows.Count; i < count; i++)
                 {
-                    MetronomeData data = tempo[i];
+                    MetronomeData data = rows[i];
                     // Groups the beats by tempo; within one tempo, beats keep the table's row
                     // order, and duplicates are kept.
                     if (beatTempoDic.ContainsKey(data.Tempo))
