@@ -12,6 +12,7 @@ using DaldeZo.VelsaTec.Model;
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Constant;
 using System.Collections;
+using System.IO;
 
 namespace DaldeZo.VelsaTec.Net
 {
@@ -297,7 +298,7 @@ namespace DaldeZo.VelsaTec.Net
             string data = JsonConvert.SerializeObject(req, jsonSettings);
 
             Log.Print($"NetReq: cmd={cmd}, data={data}");
-            var sendData = System.Text.Encoding.UTF8.GetBytes(data);
+            var sendData = Encoding.UTF8.GetBytes(data);
 
             // The request is sent later on a coroutine. Results arrive through the callbacks,
             // never by return value.
@@ -392,7 +393,7 @@ namespace DaldeZo.VelsaTec.Net
             // The bool result is ignored. A file that is missing or cannot be opened throws from
             // FileStream before the upload.
             ReadFile(filePath, out bytes);
-            form.AddBinaryData("file", bytes, System.IO.Path.GetFileName(filePath));
+            form.AddBinaryData("file", bytes, Path.GetFileName(filePath));
 
             // Form uploads send no token header and no JSON header. Identity travels in the form
             // fields instead.
@@ -446,7 +447,7 @@ namespace DaldeZo.VelsaTec.Net
         /// </summary>
         public static bool ReadFile(string filePath, out byte[] bytes)
         {
-            using (System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open))
             {
                 bool result = false;
                 bytes = null;

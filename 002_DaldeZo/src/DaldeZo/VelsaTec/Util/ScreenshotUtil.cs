@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using DaldeZo.VelsaTec.Plugins;
 using UnityEngine;
 
@@ -19,7 +21,7 @@ namespace DaldeZo.VelsaTec.Util
         public static IEnumerator SaveScreenshotToAlbum()
         {
             yield return new WaitForSeconds(0.1f);
-            var fileTime = System.DateTime.Now.ToFileTime().ToString();
+            var fileTime = DateTime.Now.ToFileTime().ToString();
             var pngName = fileTime + ".png";
             var filePath = Application.persistentDataPath + "/" + fileTime + ".png";
 
@@ -29,7 +31,7 @@ namespace DaldeZo.VelsaTec.Util
             // The capture is written asynchronously, so the file is only checked after a wait; if
             // it is not there yet, nothing is saved.
             yield return new WaitForSeconds(0.5f);
-            if (System.IO.File.Exists(filePath))
+            if (File.Exists(filePath))
             {
                 SaveImageToAlbum(filePath);
             }

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using DaldeZo.VelsaTec.Common.Data;
 using TabToySpace;
+using tabtoy;
 using UnityEngine;
 
 namespace DaldeZo.VelsaTec.Common.Manager
@@ -32,7 +34,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             using (var ms = new MemoryStream(ResManager.Instance.LoadTextAsset(configPath).bytes))
             {
                 ms.Position = 0;
-                var reader = new tabtoy.TableReader(ms);
+                var reader = new TableReader(ms);
                 // Config is assigned before deserializing, so after a failure it holds a partly
                 // filled Table.
                 Config = new Table();
@@ -42,10 +44,10 @@ namespace DaldeZo.VelsaTec.Common.Manager
                     Config.Deserialize(reader);
                     
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     // Logged and rethrown, so a config that cannot be read stops Init.
-                    System.Console.WriteLine(ex);
+                    Console.WriteLine(ex);
                     throw;
                 }
             }

@@ -18,13 +18,13 @@ namespace DaldeZo.VelsaTec.Common.Manager
     public class DataManager : Singleton<DataManager>
     {
         //各管理器成员
-        public Data.PathData Path
+        public PathData Path
         {
             get
             {
                 if (_pathData == null)
                 {
-                    _pathData = new Data.PathData();
+                    _pathData = new PathData();
                 }
                 return _pathData;
             }

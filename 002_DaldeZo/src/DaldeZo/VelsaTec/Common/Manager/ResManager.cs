@@ -39,7 +39,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
         /// The task finishes when the handle reports done. A null handle counts as done, so the
         /// task then yields null instead of waiting forever.
         /// </summary>
-        private async Task<Asset> LoadAssetAsyncTask<T>(string path) where T : UnityEngine.Object
+        private async Task<Asset> LoadAssetAsyncTask<T>(string path) where T : Object
         {
             Asset loadAsset = Asset.LoadAsync(path, typeof(T), null);
             await Awaiters.Until(() => loadAsset?.isDone ?? true);
@@ -49,7 +49,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
         /// <summary>
         /// The cast yields null for a null asset and throws if the loaded object is not a T.
         /// </summary>
-        public T LoadRes<T>(string path) where T : UnityEngine.Object
+        public T LoadRes<T>(string path) where T : Object
         {
             var load = (T)Asset.Load(path, typeof(T)).asset;
             return load;
@@ -225,7 +225,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
             // GetAsset takes the path by ref and may rewrite it; only this local parameter
             // changes, not the caller's string.
-            var asset = VEngine.Versions.GetAsset(ref path);
+            var asset = Versions.GetAsset(ref path);
 
             return asset != null;
         }
