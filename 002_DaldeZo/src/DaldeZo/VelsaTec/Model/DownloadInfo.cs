@@ -38,7 +38,7 @@ namespace DaldeZo.VelsaTec.Model
 				// Only one pending callback is kept. A second call made before the reply arrives
 				// replaces the first.
 				tempAction = act;
-				Singleton<NetManager>.Instance.Post<BundleConfigInfo>("bundle_config/get", OnGetBundleConfig, err => tempAction?.Invoke());
+				Singleton<NetManager>.Instance.Post<BundleConfigInfo>(NetCommand.GetBundleConfig, OnGetBundleConfig, err => tempAction?.Invoke());
 			}
 		}
 

@@ -205,10 +205,10 @@ namespace DaldeZo.VelsaTec.Net
             emptyBody = new NetReq<EmptyBody>();
             header = null;
             reqHeader = new ReqHeader();
-            reqHeader.appVerId = 2112261910111L;
-            reqHeader.channelId = 50005L;
+            reqHeader.appVerId = AppConfig.AppVersionId;
+            reqHeader.channelId = AppConfig.ChannelId;
             reqHeader.sessionId = Guid.NewGuid().ToString();
-            reqHeader.appVersion = Application.version + ".26";
+            reqHeader.appVersion = Application.version + "." + AppConfig.BuildNumber;
             jsonSettings = new JsonSerializerSettings();
             // Zero and null fields are left out of the JSON. A studentId or userId of 0 is
             // therefore omitted, not sent as 0.
@@ -310,7 +310,7 @@ namespace DaldeZo.VelsaTec.Net
             using (var www = new UnityWebRequest(GetUrl() + cmd, UnityWebRequest.kHttpVerbPOST))
             {
                 // Timeout is in seconds. A timeout is reported through the error path.
-                www.timeout = 10;
+                www.timeout = AppConfig.Timeout;
 
                 www.uploadHandler = new UploadHandlerRaw(dataByte) ;
                 www.downloadHandler = new DownloadHandlerBuffer();
@@ -386,8 +386,8 @@ namespace DaldeZo.VelsaTec.Net
             form.AddField("userId", userInfo.userId.ToString());
             form.AddField("deviceId", deviceInfo.deviceId.ToString());
             // Must match the appVerId and channelId set in Init.
-            form.AddField("appVerId", 2112261910111L.ToString());
-            form.AddField("channelId", 50005L.ToString());
+            form.AddField("appVerId", AppConfig.AppVersionId.ToString());
+            form.AddField("channelId", AppConfig.ChannelId.ToString());
 
             byte[] bytes = null;
             // The bool result is ignored. A file that is missing or cannot be opened throws from
@@ -399,7 +399,7 @@ namespace DaldeZo.VelsaTec.Net
             // fields instead.
             using (var www = UnityWebRequest.Post(GetUrl() + cmd, form))
             {
-                www.timeout = 10;
+                www.timeout = AppConfig.Timeout;
                 www.downloadHandler = new DownloadHandlerBuffer();
                 www.SetRequestHeader("User-Agent", "VelsaTecApp-Android");
                 if (null != header)

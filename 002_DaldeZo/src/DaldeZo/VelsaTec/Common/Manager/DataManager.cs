@@ -91,7 +91,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             {
                 if (_userInfo == null)
                 {
-                    _userInfo = Singleton<RecordManager>.Instance.LoadGameRecord<UserInfo>("UserInfo");
+                    _userInfo = Singleton<RecordManager>.Instance.LoadGameRecord<UserInfo>(UserInfo.RecordKey);
                 }
                 return this._userInfo;
             }
@@ -102,7 +102,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
                 this._userInfo = value;
                 if (this._userInfo == null)
                 {
-                    Singleton<RecordManager>.Instance.SaveGameRecord("UserInfo", default(UserInfo));
+                    Singleton<RecordManager>.Instance.SaveGameRecord(UserInfo.RecordKey, default(UserInfo));
                 }
                 else
                 {
@@ -136,7 +136,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             {
                 if (_myDeviceInfo == null)
                 {
-                    _myDeviceInfo = Singleton<RecordManager>.Instance.LoadSystemRecord<DeviceInfo>("DeviceInfo_RecordKey");
+                    _myDeviceInfo = Singleton<RecordManager>.Instance.LoadSystemRecord<DeviceInfo>(DeviceInfo.RecordKey);
                 }
                 return this._myDeviceInfo;
             }
@@ -441,7 +441,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
         public void DeletLocaData()
         {
-            Singleton<RecordManager>.Instance.DeletGameRecord("UserInfo");
+            Singleton<RecordManager>.Instance.DeletGameRecord(UserInfo.RecordKey);
             // The setter runs with null, so after the delete a default record is saved again under
             // "UserInfo".
             this.UserInfo = null;
