@@ -230,7 +230,7 @@ namespace DaldeZo.VelsaTec.Net
         public void PostTrackEvent(TrackEventInfo info)
         {
             // This logs every event at error level, including ones that are filtered out below.
-            Log.Error($"{info.target}=={info.type.ToString()}=={info.detail}=={info.time}");
+            Log.Error($"{info.target}=={info.type}=={info.detail}=={info.time}");
             if (!Singleton<DataManager>.Instance.TrackInfoData.IsNeedUpload(info.target))
             {
                 return ;
@@ -328,7 +328,7 @@ namespace DaldeZo.VelsaTec.Net
                 // body is empty.
                 if (www.isNetworkError || www.isHttpError)
                 {
-                    Debug.LogError($"{"NetErr"}: cmd={cmd}, error={www.error}");
+                    Debug.LogError($"NetErr: cmd={cmd}, error={www.error}");
 
                     if (null != errCall)
                     {
@@ -411,7 +411,7 @@ namespace DaldeZo.VelsaTec.Net
 
                 if (www.isNetworkError || www.isHttpError)
                 {
-                    Debug.LogError($"{"NetErr"}: cmd={cmd}, error={www.error}");
+                    Debug.LogError($"NetErr: cmd={cmd}, error={www.error}");
 
                     if (null != errCall)
                     {

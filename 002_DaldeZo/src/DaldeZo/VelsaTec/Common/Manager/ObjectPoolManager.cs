@@ -205,8 +205,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             }
 
             Transform content = CreateDontDestroy(name + "Pool", poolContent);
-            ObjectPoolData poolData;
-            poolData = new ObjectPoolData().Init(path,name,content.transform, recycleTime, initCount);
+            ObjectPoolData poolData = new ObjectPoolData().Init(path,name,content, recycleTime, initCount);
             if (poolData != null)
             {
                 PoolDic.Add(name, poolData);
@@ -243,9 +242,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
         public void DestroyPool(string poolName)
         {
-            ObjectPoolData pool; 
-            bool poolNameContains=PoolDic.TryGetValue(poolName,out pool);
-            if (poolNameContains)
+            if (PoolDic.TryGetValue(poolName,out ObjectPoolData pool))
             {
                 // The pool is removed from the dictionary here, so a later TryGetPool with the
                 // same name builds a fresh pool.

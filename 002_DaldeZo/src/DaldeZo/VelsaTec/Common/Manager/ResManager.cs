@@ -51,8 +51,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
         /// </summary>
         public T LoadRes<T>(string path) where T : Object
         {
-            var load = (T)Asset.Load(path, typeof(T)).asset;
-            return load;
+            return (T)Asset.Load(path, typeof(T)).asset;
         }
         public GameObject LoadPrefab(int Id)
         {
@@ -96,14 +95,12 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
         public Sprite LoadSprite(string path)
         {
-            var load = LoadRes<Sprite>(path);
-            return load;
+            return LoadRes<Sprite>(path);
         }
 
         public Asset LoadSpriteAR(string path)
         {
-            var load = Asset.Load(path, typeof(Sprite));
-            return load;
+            return Asset.Load(path, typeof(Sprite));
         }
         public async Task<Asset> LoadSpriteARAsync(string path)
         {
@@ -117,8 +114,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
         public AudioClip LoadAudio(string path)
         {
-            var load = LoadRes<AudioClip>(path);
-            return load;
+            return LoadRes<AudioClip>(path);
         }
         public async Task<Asset> LoadAudioARAsync(string path)
         {
@@ -143,20 +139,17 @@ namespace DaldeZo.VelsaTec.Common.Manager
 
         public TextAsset LoadMusicXml(string path)
         {
-            var load = LoadRes<TextAsset>(path);
-            return load;
+            return LoadRes<TextAsset>(path);
         }
 
         public Asset LoadMusicXmlAR(string path)
         {
-            var load = LoadAsset<TextAsset>(path);
-            return load;
+            return LoadAsset<TextAsset>(path);
         }
 
         public Asset LoadVideoAR(string path)
         {
-            var load = LoadAsset<VideoClip>(path);
-            return load;
+            return LoadAsset<VideoClip>(path);
         }
         public async Task<Asset> LoadVideoARAsync(string path)
         {
@@ -168,7 +161,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
             var uri = "file://" + filePath;
             using (UnityWebRequest uwr = UnityWebRequestMultimedia.GetAudioClip(uri, AudioType.OGGVORBIS))
             {
-                await (AsyncOperation)uwr.SendWebRequest();
+                await uwr.SendWebRequest();
                 // Only a network error returns null; any other result goes to GetContent.
                 if (uwr.isNetworkError)
                 {
@@ -177,8 +170,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
                 }
                 else
                 {
-                    AudioClip audioClip = DownloadHandlerAudioClip.GetContent(uwr);
-                    return audioClip;
+                    return DownloadHandlerAudioClip.GetContent(uwr);
                 }
             }
         }
@@ -199,7 +191,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
                 {
                     uwr.SetRequestHeader("referer", "referer.musicapp.example");
                 }
-                await (AsyncOperation)uwr.SendWebRequest();
+                await uwr.SendWebRequest();
                 // On a network error the clip is not read: the error is logged and the method
                 // falls through to return null.
                 if (uwr.isNetworkError)
@@ -208,8 +200,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
                 }
                 else
                 {
-                    AudioClip audioClip = DownloadHandlerAudioClip.GetContent(uwr);
-                    return audioClip;
+                    return DownloadHandlerAudioClip.GetContent(uwr);
                 }
             }
             return null;

@@ -44,7 +44,7 @@ namespace DaldeZo.VelsaTec.Common.Manager
         {
             var go = new GameObject("WebContent");
             webContent = go.AddComponent<RectTransform>();
-            webContent.transform.SetParent(webRoot);
+            webContent.SetParent(webRoot);
             webContent.localScale = Vector3.one;
             webContent.localPosition = Vector3.zero;
         }
