@@ -33,7 +33,7 @@ namespace DaldeZo.VelsaTec.Model
 		/// </summary>
 		public string audioUrl;
 		/// <summary>
-		/// Session identifier for the practice run; it is not documented elsewhere.
+		/// Session identifier for the practice run.
 		/// </summary>
 		public string sessionId;
 		/// <summary>
