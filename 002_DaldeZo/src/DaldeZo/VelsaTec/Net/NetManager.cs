@@ -12,6 +12,7 @@ using DaldeZo.VelsaTec.Model;
 using System.Collections.Generic;
 using DaldeZo.VelsaTec.Constant;
 using System.Collections;
+using System.IO;
 
 namespace DaldeZo.VelsaTec.Net
 {
@@ -204,10 +205,10 @@ namespace DaldeZo.VelsaTec.Net
             emptyBody = new NetReq<EmptyBody>();
             header = null;
             reqHeader = new ReqHeader();
-            reqHeader.appVerId = 2112261910111L;
-            reqHeader.channelId = 50005L;
+            reqHeader.appVerId = AppConfig.AppVersionId;
+            reqHeader.channelId = AppConfig.ChannelId;
             reqHeader.sessionId = Guid.NewGuid().ToString();
-            reqHeader.appVersion = Application.version + ".26";
+            reqHeader.appVersion = Application.version + "." + AppConfig.BuildNumber;
             jsonSettings = new JsonSerializerSettings();
             // Zero and null fields are left out of the JSON. A studentId or userId of 0 is
             // therefore omitted, not sent as 0.
@@ -229,7 +230,7 @@ namespace DaldeZo.VelsaTec.Net
         public void PostTrackEvent(TrackEventInfo info)
         {
             // This logs every event at error level, including ones that are filtered out below.
-            Log.Error($"{info.target}=={info.type.ToString()}=={info.detail}=={info.time}");
+            Log.Error($"{info.target}=={info.type}=={info.detail}=={info.time}");
             if (!Singleton<DataManager>.Instance.TrackInfoData.IsNeedUpload(info.target))
             {
                 return ;
@@ -297,7 +298,7 @@ namespace DaldeZo.VelsaTec.Net
             string data = JsonConvert.SerializeObject(req, jsonSettings);
 
             Log.Print($"NetReq: cmd={cmd}, data={data}");
-            var sendData = System.Text.Encoding.UTF8.GetBytes(data);
+            var sendData = Encoding.UTF8.GetBytes(data);
 
             // The request is sent later on a coroutine. Results arrive through the callbacks,
             // never by return value.
@@ -309,7 +310,7 @@ namespace DaldeZo.VelsaTec.Net
             using (var www = new UnityWebRequest(GetUrl() + cmd, UnityWebRequest.kHttpVerbPOST))
             {
                 // Timeout is in seconds. A timeout is reported through the error path.
-                www.timeout = 10;
+                www.timeout = AppConfig.Timeout;
 
                 www.uploadHandler = new UploadHandlerRaw(dataByte) ;
                 www.downloadHandler = new DownloadHandlerBuffer();
@@ -327,7 +328,7 @@ namespace DaldeZo.VelsaTec.Net
                 // body is empty.
                 if (www.isNetworkError || www.isHttpError)
                 {
-                    Debug.LogError($"{"NetErr"}: cmd={cmd}, error={www.error}");
+                    Debug.LogError($"NetErr: cmd={cmd}, error={www.error}");
 
                     if (null != errCall)
                     {
@@ -385,20 +386,20 @@ namespace DaldeZo.VelsaTec.Net
             form.AddField("userId", userInfo.userId.ToString());
             form.AddField("deviceId", deviceInfo.deviceId.ToString());
             // Must match the appVerId and channelId set in Init.
-            form.AddField("appVerId", 2112261910111L.ToString());
-            form.AddField("channelId", 50005L.ToString());
+            form.AddField("appVerId", AppConfig.AppVersionId.ToString());
+            form.AddField("channelId", AppConfig.ChannelId.ToString());
 
             byte[] bytes = null;
             // The bool result is ignored. A file that is missing or cannot be opened throws from
             // FileStream before the upload.
             ReadFile(filePath, out bytes);
-            form.AddBinaryData("file", bytes, System.IO.Path.GetFileName(filePath));
+            form.AddBinaryData("file", bytes, Path.GetFileName(filePath));
 
             // Form uploads send no token header and no JSON header. Identity travels in the form
             // fields instead.
             using (var www = UnityWebRequest.Post(GetUrl() + cmd, form))
             {
-                www.timeout = 10;
+                www.timeout = AppConfig.Timeout;
                 www.downloadHandler = new DownloadHandlerBuffer();
                 www.SetRequestHeader("User-Agent", "VelsaTecApp-Android");
                 if (null != header)
@@ -410,7 +411,7 @@ namespace DaldeZo.VelsaTec.Net
 
                 if (www.isNetworkError || www.isHttpError)
                 {
-                    Debug.LogError($"{"NetErr"}: cmd={cmd}, error={www.error}");
+                    Debug.LogError($"NetErr: cmd={cmd}, error={www.error}");
 
                     if (null != errCall)
                     {
@@ -446,7 +447,7 @@ namespace DaldeZo.VelsaTec.Net
         /// </summary>
         public static bool ReadFile(string filePath, out byte[] bytes)
         {
-            using (System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open))
             {
                 bool result = false;
                 bytes = null;
