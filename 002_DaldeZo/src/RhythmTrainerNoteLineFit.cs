@@ -20,11 +20,11 @@ public class RhythmTrainerNoteLineFit : MonoBehaviour
     public void Fit()
     {
         var rect = this.GetComponent<RectTransform>();
-        var logo = this.transform.parent.GetComponent<RectTransform>();
+        var parentRect = this.transform.parent.GetComponent<RectTransform>();
         Vector2 startsp = RectTransformUtility.WorldToScreenPoint(Camera.main, StartPoint.position);
         Vector2 endsp = RectTransformUtility.WorldToScreenPoint(Camera.main, EndPoint.position);
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(logo, startsp, Camera.main, out var localpos1);
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(logo, endsp, Camera.main, out var localpos2);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, startsp, Camera.main, out var localpos1);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, endsp, Camera.main, out var localpos2);
 
 
         var width = Mathf.Abs(localpos1.x - localpos2.x);
@@ -45,11 +45,11 @@ public class RhythmTrainerNoteLineFit : MonoBehaviour
         LayoutRebuilder.ForceRebuildLayoutImmediate(layoutRectTrans);
 
         var rect = this.GetComponent<RectTransform>();
-        var logo = this.transform.parent.GetComponent<RectTransform>();
+        var parentRect = this.transform.parent.GetComponent<RectTransform>();
         Vector2 startsp = RectTransformUtility.WorldToScreenPoint(Camera.main, StartPoint.position);
         Vector2 endsp = RectTransformUtility.WorldToScreenPoint(Camera.main, EndPoint.position);
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(logo, startsp, Camera.main, out var localpos1);
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(logo, endsp, Camera.main, out var localpos2);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, startsp, Camera.main, out var localpos1);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, endsp, Camera.main, out var localpos2);
 
 
         var width = Mathf.Abs(localpos1.x - localpos2.x);

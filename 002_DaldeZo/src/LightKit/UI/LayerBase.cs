@@ -104,9 +104,9 @@ namespace LightKit.UI
                 return asset.asset as GameObject;
             }
 
-            var asset2=UIAssetLoad.Load(assetPath);
-            viewAssets.Add(viewID,asset2);
-            return asset2.asset as GameObject;
+            var loadedAsset=UIAssetLoad.Load(assetPath);
+            viewAssets.Add(viewID,loadedAsset);
+            return loadedAsset.asset as GameObject;
         }
 
         /// <summary>
