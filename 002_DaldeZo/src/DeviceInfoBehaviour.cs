@@ -43,12 +43,12 @@ public class DeviceInfoBehaviour : MonoBehaviour
 		deviceInfo = DeviceInfo.INSTANCE;
 		Log.IsDebuger = true;
 		// Platform 1 is set here and again in getDeviceID; both write the same value.
-		deviceInfo.platformType = 1;
+		deviceInfo.platformType = (int)PlatformTypeEnum.ANDROID;
 		deviceInfo.brand = AndroidPlugin.GetBrand();
 		deviceInfo.model = AndroidPlugin.GetModel();
 		deviceInfo.osVersion = "Android " + AndroidPlugin.GetRelease();
 		// A pad reports 2, anything else 1.
-		deviceInfo.deviceType = ((!AndroidPlugin.IsPad()) ? 1 : 2);
+		deviceInfo.deviceType = AndroidPlugin.IsPad() ? (int)DeviceTypeEnum.PAD : (int)DeviceTypeEnum.PHONE;
 		getDeviceID();
 	}
 
@@ -73,7 +73,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 			deviceInfo.loginMode = ret.data.loginMode;
 			Log.Print(ret.data.deviceId);
 			// The device record is saved only after the backend returns a deviceId.
-			Singleton<RecordManager>.Instance.SaveSystemRecord("DeviceInfo_RecordKey", deviceInfo);
+			Singleton<RecordManager>.Instance.SaveSystemRecord(DeviceInfo.RecordKey, deviceInfo);
 			UIManager.Hide<HMView_UserAgreement>();
 			OnLoginSkipBtnClick();
 		}
@@ -86,7 +86,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 		// login does in OnLogin.
 		Singleton<NetManager>.Instance.Post<LoginInfo, UserInfo>("user/login", new NetReq<LoginInfo>(new LoginInfo
 		{
-			loginType = 5
+			loginType = (int)LoginInfo.LoginTypeEnum.SKIP_LOGIN
 		}), delegate(NetRet<UserInfo> ret)
 		{
 			OnLogin(ret);
@@ -153,7 +153,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 
 	public void getDeviceID()
 	{
-		deviceInfo.platformType = 1;
+		deviceInfo.platformType = (int)PlatformTypeEnum.ANDROID;
 		deviceInfo.androidId = AndroidPlugin.GetAndroidId();
 		deviceInfo.uuid = Guid.NewGuid().ToString();
 		AndroidPlugin.getOAID();
@@ -163,7 +163,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 		Debug.Log("uuid=" + deviceInfo.uuid);
 		// With the permission already granted the id is read at once; otherwise the
 		// PERMISSION_GRANTED or PERMISSION_DENIED event fills it later.
-		if (Permission.HasUserAuthorizedPermission("android.permission.READ_PHONE_STATE"))
+		if (Permission.HasUserAuthorizedPermission(AndroidPlugin.PERMISSION_READ_PHONE_STATE))
 		{
 			Debug.Log("deviceUniqIdentifier=" + deviceInfo.deviceId);
 			deviceInfo.deviceUniqIdentifier = AndroidPlugin.getDeviceId();
@@ -177,7 +177,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 	private void PERMISSION_GRANTED(string s)
 	{
 		// Only the result tagged 110 is handled; other permission results leave the id null.
-		if (int.TryParse(s, out var result) && result == 110)
+		if (int.TryParse(s, out var result) && result == AndroidPlugin.PERMISSION_READ_PHONE_STATE_CODE)
 		{
 			deviceInfo.deviceUniqIdentifier = AndroidPlugin.getDeviceId();
 		}
@@ -185,7 +185,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 
 	private void PERMISSION_DENIED(string s)
 	{
-		if (int.TryParse(s, out var result) && result == 110)
+		if (int.TryParse(s, out var result) && result == AndroidPlugin.PERMISSION_READ_PHONE_STATE_CODE)
 		{
 			deviceInfo.deviceUniqIdentifier = "";
 		}

@@ -76,7 +76,7 @@ public class SplashController {
 		// does in OnLogin.
 		NetManager.Instance.Post<LoginInfo, UserInfo>(
 			"user/login",
-			new NetReq<LoginInfo>(new LoginInfo() { loginType = 5 }),
+			new NetReq<LoginInfo>(new LoginInfo() { loginType = (int)LoginInfo.LoginTypeEnum.SKIP_LOGIN }),
 			(NetRet<UserInfo> ret) => {
 				OnLogin(ret);
 			},
@@ -88,7 +88,7 @@ public class SplashController {
 
 	void UseTokenAutoLogin() {
 		// loginType 4 signs in with the saved token and user id.
-		NetReq<LoginInfo> loginInfo = new NetReq<LoginInfo>(new LoginInfo() { loginType = 4, code = userInfo.token, userId = userInfo.userId });
+		NetReq<LoginInfo> loginInfo = new NetReq<LoginInfo>(new LoginInfo() { loginType = (int)LoginInfo.LoginTypeEnum.TOKEN, code = userInfo.token, userId = userInfo.userId });
 		NetManager.Instance.Post<LoginInfo, UserInfo>("user/login", loginInfo, OnLogin, (NetErr netErr) => UIManager.Show<HMView_Metronome>());
 	}
 
