@@ -157,7 +157,7 @@ public class DeviceInfoBehaviour : MonoBehaviour
 		deviceInfo.androidId = AndroidPlugin.GetAndroidId();
 		deviceInfo.uuid = Guid.NewGuid().ToString();
 		AndroidPlugin.getOAID();
-		Debug.Log("gameObject.name=" + base.gameObject.name);
+		Debug.Log("gameObject.name=" + gameObject.name);
 		Debug.Log("mac=" + deviceInfo.mac);
 		Debug.Log("androidId=" + deviceInfo.androidId);
 		Debug.Log("uuid=" + deviceInfo.uuid);

@@ -23,9 +23,9 @@ public class SplashController {
 	}
 
 	void GetBundleConfig(NetRet<BundleConfigInfo> info) {
-		DaldeZo.VelsaTec.Logs.Log.Print("----------------");
-		DaldeZo.VelsaTec.Logs.Log.Print(info.data.bundlesUrl);
-		DaldeZo.VelsaTec.Logs.Log.Print("----------------");
+		Log.Print("----------------");
+		Log.Print(info.data.bundlesUrl);
+		Log.Print("----------------");
 	}
 
 	GetDownloadSize getDownloadSize;
@@ -33,7 +33,7 @@ public class SplashController {
 	/// A non-empty result means "Base" still has content to fetch, so the download screen comes
 	/// before the metronome.
 	/// </summary>
-	void OnDownloadSizeChecked(VEngine.Operation operation) {
+	void OnDownloadSizeChecked(Operation operation) {
 		if (getDownloadSize.result.Count > 0) {
 			AfterDownloadAct();
 		} else {

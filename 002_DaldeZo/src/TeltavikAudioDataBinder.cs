@@ -1,5 +1,7 @@
 using DaldeZo.VelsaTec.Audio;
+using DaldeZo.VelsaTec.Common.Manager;
 using System;
+using System.Threading;
 using UnityEngine;
 using static DaldeZo.VelsaTec.Audio.TeltavikAudioSource;
 
@@ -31,7 +33,7 @@ public class TeltavikAudioDataBinder : IDisposable
     /// <summary>
     /// The thread that loaded the source (the main thread); the finalizer hands the release to it.
     /// </summary>
-    private System.Threading.SynchronizationContext loadContext;
+    private SynchronizationContext loadContext;
 
     /// <summary>
     /// 재생
@@ -53,8 +55,8 @@ public class TeltavikAudioDataBinder : IDisposable
         // With no clip, source stays null, so Play and Release both do nothing.
         if (clip != null)
         {
-            source = DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Audio.AudioManager>.Instance.LoadAudio(clip, volume, isLoop, true);
-            loadContext = System.Threading.SynchronizationContext.Current;
+            source = Singleton<AudioManager>.Instance.LoadAudio(clip, volume, isLoop, true);
+            loadContext = SynchronizationContext.Current;
         }
     }
 

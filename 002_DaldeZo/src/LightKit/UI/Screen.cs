@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 using LightKit;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,14 +35,14 @@ namespace LightKit.UI
                 return _viewAssetPaths;
             }
         }
-        private UnityEngine.UI.CanvasScaler canvasScaler;
+        private CanvasScaler canvasScaler;
 
         void Awake()
         {
             // Any serialized Layers content is discarded; layers are always rebuilt from
             // attributes.
             Layers = new Dictionary<string, ILayer>();
-            canvasScaler = GetComponent<UnityEngine.UI.CanvasScaler>();
+            canvasScaler = GetComponent<CanvasScaler>();
             CreateLayers();
         }
 

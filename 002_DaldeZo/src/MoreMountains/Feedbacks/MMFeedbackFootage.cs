@@ -8,6 +8,7 @@ using UnityEngine.Playables;
 using UnityEngine.Events;
 using VEngine;
 using UnityEngine.Video;
+using DaldeZo.VelsaTec.Common.Manager;
 
 namespace MoreMountains.Feedbacks
 {
@@ -92,19 +93,19 @@ namespace MoreMountains.Feedbacks
                 return;
             }
             isRegist = true;
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.AddListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.Pause, PauseVideo);
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.AddListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.Resume, UnPauseVideo);
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.AddListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.TimelinePause, PauseVideo);
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.AddListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.TimelineResume, UnPauseVideo);
+            Singleton<EventCenter>.Instance.AddListener(EventCenter.EventType.Pause, PauseVideo);
+            Singleton<EventCenter>.Instance.AddListener(EventCenter.EventType.Resume, UnPauseVideo);
+            Singleton<EventCenter>.Instance.AddListener(EventCenter.EventType.TimelinePause, PauseVideo);
+            Singleton<EventCenter>.Instance.AddListener(EventCenter.EventType.TimelineResume, UnPauseVideo);
         }
 
         void UnRegistEvent()
         {
             isRegist = false;
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.RemoveListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.Pause, PauseVideo);
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.RemoveListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.Resume, UnPauseVideo);
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.RemoveListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.TimelinePause, PauseVideo);
-            DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.EventCenter>.Instance.RemoveListener(DaldeZo.VelsaTec.Common.Manager.EventCenter.EventType.TimelineResume, UnPauseVideo);
+            Singleton<EventCenter>.Instance.RemoveListener(EventCenter.EventType.Pause, PauseVideo);
+            Singleton<EventCenter>.Instance.RemoveListener(EventCenter.EventType.Resume, UnPauseVideo);
+            Singleton<EventCenter>.Instance.RemoveListener(EventCenter.EventType.TimelinePause, PauseVideo);
+            Singleton<EventCenter>.Instance.RemoveListener(EventCenter.EventType.TimelineResume, UnPauseVideo);
         }
 
         void UnPauseVideo()
@@ -157,12 +158,12 @@ namespace MoreMountains.Feedbacks
 
         void OnVideoReady(VideoPlayer player, long index)
         {
-            UnityEngine.Debug.Log("Ready");
+            Debug.Log("Ready");
         }
 
         void OnVideoComplete(VideoPlayer player)
         {
-            UnityEngine.Debug.Log("finish");
+            Debug.Log("finish");
             SetMask(false);
             render.enabled = false;
             UnRegistEvent();
@@ -170,7 +171,7 @@ namespace MoreMountains.Feedbacks
 
         void OnVideoPrepare(VideoPlayer player)
         {
-            UnityEngine.Debug.Log("Prepare");
+            Debug.Log("Prepare");
             // onPrepare listeners run before the timeline is released and the renderer is shown.
             onPrepare?.Invoke();
 
@@ -241,10 +242,10 @@ namespace MoreMountains.Feedbacks
             Release();
             if (!string.IsNullOrWhiteSpace(videoPath))
             {
-                videoAsset = await DaldeZo.VelsaTec.Common.Manager.Singleton<DaldeZo.VelsaTec.Common.Manager.ResManager>.Instance.LoadVideoARAsync(videoPath);
+                videoAsset = await Singleton<ResManager>.Instance.LoadVideoARAsync(videoPath);
                 if (videoAsset == null)
                 {
-                    UnityEngine.Debug.LogWarning(transform.name + "--footageFeedback---Have--" + videoPath);
+                    Debug.LogWarning(transform.name + "--footageFeedback---Have--" + videoPath);
                 }
                 // A failed load leaves clip null.
                 clip = videoAsset?.asset as VideoClip;

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Events;
 using VEngine;
+using DaldeZo.VelsaTec.MusicKit;
 
 namespace MoreMountains.Feedbacks
 {
@@ -15,7 +16,7 @@ namespace MoreMountains.Feedbacks
     public class MMFeedbackHMA : MMFeedback
     {
         public TimelineController controller;
-        public DaldeZo.VelsaTec.MusicKit.HMGameEnum gameEnum;
+        public HMGameEnum gameEnum;
         public float delayTime;
 
         protected override void CustomPlayFeedback(Vector3 position, float feedbacksIntensity = 1)

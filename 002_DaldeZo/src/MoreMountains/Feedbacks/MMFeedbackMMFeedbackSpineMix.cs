@@ -25,7 +25,7 @@ namespace MoreMountains.Feedbacks
     [AddComponentMenu("")]
     [FeedbackPath("Spine/SpineMix")]
     [FeedbackHelp("用来混合Spine动画")]
-    public class MMFeedbackSpineMix : MoreMountains.Feedbacks.MMFeedback
+    public class MMFeedbackSpineMix : MMFeedback
     {
 
         public enum SpineTypeEnum

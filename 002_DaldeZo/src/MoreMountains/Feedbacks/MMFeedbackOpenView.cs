@@ -27,14 +27,14 @@ namespace MoreMountains.Feedbacks
             // Both lists must be non-null. Names go to UIManager as given.
             for (int i = 0; i < CloseViews.Count; i++)
             {
-                LightKit.UI.UIManager.Hide(CloseViews[i]);
+                UIManager.Hide(CloseViews[i]);
             }
         }
         void OpenView()
         {
             for (int i = 0; i < OpenViews.Count; i++)
             {
-                LightKit.UI.UIManager.Show(OpenViews[i]);
+                UIManager.Show(OpenViews[i]);
             }
         }
 

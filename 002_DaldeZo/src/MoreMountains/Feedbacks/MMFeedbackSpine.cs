@@ -12,7 +12,7 @@ namespace MoreMountains.Feedbacks
     [AddComponentMenu("")]
     [FeedbackPath("Spine/SpineStatus")]
     [FeedbackHelp("用来控制Spine状态")]
-    public class MMFeedbackSpine : MoreMountains.Feedbacks.MMFeedback
+    public class MMFeedbackSpine : MMFeedback
     {
         public SkeletonAnimation spine;
         public string SkinName = "default";

@@ -37,7 +37,7 @@ namespace UnityEngine.Timeline
         /// </summary>
         private bool isLostSync;
         private Renderer render;
-        private VEngine.Asset videoAsset;
+        private Asset videoAsset;
         public void SetSyncStatus(bool status)
         {
             isLostSync = status;
