@@ -171,8 +171,8 @@ public class TimelineController : MonoBehaviour, HMEventListener<HMGameEndEvent>
 						VideoPlayer vp = videoController.GetVideoPlayer(videoAsset);
 						Log.Error("HMVideoScriptPlayableAsset");
 						Log.Error(videoAsset.videoExtension.videoPath);
-						VideoClip videoClip = (videoAsset.videoClip = await videoAsset.videoExtension.LoadVideo());
-						vp.clip = videoClip;
+						videoAsset.videoClip = await videoAsset.videoExtension.LoadVideo();
+						vp.clip = videoAsset.videoClip;
 						vp.Prepare();
 						// Each clip is prepared one at a time; the next load starts only after
 						// this player reports prepared.
