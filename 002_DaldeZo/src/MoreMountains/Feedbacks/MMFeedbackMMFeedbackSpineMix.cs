@@ -5,8 +5,6 @@ using UnityEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 
-using Debug = UnityEngine.MonoBehaviour;
-
 namespace MoreMountains.Feedbacks
 {
     /// <summary>

@@ -2,8 +2,6 @@ using Spine;
 using Spine.Unity;
 using UnityEngine;
 
-using Debug = UnityEngine.MonoBehaviour;
-
 namespace MoreMountains.Feedbacks
 {
     /// <summary>
