@@ -23,9 +23,9 @@ public class SplashController {
 	}
 
 	void GetBundleConfig(NetRet<BundleConfigInfo> info) {
-		DaldeZo.VelsaTec.Logs.Log.Print("----------------");
-		DaldeZo.VelsaTec.Logs.Log.Print(info.data.bundlesUrl);
-		DaldeZo.VelsaTec.Logs.Log.Print("----------------");
+		Log.Print("----------------");
+		Log.Print(info.data.bundlesUrl);
+		Log.Print("----------------");
 	}
 
 	GetDownloadSize getDownloadSize;
@@ -33,7 +33,7 @@ public class SplashController {
 	/// A non-empty result means "Base" still has content to fetch, so the download screen comes
 	/// before the metronome.
 	/// </summary>
-	void OnDownloadSizeChecked(VEngine.Operation operation) {
+	void OnDownloadSizeChecked(Operation operation) {
 		if (getDownloadSize.result.Count > 0) {
 			AfterDownloadAct();
 		} else {
@@ -76,7 +76,7 @@ public class SplashController {
 		// does in OnLogin.
 		NetManager.Instance.Post<LoginInfo, UserInfo>(
 			"user/login",
-			new NetReq<LoginInfo>(new LoginInfo() { loginType = 5 }),
+			new NetReq<LoginInfo>(new LoginInfo() { loginType = (int)LoginInfo.LoginTypeEnum.SKIP_LOGIN }),
 			(NetRet<UserInfo> ret) => {
 				OnLogin(ret);
 			},
@@ -88,7 +88,7 @@ public class SplashController {
 
 	void UseTokenAutoLogin() {
 		// loginType 4 signs in with the saved token and user id.
-		NetReq<LoginInfo> loginInfo = new NetReq<LoginInfo>(new LoginInfo() { loginType = 4, code = userInfo.token, userId = userInfo.userId });
+		NetReq<LoginInfo> loginInfo = new NetReq<LoginInfo>(new LoginInfo() { loginType = (int)LoginInfo.LoginTypeEnum.TOKEN, code = userInfo.token, userId = userInfo.userId });
 		NetManager.Instance.Post<LoginInfo, UserInfo>("user/login", loginInfo, OnLogin, (NetErr netErr) => UIManager.Show<HMView_Metronome>());
 	}
 

@@ -2,8 +2,6 @@ using Spine;
 using Spine.Unity;
 using UnityEngine;
 
-using Debug = UnityEngine.MonoBehaviour;
-
 namespace MoreMountains.Feedbacks
 {
     /// <summary>
@@ -12,7 +10,7 @@ namespace MoreMountains.Feedbacks
     [AddComponentMenu("")]
     [FeedbackPath("Spine/SpineStatus")]
     [FeedbackHelp("用来控制Spine状态")]
-    public class MMFeedbackSpine : MoreMountains.Feedbacks.MMFeedback
+    public class MMFeedbackSpine : MMFeedback
     {
         public SkeletonAnimation spine;
         public string SkinName = "default";

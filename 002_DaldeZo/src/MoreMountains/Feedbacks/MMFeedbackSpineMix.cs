@@ -5,8 +5,6 @@ using UnityEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 
-using Debug = UnityEngine.MonoBehaviour;
-
 namespace MoreMountains.Feedbacks
 {
     /// <summary>
@@ -25,7 +23,7 @@ namespace MoreMountains.Feedbacks
     [AddComponentMenu("")]
     [FeedbackPath("Spine/SpineMix")]
     [FeedbackHelp("用来混合Spine动画")]
-    public class MMFeedbackSpineMix : MoreMountains.Feedbacks.MMFeedback
+    public class MMFeedbackSpineMix : MMFeedback
     {
 
         public enum SpineTypeEnum
